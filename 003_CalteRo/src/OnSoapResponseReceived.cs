@@ -1,0 +1,7 @@
+namespace CalteRo
+{
+    /// <summary>
+    /// Receives the raw SOAP response text.
+    /// </summary>
+    public delegate void OnSoapResponseReceived(string soapResponse);
+}

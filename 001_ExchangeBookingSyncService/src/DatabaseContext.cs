@@ -319,6 +319,18 @@ namespace ExchangeBookingSyncService
                 });
         }
 
+        public IEnumerable<KeyValuePair<string, ExchangeAppointmentIdMapEntry>> LoadAllExchangeAppointmentIds()
+        {
+            return Query("SELECT [EwsId],[CleanGlobalObjectId],[OriginalOccurrenceStartTime],[MailboxSmtpAddress],[IsDeleted] FROM [ExchangeAppointmentId]")
+                .Select(x => new KeyValuePair<string, ExchangeAppointmentIdMapEntry>((string)x.EwsId, new ExchangeAppointmentIdMapEntry
+                {
+                    EwsId = x.EwsId,
+                    CleanGlobalObjectId = new CleanGlobalObjectId { Id = x.CleanGlobalObjectId, OriginalOccurrenceStartTime = x.OriginalOccurrenceStartTime != null ? ToUtcDateTime(x.OriginalOccurrenceStartTime) : null },
+                    MailboxSmtpAddress = x.MailboxSmtpAddress,
+                    IsDeleted = x.IsDeleted
+                }));
+        }
+
         private async Task<int> GetLatestMigrationVersionAsync(CancellationToken cancellationToken)
         {
             try

@@ -45,7 +45,7 @@ namespace ExchangeBookingSyncService
             var paramArray = logEvent.Parameters;
             if (paramArray[0] is string param)
             {
-                var args = param.Split('|', StringSplitOptions.RemoveEmptyEntries)
+                var args = param.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries)
                      .ToList();
 
                 // A single segment is never treated as a mailbox, even when it is an email

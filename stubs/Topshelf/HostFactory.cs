@@ -34,7 +34,7 @@ namespace Topshelf
 
         /// <summary>
         /// Constructs and starts the service, waits for Ctrl+C or SIGTERM, then stops and disposes
-        /// it. A failure to construct or start ends the run with AbnormalExit.
+        /// it. A failure to construct, start or stop ends the run with AbnormalExit.
         /// </summary>
         public TopshelfExitCode Run()
         {
@@ -63,8 +63,20 @@ namespace Topshelf
                 var index = UnixSignal.WaitAny(signals);
                 Console.WriteLine("Stopping the service (" + signals[index].Signum + ")...");
 
-                service.Stop();
-                service.Dispose();
+                try
+                {
+                    service.Stop();
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine("The service failed to stop: " + ex);
+                    return TopshelfExitCode.AbnormalExit;
+                }
+                finally
+                {
+                    service.Dispose();
+                }
+
                 return TopshelfExitCode.Ok;
             }
             finally

@@ -1,7 +1,6 @@
 // Stand-in for Nancy.Hosting.Self: NancyHost serves every NancyModule's routes over HttpListener.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;

@@ -48,27 +48,13 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
 
         public AutodiscoverErrorCode ErrorCode { get; internal set; }
         public string ErrorMessage { get; internal set; }
-        public Uri RedirectionUrl { get; internal set; }
     }
 
     public sealed class GetUserSettingsResponse : AutodiscoverResponse
     {
         internal GetUserSettingsResponse() { }
 
-        public string SmtpAddress { get; internal set; }
-        public string RedirectTarget { get; internal set; }
         public IDictionary<UserSettingName, object> Settings { get; } = new Dictionary<UserSettingName, object>();
-
-        public bool TryGetSettingValue<T>(UserSettingName setting, out T value)
-        {
-            if (Settings.TryGetValue(setting, out var objValue) && objValue is T typed)
-            {
-                value = typed;
-                return true;
-            }
-            value = default(T);
-            return false;
-        }
     }
 
     public sealed class GetDomainSettingsResponse : AutodiscoverResponse
@@ -87,7 +73,6 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
 
         public int Count => responses.Count;
         public TResponse this[int index] => responses[index];
-        public List<TResponse> Responses => responses;
 
         public IEnumerator<TResponse> GetEnumerator() => responses.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

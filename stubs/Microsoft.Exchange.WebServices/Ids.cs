@@ -54,15 +54,12 @@ namespace Microsoft.Exchange.WebServices.Data
     public class ConversationId : ServiceId
     {
         public ConversationId(string uniqueId) : base(uniqueId) { }
-
-        public static implicit operator ConversationId(string uniqueId) => new ConversationId(uniqueId);
     }
 
     public class Mailbox
     {
         public Mailbox() { }
         public Mailbox(string smtpAddress) { Address = smtpAddress; }
-        public Mailbox(string address, string routingType) { Address = address; RoutingType = routingType; }
 
         public string Address { get; set; }
         public string RoutingType { get; set; }
@@ -88,16 +85,11 @@ namespace Microsoft.Exchange.WebServices.Data
         public EmailAddress(string smtpAddress) { Address = smtpAddress; }
         public EmailAddress(string name, string smtpAddress) { Name = name; Address = smtpAddress; }
         public EmailAddress(string name, string address, string routingType) : this(name, address) { RoutingType = routingType; }
-        public EmailAddress(string name, string address, string routingType, MailboxType mailboxType) : this(name, address, routingType) { MailboxType = mailboxType; }
-        public EmailAddress(string name, string address, string routingType, MailboxType mailboxType, ItemId itemId) : this(name, address, routingType, mailboxType) { Id = itemId; }
 
         public string Name { get; set; }
         public string Address { get; set; }
         public string RoutingType { get; set; }
         public MailboxType? MailboxType { get; set; }
-        public ItemId Id { get; set; }
-
-        public static implicit operator EmailAddress(string smtpAddress) => new EmailAddress(smtpAddress);
 
         public override string ToString() => string.IsNullOrEmpty(Name) ? Address ?? string.Empty : Name + " <" + Address + ">";
     }
@@ -106,16 +98,12 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public Attendee() { }
         public Attendee(string smtpAddress) : base(smtpAddress) { }
-        public Attendee(string name, string smtpAddress) : base(name, smtpAddress) { }
-        public Attendee(string name, string smtpAddress, string routingType) : base(name, smtpAddress, routingType) { }
         public Attendee(EmailAddress mailbox) : base(mailbox.Name, mailbox.Address, mailbox.RoutingType)
         {
             MailboxType = mailbox.MailboxType;
-            Id = mailbox.Id;
         }
 
         public MeetingResponseType? ResponseType { get; set; }
-        public DateTime? LastResponseTime { get; set; }
     }
 
     public class EmailAddressCollection : Collection<EmailAddress>
@@ -128,13 +116,6 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public AttendeeCollection() { }
         public AttendeeCollection(IList<Attendee> attendees) : base(attendees) { }
-
-        public Attendee Add(string smtpAddress)
-        {
-            var attendee = new Attendee(smtpAddress);
-            Add(attendee);
-            return attendee;
-        }
     }
 
     public abstract class AlternateIdBase
@@ -153,11 +134,9 @@ namespace Microsoft.Exchange.WebServices.Data
             UniqueId = id;
             Mailbox = mailbox;
         }
-        public AlternateId(IdFormat format, string id, string mailbox, bool isArchive) : this(format, id, mailbox) { IsArchive = isArchive; }
 
         public string UniqueId { get; set; }
         public string Mailbox { get; set; }
-        public bool IsArchive { get; set; }
     }
 
     public class ImpersonatedUserId
@@ -176,10 +155,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public UserId() { }
         public UserId(string primarySmtpAddress) { PrimarySmtpAddress = primarySmtpAddress; }
 
-        public string SID { get; set; }
         public string PrimarySmtpAddress { get; set; }
         public string DisplayName { get; set; }
-
-        public static implicit operator UserId(string primarySmtpAddress) => new UserId(primarySmtpAddress);
     }
 }

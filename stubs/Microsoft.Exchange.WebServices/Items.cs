@@ -232,12 +232,7 @@ namespace Microsoft.Exchange.WebServices.Data
         private readonly Dictionary<object, object> dictionary = new Dictionary<object, object>();
 
         public object this[object key] { get => dictionary[key]; set => dictionary[key] = value; }
-        public int Count => dictionary.Count;
-        public void Add(object key, object value) => dictionary.Add(key, value);
-        public bool ContainsKey(object key) => dictionary.ContainsKey(key);
         public bool Remove(object key) => dictionary.Remove(key);
-        public bool TryGetValue(object key, out object value) => dictionary.TryGetValue(key, out value);
-        public void Clear() => dictionary.Clear();
         public IEnumerator<KeyValuePair<object, object>> GetEnumerator() => dictionary.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -303,121 +298,65 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public abstract class Recurrence
     {
-        protected Recurrence() { }
-        protected Recurrence(DateTime startDate) { StartDate = startDate; }
+        internal Recurrence() { }
 
         public DateTime StartDate { get; set; }
         public DateTime? EndDate { get; set; }
         public int? NumberOfOccurrences { get; set; }
         public bool HasEnd => EndDate.HasValue || NumberOfOccurrences.HasValue;
 
-        public void NeverEnds()
-        {
-            EndDate = null;
-            NumberOfOccurrences = null;
-        }
-
         public abstract class IntervalPattern : Recurrence
         {
-            protected IntervalPattern() { }
-            protected IntervalPattern(DateTime startDate, int interval) : base(startDate) { Interval = interval; }
+            internal IntervalPattern() { }
 
             public int Interval { get; set; } = 1;
         }
 
-        public sealed class DailyPattern : IntervalPattern
-        {
-            public DailyPattern() { }
-            public DailyPattern(DateTime startDate, int interval) : base(startDate, interval) { }
-        }
+        public sealed class DailyPattern : IntervalPattern { }
 
         public sealed class WeeklyPattern : IntervalPattern
         {
-            public WeeklyPattern() { }
-            public WeeklyPattern(DateTime startDate, int interval, params DayOfTheWeek[] daysOfTheWeek) : base(startDate, interval) { DaysOfTheWeek.AddRange(daysOfTheWeek); }
-
             public DayOfTheWeekCollection DaysOfTheWeek { get; } = new DayOfTheWeekCollection();
-            public DayOfWeek FirstDayOfWeek { get; set; }
         }
 
         public sealed class MonthlyPattern : IntervalPattern
         {
-            public MonthlyPattern() { }
-            public MonthlyPattern(DateTime startDate, int interval, int dayOfMonth) : base(startDate, interval) { DayOfMonth = dayOfMonth; }
-
             public int DayOfMonth { get; set; }
         }
 
         public sealed class RelativeMonthlyPattern : IntervalPattern
         {
-            public RelativeMonthlyPattern() { }
-            public RelativeMonthlyPattern(DateTime startDate, int interval, DayOfTheWeek dayOfTheWeek, DayOfTheWeekIndex dayOfTheWeekIndex) : base(startDate, interval)
-            {
-                DayOfTheWeek = dayOfTheWeek;
-                DayOfTheWeekIndex = dayOfTheWeekIndex;
-            }
-
             public DayOfTheWeek DayOfTheWeek { get; set; }
             public DayOfTheWeekIndex DayOfTheWeekIndex { get; set; }
         }
 
         public sealed class YearlyPattern : Recurrence
         {
-            public YearlyPattern() { }
-            public YearlyPattern(DateTime startDate, Month month, int dayOfMonth) : base(startDate) { Month = month; DayOfMonth = dayOfMonth; }
-
             public Month Month { get; set; }
             public int DayOfMonth { get; set; }
         }
 
         public sealed class RelativeYearlyPattern : Recurrence
         {
-            public RelativeYearlyPattern() { }
-            public RelativeYearlyPattern(DateTime startDate, Month month, DayOfTheWeek dayOfTheWeek, DayOfTheWeekIndex dayOfTheWeekIndex) : base(startDate)
-            {
-                Month = month;
-                DayOfTheWeek = dayOfTheWeek;
-                DayOfTheWeekIndex = dayOfTheWeekIndex;
-            }
-
             public Month Month { get; set; }
             public DayOfTheWeek DayOfTheWeek { get; set; }
             public DayOfTheWeekIndex DayOfTheWeekIndex { get; set; }
         }
 
-        public sealed class DailyRegenerationPattern : IntervalPattern
-        {
-            public DailyRegenerationPattern() { }
-            public DailyRegenerationPattern(DateTime startDate, int interval) : base(startDate, interval) { }
-        }
+        public sealed class DailyRegenerationPattern : IntervalPattern { }
 
-        public sealed class WeeklyRegenerationPattern : IntervalPattern
-        {
-            public WeeklyRegenerationPattern() { }
-            public WeeklyRegenerationPattern(DateTime startDate, int interval) : base(startDate, interval) { }
-        }
+        public sealed class WeeklyRegenerationPattern : IntervalPattern { }
 
-        public sealed class MonthlyRegenerationPattern : IntervalPattern
-        {
-            public MonthlyRegenerationPattern() { }
-            public MonthlyRegenerationPattern(DateTime startDate, int interval) : base(startDate, interval) { }
-        }
+        public sealed class MonthlyRegenerationPattern : IntervalPattern { }
 
-        public sealed class YearlyRegenerationPattern : IntervalPattern
-        {
-            public YearlyRegenerationPattern() { }
-            public YearlyRegenerationPattern(DateTime startDate, int interval) : base(startDate, interval) { }
-        }
+        public sealed class YearlyRegenerationPattern : IntervalPattern { }
     }
 
     public sealed class DayOfTheWeekCollection : IEnumerable<DayOfTheWeek>
     {
         private readonly List<DayOfTheWeek> days = new List<DayOfTheWeek>();
 
-        public int Count => days.Count;
-        public DayOfTheWeek this[int index] => days[index];
         public void Add(DayOfTheWeek dayOfTheWeek) { if (!days.Contains(dayOfTheWeek)) days.Add(dayOfTheWeek); }
-        public void AddRange(IEnumerable<DayOfTheWeek> daysOfTheWeek) { foreach (var day in daysOfTheWeek) Add(day); }
         public IEnumerator<DayOfTheWeek> GetEnumerator() => days.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -472,13 +411,10 @@ namespace Microsoft.Exchange.WebServices.Data
     public sealed class MessageBody
     {
         public MessageBody() { }
-        public MessageBody(string text) { Text = text; }
-        public MessageBody(BodyType bodyType, string text) : this(text) { BodyType = bodyType; }
+        public MessageBody(BodyType bodyType, string text) { BodyType = bodyType; Text = text; }
 
         public BodyType BodyType { get; set; }
         public string Text { get; set; }
-
-        public static implicit operator MessageBody(string textBody) => new MessageBody(BodyType.HTML, textBody);
     }
 
     public sealed class CalendarActionResults

@@ -53,58 +53,17 @@ namespace Microsoft.Exchange.WebServices.Data
         public Item Item { get; }
     }
 
-    public sealed class GetFolderResponse : ServiceResponse
-    {
-        public Folder Folder { get; internal set; }
-    }
-
-    public sealed class ConvertIdResponse : ServiceResponse
-    {
-        public AlternateIdBase ConvertedId { get; internal set; }
-    }
-
-    public sealed class MoveCopyItemResponse : ServiceResponse
-    {
-        public Item Item { get; internal set; }
-    }
-
-    public sealed class UpdateItemResponse : ServiceResponse
-    {
-        public Item ReturnedItem { get; internal set; }
-    }
-
-    public sealed class MarkAsJunkResponse : ServiceResponse
-    {
-        public ItemId MovedItemId { get; internal set; }
-    }
-
-    public sealed class ArchiveItemResponse : ServiceResponse
-    {
-        public Item Item { get; internal set; }
-    }
-
-    public sealed class GetAttachmentResponse : ServiceResponse
-    {
-        public Attachment Attachment { get; internal set; }
-    }
-
-    public sealed class GetConversationItemsResponse : ServiceResponse
-    {
-        public ConversationResponse Conversation { get; internal set; }
-    }
-
+    public sealed class GetFolderResponse : ServiceResponse { }
+    public sealed class ConvertIdResponse : ServiceResponse { }
+    public sealed class MoveCopyItemResponse : ServiceResponse { }
+    public sealed class UpdateItemResponse : ServiceResponse { }
+    public sealed class MarkAsJunkResponse : ServiceResponse { }
+    public sealed class ArchiveItemResponse : ServiceResponse { }
+    public sealed class GetAttachmentResponse : ServiceResponse { }
+    public sealed class GetConversationItemsResponse : ServiceResponse { }
     public sealed class SearchMailboxesResponse : ServiceResponse { }
-
-    public sealed class GetClientAccessTokenResponse : ServiceResponse
-    {
-        public string Token { get; internal set; }
-    }
-
-    public sealed class DelegateUserResponse : ServiceResponse
-    {
-        public DelegateUser DelegateUser { get; internal set; }
-    }
-
+    public sealed class GetClientAccessTokenResponse : ServiceResponse { }
+    public sealed class DelegateUserResponse : ServiceResponse { }
     public sealed class GetDiscoverySearchConfigurationResponse : ServiceResponse { }
     public sealed class GetSearchableMailboxesResponse : ServiceResponse { }
     public sealed class SetHoldOnMailboxesResponse : ServiceResponse { }
@@ -154,11 +113,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public Collection<TItem> Items { get; }
     }
 
-    public sealed class HighlightTerm
-    {
-        public string Scope { get; internal set; }
-        public string Value { get; internal set; }
-    }
+    public sealed class HighlightTerm { }
 
     public sealed class FindFoldersResults : IEnumerable<Folder>
     {
@@ -203,7 +158,6 @@ namespace Microsoft.Exchange.WebServices.Data
         internal NameResolutionCollection(IEnumerable<NameResolution> items) { this.items.AddRange(items); }
 
         public int Count => items.Count;
-        public bool IncludesAllResolutions { get; internal set; } = true;
         public NameResolution this[int index] => items[index];
         public IEnumerator<NameResolution> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -213,8 +167,6 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         internal ExpandGroupResults() { }
 
-        public int Count => Members.Count;
-        public bool IncludesAllMembers { get; internal set; } = true;
         public Collection<EmailAddress> Members { get; } = new Collection<EmailAddress>();
 
         public IEnumerator<EmailAddress> GetEnumerator() => Members.GetEnumerator();
@@ -238,7 +190,6 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public ItemId ItemId { get; }
         public Item Item { get; }
-        public bool IsRead { get; internal set; }
     }
 
     public sealed class FolderChange : Change
@@ -281,10 +232,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public Collection<Suggestion> Suggestions { get; } = new Collection<Suggestion>();
     }
 
-    public sealed class Suggestion
-    {
-        public DateTime Date { get; internal set; }
-    }
+    public sealed class Suggestion { }
 
     public sealed class AttendeeAvailability : ServiceResponse
     {
@@ -306,23 +254,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public CalendarEventDetails Details { get; internal set; }
     }
 
-    public sealed class CalendarEventDetails
-    {
-        public string StoreId { get; internal set; }
-        public string Subject { get; internal set; }
-        public string Location { get; internal set; }
-        public bool IsMeeting { get; internal set; }
-        public bool IsRecurring { get; internal set; }
-        public bool IsException { get; internal set; }
-        public bool IsReminderSet { get; internal set; }
-        public bool IsPrivate { get; internal set; }
-    }
+    public sealed class CalendarEventDetails { }
 
-    public sealed class WorkingHours
-    {
-        public TimeZoneInfo TimeZone { get; internal set; }
-        public Collection<DayOfTheWeek> DaysOfTheWeek { get; } = new Collection<DayOfTheWeek>();
-        public TimeSpan StartTime { get; internal set; }
-        public TimeSpan EndTime { get; internal set; }
-    }
+    public sealed class WorkingHours { }
 }

@@ -41,11 +41,8 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public sealed class ExtendedPropertyDefinition : PropertyDefinitionBase
     {
-        public ExtendedPropertyDefinition() { }
         public ExtendedPropertyDefinition(int tag, MapiPropertyType mapiType) { Tag = tag; MapiType = mapiType; }
         public ExtendedPropertyDefinition(DefaultExtendedPropertySet propertySet, int id, MapiPropertyType mapiType) { PropertySet = propertySet; Id = id; MapiType = mapiType; }
-        public ExtendedPropertyDefinition(DefaultExtendedPropertySet propertySet, string name, MapiPropertyType mapiType) { PropertySet = propertySet; Name = name; MapiType = mapiType; }
-        public ExtendedPropertyDefinition(Guid propertySetId, int id, MapiPropertyType mapiType) { PropertySetId = propertySetId; Id = id; MapiType = mapiType; }
         public ExtendedPropertyDefinition(Guid propertySetId, string name, MapiPropertyType mapiType) { PropertySetId = propertySetId; Name = name; MapiType = mapiType; }
 
         public int? Tag { get; }
@@ -97,9 +94,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public static readonly PropertySet IdOnly = CreateReadOnly(BasePropertySet.IdOnly);
         public static readonly PropertySet FirstClassProperties = CreateReadOnly(BasePropertySet.FirstClassProperties);
 
-        public PropertySet() : this(BasePropertySet.IdOnly) { }
         public PropertySet(BasePropertySet basePropertySet) { BasePropertySet = basePropertySet; }
-        public PropertySet(params PropertyDefinitionBase[] additionalProperties) : this(BasePropertySet.IdOnly, (IEnumerable<PropertyDefinitionBase>)additionalProperties) { }
         public PropertySet(BasePropertySet basePropertySet, params PropertyDefinitionBase[] additionalProperties) : this(basePropertySet, (IEnumerable<PropertyDefinitionBase>)additionalProperties) { }
         public PropertySet(BasePropertySet basePropertySet, IEnumerable<PropertyDefinitionBase> additionalProperties) : this(basePropertySet) { AddRange(additionalProperties); }
 
@@ -113,8 +108,6 @@ namespace Microsoft.Exchange.WebServices.Data
         private BasePropertySet basePropertySet;
 
         public int Count => additionalProperties.Count;
-
-        public PropertyDefinitionBase this[int index] => additionalProperties[index];
 
         public void Add(PropertyDefinitionBase property)
         {
@@ -130,18 +123,6 @@ namespace Microsoft.Exchange.WebServices.Data
         }
 
         public bool Contains(PropertyDefinitionBase property) => additionalProperties.Contains(property);
-
-        public bool Remove(PropertyDefinitionBase property)
-        {
-            ThrowIfReadOnly();
-            return additionalProperties.Remove(property);
-        }
-
-        public void Clear()
-        {
-            ThrowIfReadOnly();
-            additionalProperties.Clear();
-        }
 
         private void ThrowIfReadOnly()
         {

@@ -30,9 +30,6 @@ namespace Microsoft.Exchange.WebServices.Data
     public sealed class PullSubscription : SubscriptionBase
     {
         internal PullSubscription(ExchangeService service, string id, string watermark) : base(service, id, watermark) { }
-
-        public bool? MoreEventsAvailable { get; internal set; }
-        public void Unsubscribe() => Service.NotServed("Unsubscribe");
     }
 
     public sealed class PushSubscription : SubscriptionBase
@@ -53,11 +50,6 @@ namespace Microsoft.Exchange.WebServices.Data
             if (lifetime < 1 || lifetime > 30) throw new ArgumentOutOfRangeException(nameof(lifetime));
             Service = service ?? throw new ArgumentNullException(nameof(service));
             Lifetime = lifetime;
-        }
-
-        public StreamingSubscriptionConnection(ExchangeService service, IEnumerable<StreamingSubscription> subscriptions, int lifetime) : this(service, lifetime)
-        {
-            foreach (var subscription in subscriptions) AddSubscription(subscription);
         }
 
         public event NotificationEventDelegate OnNotificationEvent;

@@ -14,12 +14,10 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public abstract class PagedView : ViewBase
     {
-        internal PagedView(int pageSize, int offset, OffsetBasePoint offsetBasePoint)
+        internal PagedView(int pageSize)
         {
             if (pageSize <= 0) throw new ArgumentException("The value must be greater than 0.", nameof(pageSize));
             PageSize = pageSize;
-            Offset = offset;
-            OffsetBasePoint = offsetBasePoint;
         }
 
         public int PageSize { get; set; }
@@ -29,34 +27,26 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public sealed class ItemView : PagedView
     {
-        public ItemView(int pageSize) : this(pageSize, 0) { }
-        public ItemView(int pageSize, int offset) : this(pageSize, offset, OffsetBasePoint.Beginning) { }
-        public ItemView(int pageSize, int offset, OffsetBasePoint offsetBasePoint) : base(pageSize, offset, offsetBasePoint) { }
+        public ItemView(int pageSize) : base(pageSize) { }
 
         public ItemTraversal Traversal { get; set; }
     }
 
     public sealed class FolderView : PagedView
     {
-        public FolderView(int pageSize) : this(pageSize, 0) { }
-        public FolderView(int pageSize, int offset) : this(pageSize, offset, OffsetBasePoint.Beginning) { }
-        public FolderView(int pageSize, int offset, OffsetBasePoint offsetBasePoint) : base(pageSize, offset, offsetBasePoint) { }
+        public FolderView(int pageSize) : base(pageSize) { }
 
         public FolderTraversal Traversal { get; set; }
     }
 
     public sealed class ConversationIndexedItemView : PagedView
     {
-        public ConversationIndexedItemView(int pageSize) : this(pageSize, 0) { }
-        public ConversationIndexedItemView(int pageSize, int offset) : this(pageSize, offset, OffsetBasePoint.Beginning) { }
-        public ConversationIndexedItemView(int pageSize, int offset, OffsetBasePoint offsetBasePoint) : base(pageSize, offset, offsetBasePoint) { }
+        public ConversationIndexedItemView(int pageSize) : base(pageSize) { }
     }
 
     public sealed class PeopleIndexedItemView : PagedView
     {
-        public PeopleIndexedItemView(int pageSize) : this(pageSize, 0) { }
-        public PeopleIndexedItemView(int pageSize, int offset) : this(pageSize, offset, OffsetBasePoint.Beginning) { }
-        public PeopleIndexedItemView(int pageSize, int offset, OffsetBasePoint offsetBasePoint) : base(pageSize, offset, offsetBasePoint) { }
+        public PeopleIndexedItemView(int pageSize) : base(pageSize) { }
     }
 
     public sealed class CalendarView : ViewBase
@@ -66,8 +56,6 @@ namespace Microsoft.Exchange.WebServices.Data
             StartDate = startDate;
             EndDate = endDate;
         }
-
-        public CalendarView(DateTime startDate, DateTime endDate, int maxItemsReturned) : this(startDate, endDate) { MaxItemsReturned = maxItemsReturned; }
 
         public DateTime StartDate { get; set; }
         public DateTime EndDate { get; set; }

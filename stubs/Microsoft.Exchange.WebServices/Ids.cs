@@ -79,8 +79,6 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class EmailAddress
     {
-        public const string SmtpRoutingType = "SMTP";
-
         public EmailAddress() { }
         public EmailAddress(string smtpAddress) { Address = smtpAddress; }
         public EmailAddress(string name, string smtpAddress) { Name = name; Address = smtpAddress; }

@@ -71,7 +71,7 @@ namespace SqlServerStandIn
 
         public SqliteConnection Open(string name)
         {
-            var connection = new SqliteConnection($"Data Source={Path.Combine(Folder, Find(name) + ".db")};Version=3;Default Timeout=30");
+            var connection = new SqliteConnection($"Data Source={Path.Combine(Folder, Find(name) + ".db")};Version=3;Default Timeout=30;Synchronous=Off");
             connection.Open();
             return connection;
         }
@@ -98,6 +98,8 @@ namespace SqlServerStandIn
                     command.Parameters.Add(new SqliteParameter(parameter.Key, ToSqlite(parameter.Value)));
                 try
                 {
+                    // One statement at a time over all connections: SQLite would otherwise make writers wait and retry.
+                    lock (this)
                     using (var reader = command.ExecuteReader())
                     {
                         do
@@ -180,12 +182,12 @@ namespace SqlServerStandIn
         private static SqlError ToSqlError(SqliteException e)
         {
             var message = e.Message.Replace("SQLite error", "").Trim();
-            var match = Regex.Match(message, @"no such table: (\S+)");
+            var match = Regex.Match(message, @"no such table: \[?([^\s\]]+)");
             if (match.Success) return new SqlError(208, $"Invalid object name '{match.Groups[1].Value}'.");
-            match = Regex.Match(message, @"no such column: (\S+)");
+            match = Regex.Match(message, @"no such column: \[?([^\s\]]+)");
             if (match.Success) return new SqlError(207, $"Invalid column name '{match.Groups[1].Value}'.");
             if (message.Contains("UNIQUE constraint failed")) return new SqlError(2627, $"Violation of PRIMARY KEY or UNIQUE KEY constraint. Cannot insert duplicate key ({message}).", 14);
-            match = Regex.Match(message, @"table (\S+) already exists");
+            match = Regex.Match(message, @"table \[?([^\s\]]+)\]? already exists");
             if (match.Success) return new SqlError(2714, $"There is already an object named '{match.Groups[1].Value}' in the database.");
             return new SqlError(message.Contains("syntax error") ? 102 : 50000, message, 15);
         }

@@ -59,7 +59,7 @@ namespace SqlServerStandIn
                     }
                     catch (SqlError e)
                     {
-                        Console.Error.WriteLine($"Msg {e.Number}: {e.Message}\n{batch.Trim()}");
+                        Console.Error.WriteLine($"Msg {e.Number}: {e.Message}");
                         return 1;
                     }
                 }

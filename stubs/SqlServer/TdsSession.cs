@@ -401,7 +401,7 @@ namespace SqlServerStandIn
                         break;
                 }
 
-                WriteBVarChar(w, result.Names[i]);
+                WriteBVarChar(w, result.Names[i].Length > 128 ? "" : result.Names[i]);
             }
         }
 
@@ -448,7 +448,7 @@ namespace SqlServerStandIn
                     var date = Convert.ToDateTime(value, CultureInfo.InvariantCulture);
                     w.Write((byte)8);
                     w.Write((date.Date - DateTimeEpoch).Days);
-                    w.Write((uint)Math.Round(date.TimeOfDay.Ticks * 300.0 / 10000000));
+                    w.Write((uint)Math.Min(300 * 86400 - 1, Math.Round(date.TimeOfDay.Ticks * 300.0 / 10000000)));
                     break;
                 }
                 case ColumnType.DateTime2:

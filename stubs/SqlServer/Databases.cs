@@ -181,7 +181,7 @@ namespace SqlServerStandIn
 
         private static SqlError ToSqlError(SqliteException e)
         {
-            var message = e.Message.Replace("SQLite error", "").Trim();
+            var message = Regex.Replace(e.Message.Replace("SQLite error", ""), @"\s+", " ").Trim();
             var match = Regex.Match(message, @"no such table: \[?([^\s\]]+)");
             if (match.Success) return new SqlError(208, $"Invalid object name '{match.Groups[1].Value}'.");
             match = Regex.Match(message, @"no such column: \[?([^\s\]]+)");

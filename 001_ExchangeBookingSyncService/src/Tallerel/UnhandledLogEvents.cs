@@ -1,0 +1,10 @@
+namespace Tallerel
+{
+    /// <summary>
+    /// Log events for exceptions nobody handled.
+    /// </summary>
+    public enum UnhandledLogEvents
+    {
+        ProgramMainUnhandledExceptions = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace Tallerel.Serialization
+{
+    public enum JsonSerializationFormatting
+    {
+        None,
+        Indented
+    }
+}

@@ -1,0 +1,7 @@
+namespace Tallerel.InversionOfControl
+{
+    public interface IDependencyResolver
+    {
+        T Resolve<T>();
+    }
+}

@@ -1,0 +1,8 @@
+namespace Tallerel.Utils
+{
+    public enum Bitness
+    {
+        x86,
+        x64
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Tallerel.Messaging
+{
+    public class MessageReceivedEventArgs<T> : EventArgs
+    {
+        public T Message { get; set; }
+    }
+}

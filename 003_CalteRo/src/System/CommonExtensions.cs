@@ -15,13 +15,13 @@ namespace System
     {
         /// <summary>
         /// The messages of the exception and all its inner exceptions (every branch of an
-        /// AggregateException), one per line.
+        /// AggregateException) on one line, outermost first.
         /// </summary>
         public static string ToAggregatedErrorMessage(this Exception exception)
         {
             var messages = new List<string>();
             CollectMessages(exception, messages);
-            return string.Join(Environment.NewLine, messages.Distinct());
+            return string.Join(" ---> ", messages.Distinct());
         }
 
         private static void CollectMessages(Exception exception, List<string> messages)

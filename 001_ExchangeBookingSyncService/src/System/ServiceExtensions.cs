@@ -20,12 +20,6 @@ namespace System
             }
         }
 
-        /// <summary>The one-separator overload newer frameworks have and .NET Framework lacks.</summary>
-        public static string[] Split(this string value, char separator, StringSplitOptions options)
-        {
-            return value.Split(new[] { separator }, options);
-        }
-
         public static Version GetAssemblyVersion(this Assembly assembly)
         {
             return assembly.GetName().Version;

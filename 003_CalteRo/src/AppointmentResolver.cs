@@ -905,7 +905,7 @@ namespace CalteRo
         
     }
     
-    public class AppointmentInvitationResolutionResult
+    public partial class AppointmentInvitationResolutionResult
     {
         public AppointmentResolutionResult OrganizerAppointmentResult { get; }
         public AppointmentResolutionResult InvitationAppointmentResult { get; }

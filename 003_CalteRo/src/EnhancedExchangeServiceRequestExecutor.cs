@@ -17,7 +17,7 @@ namespace CalteRo
             InitialNumberOfRetries = 10;
         }
 
-        protected override ExchangeServiceRequestExecutor.ExchangeServiceThrottler CreateServiceThrottler(string id)
+        protected override ExchangeServiceThrottler CreateServiceThrottler(string id)
         {
             return new EnhancedExchangeServiceThrottler(id, GetRateLimitingPolicy(id));
         }

@@ -330,7 +330,7 @@ namespace CalteRo
                 };
             }
 
-            foreach (var view in desiredView.Split())
+            foreach (var view in desiredView.Split(2 * 364))
             {
                 if (view.MaxItemsReturned == null)
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Tallerel;
 
 namespace CalteRo
 {
@@ -11,12 +12,15 @@ namespace CalteRo
         IDisposable
     {
         void SaveExchangeAppointmentId(string ewsId, ExchangeAppointmentIdMapEntry value);
+        /// <summary>
+        /// Looks up the stored mapping entry for an EWS item id; false when none is stored.
+        /// </summary>
         bool TryGetExchangeAppointmentId(string ewsId, out ExchangeAppointmentIdMapEntry appointmentId);
         IEnumerable<KeyValuePair<string, ExchangeAppointmentIdMapEntry>> LoadAllExchangeAppointmentIds();
         bool RemoveExchangeAppointmentId(string ewsId);
         /// <summary>
         /// Several EWS ids can share one clean global object id, so this returns every matching
-        /// entry.
+        /// entry (a sequence).
         /// </summary>
         IEnumerable<ExchangeAppointmentIdMapEntry> GetExchangeAppointmentIdBy(string cleanGlobalObjectId);
     }

@@ -19,6 +19,11 @@ namespace CalteRo
         /// <summary>
         /// The client is not subscribed
         /// </summary>
-        NotConnected
+        NotConnected,
+
+        /// <summary>
+        /// The client has no open connection to the server
+        /// </summary>
+        Offline
     }
 }

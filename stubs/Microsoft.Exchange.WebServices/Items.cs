@@ -160,6 +160,8 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public static new Persona Bind(ExchangeService service, ItemId id) => service.NotServed<Persona>("Persona.Bind");
         public static new Persona Bind(ExchangeService service, ItemId id, PropertySet propertySet) => service.NotServed<Persona>("Persona.Bind");
+
+        public string PersonaType { get; internal set; }
     }
 
     public sealed class ItemCollection<TItem> : IEnumerable<TItem> where TItem : Item
@@ -189,6 +191,13 @@ namespace Microsoft.Exchange.WebServices.Data
         public FolderPermissionCollection Permissions => GetValue<FolderPermissionCollection>(FolderSchema.Permissions);
 
         public void Update() => Service.NotServed("UpdateFolder");
+    }
+
+    public class CalendarFolder : Folder
+    {
+        public CalendarFolder(ExchangeService service) : base(service) { }
+
+        public FindItemsResults<Appointment> FindAppointments(CalendarView view) => Service.FindAppointments(Id, view);
     }
 
     public class FolderPermission

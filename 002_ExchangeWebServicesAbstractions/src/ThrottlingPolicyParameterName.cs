@@ -9,6 +9,7 @@ namespace ExchangeWebServicesAbstractions
         EWSMaxConcurrency = 1,
         EwsMaxSubscriptions = 2,
         EWSFindCountLimit = 3,
-        HangingConnectionLimit = 4
+        HangingConnectionLimit = 4,
+        MaxResourcesReturned = 5
     }
 }

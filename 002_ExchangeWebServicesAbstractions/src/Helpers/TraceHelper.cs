@@ -12,7 +12,7 @@ namespace ExchangeWebServicesAbstractions.Helpers
         /// </summary>
         /// <param name="traceMessage">The trace message.</param>
         /// <returns>The message body.</returns>
-        public static string GetMessageBody(string traceMessage)
+        public static string GetMessageBody(this string traceMessage)
         {
             if (traceMessage == null)
             {

@@ -1,0 +1,9 @@
+namespace ExchangeWebServicesAbstractions
+{
+    /// <summary>
+    /// Represents a contact.
+    /// </summary>
+    public abstract class ContactBase : ItemBase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Tallerel.Interchange.Messaging
+{
+    public enum MessageChangeType
+    {
+        Created,
+        Updated,
+        Deleted
+    }
+}

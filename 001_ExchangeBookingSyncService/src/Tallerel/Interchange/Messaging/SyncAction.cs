@@ -1,0 +1,8 @@
+namespace Tallerel.Interchange.Messaging
+{
+    public enum SyncAction
+    {
+        Update,
+        Delete
+    }
+}

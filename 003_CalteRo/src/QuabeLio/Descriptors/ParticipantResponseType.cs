@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Exchange.WebServices.Data;
 using Newtonsoft.Json;
 
 namespace QuabeLio.Descriptors
@@ -9,7 +10,7 @@ namespace QuabeLio.Descriptors
     /// JSON carries the name.
     /// </summary>
     [JsonConverter(typeof(ParticipantResponseTypeJsonConverter))]
-    public partial struct ParticipantResponseType : IEquatable<ParticipantResponseType>
+    public struct ParticipantResponseType : IEquatable<ParticipantResponseType>
     {
         private static readonly string[] Names = { "Unknown", "Organizer", "Tentative", "Accepted", "Declined", "NotResponded" };
 
@@ -32,6 +33,25 @@ namespace QuabeLio.Descriptors
             var index = Array.FindIndex(Names, x => string.Equals(x, name, StringComparison.OrdinalIgnoreCase));
             if (index < 0) throw new FormatException("Unknown participant response type '" + name + "'");
             return new ParticipantResponseType(index);
+        }
+
+        public static implicit operator ParticipantResponseType(MeetingResponseType responseType)
+        {
+            switch (responseType)
+            {
+                case MeetingResponseType.Organizer:
+                    return Organizer;
+                case MeetingResponseType.Tentative:
+                    return Tentative;
+                case MeetingResponseType.Accept:
+                    return Accepted;
+                case MeetingResponseType.Decline:
+                    return Declined;
+                case MeetingResponseType.NoResponseReceived:
+                    return NotResponded;
+                default:
+                    return Unknown;
+            }
         }
 
         public bool Equals(ParticipantResponseType other)

@@ -21,10 +21,5 @@ namespace ExchangeWebServicesAbstractions
         /// Gets the id of the item that changed.
         /// </summary>
         public virtual ItemId ItemId { get; }
-
-        /// <summary>
-        /// Gets the read state of the item after a read flag change.
-        /// </summary>
-        public virtual bool IsRead { get; }
     }
 }

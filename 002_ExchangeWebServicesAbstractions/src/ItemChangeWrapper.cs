@@ -27,7 +27,5 @@ namespace ExchangeWebServicesAbstractions
         public override ItemBase Item => _item;
 
         public override ItemId ItemId => _change.ItemId;
-
-        public override bool IsRead => _change.IsRead;
     }
 }

@@ -15,11 +15,6 @@ namespace ExchangeWebServicesAbstractions
         public abstract int Count { get; }
 
         /// <summary>
-        /// Gets a value indicating whether all the resolutions were returned; EWS returns at most 100.
-        /// </summary>
-        public abstract bool IncludesAllResolutions { get; }
-
-        /// <summary>
         /// Gets the resolution at the specified index.
         /// </summary>
         public abstract NameResolution this[int index] { get; }

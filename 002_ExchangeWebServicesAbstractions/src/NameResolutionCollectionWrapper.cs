@@ -20,8 +20,6 @@ namespace ExchangeWebServicesAbstractions
 
         public override int Count => _resolutions.Count;
 
-        public override bool IncludesAllResolutions => _resolutions.IncludesAllResolutions;
-
         public override NameResolution this[int index] => _resolutions[index];
 
         public override IEnumerator<NameResolution> GetEnumerator()

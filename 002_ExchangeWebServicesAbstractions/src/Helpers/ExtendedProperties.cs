@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Exchange.WebServices.Data;
 
 namespace ExchangeWebServicesAbstractions.Helpers
@@ -19,8 +20,9 @@ namespace ExchangeWebServicesAbstractions.Helpers
         public static readonly ExtendedPropertyDefinition PidTagCreationTime = ExtendedPropertyDefinitionFactory.FromTag(0x30070040);
 
         /// <summary>
-        /// The locations of an appointment as a JSON array, as Exchange Online keeps them.
+        /// The locations of an appointment as a JSON array, as Exchange Online keeps them; a named
+        /// property in the PS_PUBLIC_STRINGS property set.
         /// </summary>
-        public static readonly ExtendedPropertyDefinition Locations = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.Appointment, "Locations", MapiPropertyType.String);
+        public static readonly ExtendedPropertyDefinition Locations = new ExtendedPropertyDefinition(new Guid("00020329-0000-0000-C000-000000000046"), "Locations", MapiPropertyType.String);
     }
 }

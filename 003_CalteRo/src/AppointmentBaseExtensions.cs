@@ -108,17 +108,11 @@ namespace CalteRo
         }
 
         /// <summary>
-        /// The appointment state flags (meeting 1, received 2, cancelled 4) are the MeetingStatus
-        /// values. Without them the status is derived from IsMeeting, IsCancelled and whether the
-        /// mailbox is the organizer.
+        /// Built from the flags the MeetingStatus values combine: meeting (1), received from an
+        /// organizer other than the mailbox (2) and cancelled (4).
         /// </summary>
         public static MeetingStatus GetMeetingStatus(this AppointmentBase appointment)
         {
-            if (appointment.TryGetProperty(AppointmentSchema.AppointmentState, out int state))
-            {
-                return (MeetingStatus)state;
-            }
-
             if (!appointment.TryGetProperty(AppointmentSchema.IsMeeting, out bool isMeeting) || !isMeeting)
             {
                 return MeetingStatus.NonMeeting;

@@ -52,10 +52,9 @@ namespace CalteRo
             {
                 case ServiceError.ErrorNonExistentMailbox:
                 case ServiceError.ErrorInvalidMailbox:
-                case ServiceError.ErrorMailboxNotFound:
                     return ErrorInterpretation.NonExistingMailbox;
                 case ServiceError.ErrorImpersonateUserDenied:
-                case ServiceError.ErrorImpersonationDenied:
+                case ServiceError.ErrorImpersonationFailed:
                 case ServiceError.ErrorAccessDenied:
                     return ErrorInterpretation.InsufficientPermissions;
                 case ServiceError.ErrorMailReceiveQuotaExceeded:
@@ -63,7 +62,6 @@ namespace CalteRo
                     return ErrorInterpretation.MailboxConfiguration;
                 case ServiceError.ErrorServerBusy:
                 case ServiceError.ErrorExceededConnectionCount:
-                case ServiceError.ErrorExceededSubscriptionCount:
                     return ErrorInterpretation.Throttling;
                 case ServiceError.ErrorInternalServerTransientError:
                 case ServiceError.ErrorTimeoutExpired:

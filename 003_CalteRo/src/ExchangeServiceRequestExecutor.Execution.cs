@@ -1,11 +1,22 @@
 using Exchange = ExchangeWebServicesAbstractions;
 using Microsoft.Exchange.WebServices.Data;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Tallerel.Threading;
 
 namespace CalteRo {
     public abstract partial class ExchangeServiceRequestExecutor {
+        /// <summary>
+        /// Server errors that reject the requested protocol version. They are matched by name, as
+        /// not every EWS API version defines all of them.
+        /// </summary>
+        private static readonly HashSet<string> VersionErrorCodes = new HashSet<string> {
+            "ErrorInvalidServerVersion", "ErrorIncorrectSchemaVersion", "ErrorInvalidSchemaVersionForMailboxVersion"
+        };
+
+        private const string UnsupportedTimeZoneErrorCode = "ErrorTimeZone";
+
         /// <summary>
         /// Runs the throttled call. Temporary server and network errors are retried up to
         /// InitialNumberOfRetries times with back-off; a call the server rejects for its protocol
@@ -38,7 +49,7 @@ namespace CalteRo {
                     }
                     LogDebug(requestId, calledMethodName, "Request rejected at version " + _service.RequestedServerVersion + " (" + e.Message + "). Retrying with version " + nextVersion.Value + "...");
                     ChangeExchangeVersion(requestId, calledMethodName, nextVersion.Value);
-                } catch (ServiceResponseException e) when (e.ErrorCode == ServiceError.ErrorTimeZone && !timeZoneRetried) {
+                } catch (ServiceResponseException e) when (e.ErrorCode.ToString() == UnsupportedTimeZoneErrorCode && !timeZoneRetried) {
                     timeZoneRetried = true;
                     OnUnsupportedTimeZone(out var shouldRetry);
                     if (!shouldRetry) {
@@ -109,10 +120,7 @@ namespace CalteRo {
             if (e is ServiceVersionException) {
                 return true;
             }
-            return e is ServiceResponseException responseException
-                && (responseException.ErrorCode == ServiceError.ErrorInvalidServerVersion
-                    || responseException.ErrorCode == ServiceError.ErrorIncorrectSchemaVersion
-                    || responseException.ErrorCode == ServiceError.ErrorInvalidSchemaVersionForMailboxVersion);
+            return e is ServiceResponseException responseException && VersionErrorCodes.Contains(responseException.ErrorCode.ToString());
         }
 
         private static bool IsTemporaryError(Exception e) {

@@ -164,14 +164,14 @@ namespace CalteRo
             if (e.StatusCode == 429 || e.ErrorCode == "temporarily_unavailable")
             {
                 // Retry. 
-                var retryPolicy = e.Headers?.RetryAfter;
+                RetryConditionHeaderValue retryPolicy = null;
                 // Uses the Retry-After delta when present. Otherwise it uses the offset of the
                 // Retry-After date, and otherwise 3 seconds.
                 return retryPolicy?.Delta ?? (retryPolicy?.Date?.Offset ?? TimeSpan.FromSeconds(3));
             }
 
             // Both 401 and invalid_client are reported as a missing certificate.
-            if (e.StatusCode == 401 || e.ErrorCode == AdalError.InvalidClient)
+            if (e.StatusCode == 401 || e.ErrorCode == "invalid_client")
             {
                 const string errorMsg = "401: Unauthorized. Please upload your Tallerel generated certificate to Azure.";
                 Log.Error(EwsLogEvents.TallerelCertificateMissing, errorMsg, e);

@@ -461,7 +461,7 @@ namespace CalteRo
                 // Add us as a participant, if we aren't invited already.
                 var e = AppointmentExtensions.CreateParticipantDescriptor(new Attendee(appointment.Service.ImpersonatedUserId.Id));
                 // The added recipient takes its response type from this mailbox's own response.
-                e.ResponseType = appointment.MyResponseType;
+                e.ResponseType = appointment.MyResponseType.GetValueOrDefault();
                 list.Add(e);
             }
 

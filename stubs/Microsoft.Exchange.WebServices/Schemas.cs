@@ -97,6 +97,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public PropertySet(BasePropertySet basePropertySet) { BasePropertySet = basePropertySet; }
         public PropertySet(BasePropertySet basePropertySet, params PropertyDefinitionBase[] additionalProperties) : this(basePropertySet, (IEnumerable<PropertyDefinitionBase>)additionalProperties) { }
         public PropertySet(BasePropertySet basePropertySet, IEnumerable<PropertyDefinitionBase> additionalProperties) : this(basePropertySet) { AddRange(additionalProperties); }
+        public PropertySet(params PropertyDefinitionBase[] additionalProperties) : this(BasePropertySet.IdOnly, additionalProperties) { }
 
         private static PropertySet CreateReadOnly(BasePropertySet basePropertySet) => new PropertySet(basePropertySet) { isReadOnly = true };
 

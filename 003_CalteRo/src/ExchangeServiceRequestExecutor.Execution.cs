@@ -27,6 +27,7 @@ namespace CalteRo {
             var requestId = Guid.NewGuid();
             var retryNumber = 0;
             var timeZoneRetried = false;
+            var versionChanged = false;
 
             // A version already learned for this endpoint is used from the first attempt.
             if (_throttler.ExchangeVersion.HasValue && _throttler.ExchangeVersion.Value != _service.RequestedServerVersion) {
@@ -39,6 +40,10 @@ namespace CalteRo {
                         LogDebug(requestId, calledMethodName, "Executing request (attempt " + (retryNumber + 1) + ")");
                     }
                     var result = action();
+                    // A version that replaced a rejected one is kept for the endpoint as well.
+                    if (versionChanged) {
+                        _throttler.ExchangeVersion = _service.RequestedServerVersion;
+                    }
                     OnRequestSucceeded(requestId, calledMethodName);
                     return result;
                 } catch (Exception e) when (IsVersionError(e)) {
@@ -49,6 +54,7 @@ namespace CalteRo {
                     }
                     LogDebug(requestId, calledMethodName, "Request rejected at version " + _service.RequestedServerVersion + " (" + e.Message + "). Retrying with version " + nextVersion.Value + "...");
                     ChangeExchangeVersion(requestId, calledMethodName, nextVersion.Value);
+                    versionChanged = true;
                 } catch (ServiceResponseException e) when (e.ErrorCode.ToString() == UnsupportedTimeZoneErrorCode && !timeZoneRetried) {
                     timeZoneRetried = true;
                     OnUnsupportedTimeZone(out var shouldRetry);

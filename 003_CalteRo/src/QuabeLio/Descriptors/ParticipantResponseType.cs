@@ -35,7 +35,10 @@ namespace QuabeLio.Descriptors
             return new ParticipantResponseType(index);
         }
 
-        public static implicit operator ParticipantResponseType(MeetingResponseType responseType)
+        /// <summary>
+        /// Also serves plain EWS response types; a missing one is Unknown.
+        /// </summary>
+        public static implicit operator ParticipantResponseType(MeetingResponseType? responseType)
         {
             switch (responseType)
             {

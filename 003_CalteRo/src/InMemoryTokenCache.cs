@@ -22,7 +22,7 @@ namespace CalteRo
             {
                 //only interested my V3 cache.
                 byte[] cacheData = ReadFromDictionaryIfExists(ClientId + "-V3");
-                DeserializeAdalV3(cacheData);
+                Deserialize(cacheData);
             }
         }
 
@@ -47,7 +47,7 @@ namespace CalteRo
             {
                 //only interested my V3 cache.
                 byte[] cacheData = ReadFromDictionaryIfExists(ClientId + "-V3");
-                DeserializeAdalV3(cacheData);
+                Deserialize(cacheData);
             }
         }
 
@@ -61,7 +61,7 @@ namespace CalteRo
             {
                 lock (FileLock)
                 {
-                    byte[] cacheData = SerializeAdalV3();
+                    byte[] cacheData = Serialize();
                     WriteToDictionaryIfNotNull(ClientId + "-V3", cacheData);
                     WriteToDictionaryIfNotNull(ClientId, cacheData);
                     HasStateChanged = false;

@@ -9,7 +9,7 @@ namespace SyreTor
 
 		public ConnectionStringProvider(string connectionString)
 		{
-		    _connectionString = connectionString ?? throw new ArgumentNullException(nameof(connectionString));
+		    _connectionString = Data.GitConnectionStringParser.Parse(connectionString ?? throw new ArgumentNullException(nameof(connectionString)), true);
 		}
 
 		/// <summary>

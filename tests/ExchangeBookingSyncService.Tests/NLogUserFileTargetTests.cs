@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
+using CalteRo;
 using NLog;
 using NLog.Config;
 using Tallerel;
@@ -27,8 +28,7 @@ namespace ExchangeBookingSyncService.Tests
             LogManager.Configuration = new XmlLoggingConfiguration(XmlReader.Create(new StringReader(nlog.ToString())), appConfig);
             try
             {
-                // The text ExchangeAccount.FormatLogMessage builds for a resolved account: "<address>|<message>".
-                Log.Info(UncategorizedLogEvents.Uncategorized_185, "anna@example.com|Refreshing auto discover information...");
+                Log.Info(UncategorizedLogEvents.Uncategorized_185, ExchangeAccount.AssumeResolved("anna@example.com").FormatLogMessage("Refreshing auto discover information..."));
                 Log.Info(UncategorizedLogEvents.Uncategorized_185, noMailbox);
             }
             finally

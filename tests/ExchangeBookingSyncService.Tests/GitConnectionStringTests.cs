@@ -1,16 +1,13 @@
 using System;
 using System.Data.SqlClient;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using LibGit2Sharp;
 using SyreTor;
 using Xunit;
 
 namespace ExchangeBookingSyncService.Tests
 {
+    [Collection("SQL Server stand-in")]
     public class GitConnectionStringTests
     {
         [Fact]
@@ -18,18 +15,10 @@ namespace ExchangeBookingSyncService.Tests
         {
             // The parser walks up from the service assembly's folder, so the repository is made there for the test.
             var exeFolder = Path.GetDirectoryName(new Uri(typeof(ConnectionStringProvider).Assembly.CodeBase).AbsolutePath);
-            var dataFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var standIn = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "ExchangeBookingSyncService.Tests"), Path.Combine("stubs", "SqlServer"));
-            var server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(standIn, "SqlServer.exe")}\" \"{dataFolder}\" {port}") { UseShellExecute = false, RedirectStandardOutput = true });
             try
             {
-                WaitForPort(port);
                 Repository.Init(exeFolder);
-                var connectionString = $"Data Source=127.0.0.1,{port};Initial Catalog=#git;User ID=sa;Password=sa;Encrypt=False";
+                var connectionString = $"Data Source=127.0.0.1,{SqlServerStandIn.Port};Initial Catalog=#git;User ID=sa;Password=sa;Encrypt=False";
                 using (var repo = new Repository(exeFolder))
                 {
                     var signature = new Signature("test", "test@example.com", DateTimeOffset.Now);
@@ -48,27 +37,7 @@ namespace ExchangeBookingSyncService.Tests
             }
             finally
             {
-                server.Kill();
                 Directory.Delete(Path.Combine(exeFolder, ".git"), true);
-                Directory.Delete(dataFolder, true);
-            }
-        }
-
-        private static void WaitForPort(int port)
-        {
-            for (var attempt = 0; ; attempt++)
-            {
-                try
-                {
-                    using (new TcpClient("127.0.0.1", port))
-                    {
-                        return;
-                    }
-                }
-                catch (SocketException) when (attempt < 100)
-                {
-                    Thread.Sleep(100);
-                }
             }
         }
     }

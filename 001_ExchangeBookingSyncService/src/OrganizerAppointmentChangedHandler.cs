@@ -140,7 +140,7 @@ namespace ExchangeBookingSyncService
                     var associatedMeeting = associatedMeetings.SingleOrDefault(m => m.OriginalOccurenceStartUtc == occurence.OriginalStartTime.UtcTime);
                     if (associatedMeeting == null && occurence.IsDeleted == false) return true; // A new occurrence appears to have been added.
 
-                    if (associatedMeeting.IsInSyncWith(occurence) == false) return true;
+                    if (associatedMeeting?.IsInSyncWith(occurence) == false) return true;
                 }
 
                 return false;

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
@@ -39,8 +40,10 @@ namespace ExchangeBookingSyncService.Tests
             Run("ExchangeBooking " + Quote(script));
         }
 
+        /// <summary>Deletes the booking database; pooled connections are dropped, as the stand-in keeps a session's database file open.</summary>
         public void DropBookingDatabase()
         {
+            SqlConnection.ClearAllPools();
             File.Delete(Path.Combine(_dataFolder, "ExchangeBooking.db"));
         }
 

@@ -89,7 +89,7 @@ namespace ExchangeBookingSyncService.Tests
         [Fact]
         public void Configuration_settings_star_the_connection_string_from_its_password_on()
         {
-            Assert.EndsWith("\tConnection string: Data Source=127.0.0.1,14339;Initial Catalog=ExchangeBooking;User ID=sa;Password=" + new string('*', "sa;Encrypt=False".Length) + Environment.NewLine,
+            Assert.EndsWith("\tConnection string: Data Source=127.0.0.1," + SqlServerStandIn.Port + ";Initial Catalog=ExchangeBooking;User ID=sa;Password=" + new string('*', "sa;Encrypt=False".Length) + Environment.NewLine,
                 Config.GetCurrentConfigurationSettings());
         }
 

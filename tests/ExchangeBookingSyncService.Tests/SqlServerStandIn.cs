@@ -1,7 +1,9 @@
 using System;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Xunit;
@@ -9,12 +11,13 @@ using Xunit;
 namespace ExchangeBookingSyncService.Tests
 {
     /// <summary>
-    /// Runs the SQL Server stand-in (stubs/SqlServer) for the tests that need the booking database: on the port
-    /// the tests' App.config names, with a fresh data folder and the service's schema loaded into ExchangeBooking.
+    /// Runs the SQL Server stand-in (stubs/SqlServer) for the tests that need the booking database, with a fresh
+    /// data folder, on a free port that it writes into the tests' dbConnectionString (Mono lets the loaded
+    /// configuration be changed).
     /// </summary>
     public sealed class SqlServerStandIn : IDisposable
     {
-        public const int Port = 14339;
+        public static readonly int Port = FreePort();
 
         private static readonly string StandInFolder = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "ExchangeBookingSyncService.Tests"), Path.Combine("stubs", "SqlServer"));
         private readonly string _dataFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
@@ -24,6 +27,8 @@ namespace ExchangeBookingSyncService.Tests
         {
             _server = StartStandIn($"{Port}");
             WaitForPort();
+            var settings = ConfigurationManager.ConnectionStrings["dbConnectionString"];
+            settings.ConnectionString = settings.ConnectionString.Replace("127.0.0.1,14339", "127.0.0.1," + Port);
         }
 
         /// <summary>Creates the booking database from the schema that ships with the service (again, if it exists).</summary>
@@ -78,6 +83,15 @@ namespace ExchangeBookingSyncService.Tests
         }
 
         private static string Quote(string value) => "\"" + value + "\"";
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
 
         private static void WaitForPort()
         {

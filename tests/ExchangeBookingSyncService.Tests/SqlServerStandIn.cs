@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
@@ -41,6 +42,7 @@ namespace ExchangeBookingSyncService.Tests
 
         public void DropBookingDatabase()
         {
+            SqlConnection.ClearAllPools();
             File.Delete(Path.Combine(_dataFolder, "ExchangeBooking.db"));
         }
 

@@ -165,8 +165,8 @@ namespace Microsoft.Exchange.WebServices.Data
         public Collection<DelegateUserResponse> AddDelegates(Mailbox mailbox, MeetingRequestsDeliveryScope? meetingRequestsDeliveryScope, params DelegateUser[] delegateUsers) => NotServed<Collection<DelegateUserResponse>>("AddDelegates");
         public void AutodiscoverUrl(string emailAddress) => NotServed("AutodiscoverUrl");
         public void AutodiscoverUrl(string emailAddress, AutodiscoverRedirectionUrlValidationCallback validateRedirectionUrlCallback) => NotServed("AutodiscoverUrl");
-        public ServiceResponseCollection<GetItemResponse> BindToItems(IEnumerable<ItemId> itemIds, PropertySet propertySet) => NotServed<ServiceResponseCollection<GetItemResponse>>("BindToItems");
-        public AlternateIdBase ConvertId(AlternateIdBase id, IdFormat destinationFormat) => NotServed<AlternateIdBase>("ConvertId");
+        public ServiceResponseCollection<GetItemResponse> BindToItems(IEnumerable<ItemId> itemIds, PropertySet propertySet) => Store.StoreItems.BindToItems(this, itemIds, propertySet);
+        public AlternateIdBase ConvertId(AlternateIdBase id, IdFormat destinationFormat) => Store.StoreSearch.ConvertId(this, id, destinationFormat);
         public ServiceResponseCollection<ConvertIdResponse> ConvertIds(IEnumerable<AlternateIdBase> ids, IdFormat destinationFormat) => NotServed<ServiceResponseCollection<ConvertIdResponse>>("ConvertIds");
         public ServiceResponseCollection<MoveCopyItemResponse> CopyItems(IEnumerable<ItemId> itemIds, FolderId destinationFolderId) => NotServed<ServiceResponseCollection<MoveCopyItemResponse>>("CopyItems");
         public ServiceResponseCollection<MoveCopyItemResponse> CopyItems(IEnumerable<ItemId> itemIds, FolderId destinationFolderId, bool returnNewItemIds) => NotServed<ServiceResponseCollection<MoveCopyItemResponse>>("CopyItems");
@@ -186,8 +186,8 @@ namespace Microsoft.Exchange.WebServices.Data
         public ExpandGroupResults ExpandGroup(ItemId groupId) => NotServed<ExpandGroupResults>("ExpandGroup");
         public ExpandGroupResults ExpandGroup(string smtpAddress) => NotServed<ExpandGroupResults>("ExpandGroup");
         public ExpandGroupResults ExpandGroup(string address, string routingType) => NotServed<ExpandGroupResults>("ExpandGroup");
-        public FindItemsResults<Appointment> FindAppointments(FolderId parentFolderId, CalendarView calendarView) => NotServed<FindItemsResults<Appointment>>("FindAppointments");
-        public FindItemsResults<Appointment> FindAppointments(WellKnownFolderName parentFolderName, CalendarView calendarView) => NotServed<FindItemsResults<Appointment>>("FindAppointments");
+        public FindItemsResults<Appointment> FindAppointments(FolderId parentFolderId, CalendarView calendarView) => Store.StoreSearch.FindAppointments(this, parentFolderId, calendarView);
+        public FindItemsResults<Appointment> FindAppointments(WellKnownFolderName parentFolderName, CalendarView calendarView) => Store.StoreSearch.FindAppointments(this, new FolderId(parentFolderName), calendarView);
         public FindFoldersResults FindFolders(FolderId parentFolderId, FolderView view) => NotServed<FindFoldersResults>("FindFolders");
         public FindFoldersResults FindFolders(WellKnownFolderName parentFolderName, FolderView view) => NotServed<FindFoldersResults>("FindFolders");
         public FindFoldersResults FindFolders(FolderId parentFolderId, SearchFilter searchFilter, FolderView view) => NotServed<FindFoldersResults>("FindFolders");
@@ -198,9 +198,9 @@ namespace Microsoft.Exchange.WebServices.Data
         public FindItemsResults<Item> FindItems(FolderId parentFolderId, ViewBase view) => NotServed<FindItemsResults<Item>>("FindItems");
         public FindItemsResults<Item> FindItems(WellKnownFolderName parentFolderName, ViewBase view) => NotServed<FindItemsResults<Item>>("FindItems");
         public GroupedFindItemsResults<Item> FindItems(FolderId parentFolderId, ViewBase view, Grouping groupBy) => NotServed<GroupedFindItemsResults<Item>>("FindItems");
-        public FindItemsResults<Item> FindItems(FolderId parentFolderId, SearchFilter searchFilter, ViewBase view) => NotServed<FindItemsResults<Item>>("FindItems");
+        public FindItemsResults<Item> FindItems(FolderId parentFolderId, SearchFilter searchFilter, ViewBase view) => Store.StoreSearch.FindItems(this, parentFolderId, searchFilter, view);
         public FindItemsResults<Item> FindItems(FolderId parentFolderId, string queryString, ViewBase view) => NotServed<FindItemsResults<Item>>("FindItems");
-        public FindItemsResults<Item> FindItems(WellKnownFolderName parentFolderName, SearchFilter searchFilter, ViewBase view) => NotServed<FindItemsResults<Item>>("FindItems");
+        public FindItemsResults<Item> FindItems(WellKnownFolderName parentFolderName, SearchFilter searchFilter, ViewBase view) => Store.StoreSearch.FindItems(this, new FolderId(parentFolderName), searchFilter, view);
         public FindItemsResults<Item> FindItems(WellKnownFolderName parentFolderName, string queryString, ViewBase view) => NotServed<FindItemsResults<Item>>("FindItems");
         public GroupedFindItemsResults<Item> FindItems(FolderId parentFolderId, SearchFilter searchFilter, ViewBase view, Grouping groupBy) => NotServed<GroupedFindItemsResults<Item>>("FindItems");
         public GroupedFindItemsResults<Item> FindItems(FolderId parentFolderId, string queryString, ViewBase view, Grouping groupBy) => NotServed<GroupedFindItemsResults<Item>>("FindItems");
@@ -228,8 +228,8 @@ namespace Microsoft.Exchange.WebServices.Data
         public ServiceResponseCollection<ServiceResponse> MoveItemsInConversations(IEnumerable<KeyValuePair<ConversationId, DateTime?>> idLastSyncTimePairs, FolderId contextFolderId, FolderId destinationFolderId) => NotServed<ServiceResponseCollection<ServiceResponse>>("MoveItemsInConversations");
         public Collection<DelegateUserResponse> RemoveDelegates(Mailbox mailbox, IEnumerable<UserId> userIds) => NotServed<Collection<DelegateUserResponse>>("RemoveDelegates");
         public Collection<DelegateUserResponse> RemoveDelegates(Mailbox mailbox, params UserId[] userIds) => NotServed<Collection<DelegateUserResponse>>("RemoveDelegates");
-        public NameResolutionCollection ResolveName(string nameToResolve) => NotServed<NameResolutionCollection>("ResolveName");
-        public NameResolutionCollection ResolveName(string nameToResolve, ResolveNameSearchLocation searchScope, bool returnContactDetails) => NotServed<NameResolutionCollection>("ResolveName");
+        public NameResolutionCollection ResolveName(string nameToResolve) => Store.StoreSearch.ResolveName(this, nameToResolve);
+        public NameResolutionCollection ResolveName(string nameToResolve, ResolveNameSearchLocation searchScope, bool returnContactDetails) => Store.StoreSearch.ResolveName(this, nameToResolve);
         public NameResolutionCollection ResolveName(string nameToResolve, IEnumerable<FolderId> parentFolderIds, ResolveNameSearchLocation searchScope, bool returnContactDetails) => NotServed<NameResolutionCollection>("ResolveName");
         public NameResolutionCollection ResolveName(string nameToResolve, IEnumerable<FolderId> parentFolderIds, ResolveNameSearchLocation searchScope, bool returnContactDetails, PropertySet contactDataPropertySet) => NotServed<NameResolutionCollection>("ResolveName");
         public NameResolutionCollection ResolveName(string nameToResolve, ResolveNameSearchLocation searchScope, bool returnContactDetails, PropertySet contactDataPropertySet) => NotServed<NameResolutionCollection>("ResolveName");
@@ -255,7 +255,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public PushSubscription EndSubscribeToPushNotifications(IAsyncResult asyncResult) => NotServed<PushSubscription>("EndSubscribeToPushNotifications");
         public void SetTeamMailbox(EmailAddress emailAddress, Uri sharePointSiteUrl, TeamMailboxLifecycleState state) => NotServed("SetTeamMailbox");
         public void UnpinTeamMailbox(EmailAddress emailAddress) => NotServed("UnpinTeamMailbox");
-        public StreamingSubscription SubscribeToStreamingNotifications(IEnumerable<FolderId> folderIds, params EventType[] eventTypes) => NotServed<StreamingSubscription>("SubscribeToStreamingNotifications");
+        public StreamingSubscription SubscribeToStreamingNotifications(IEnumerable<FolderId> folderIds, params EventType[] eventTypes) => Store.StoreStreaming.Subscribe(this, folderIds, eventTypes);
         public IAsyncResult BeginSubscribeToStreamingNotifications(AsyncCallback callback, object state, IEnumerable<FolderId> folderIds, params EventType[] eventTypes) => NotServed<IAsyncResult>("BeginSubscribeToStreamingNotifications");
         public StreamingSubscription SubscribeToStreamingNotificationsOnAllFolders(params EventType[] eventTypes) => NotServed<StreamingSubscription>("SubscribeToStreamingNotificationsOnAllFolders");
         public IAsyncResult BeginSubscribeToStreamingNotificationsOnAllFolders(AsyncCallback callback, object state, params EventType[] eventTypes) => NotServed<IAsyncResult>("BeginSubscribeToStreamingNotificationsOnAllFolders");
@@ -265,7 +265,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public ChangeCollection<FolderChange> SyncFolderHierarchy(FolderId syncFolderId, PropertySet propertySet, string syncState) => NotServed<ChangeCollection<FolderChange>>("SyncFolderHierarchy");
         public IAsyncResult BeginSyncFolderHierarchy(AsyncCallback callback, object state, FolderId syncFolderId, PropertySet propertySet, string syncState) => NotServed<IAsyncResult>("BeginSyncFolderHierarchy");
         public ChangeCollection<FolderChange> EndSyncFolderHierarchy(IAsyncResult asyncResult) => NotServed<ChangeCollection<FolderChange>>("EndSyncFolderHierarchy");
-        public ChangeCollection<ItemChange> SyncFolderItems(FolderId syncFolderId,PropertySet propertySet,IEnumerable<ItemId> ignoredItemIds,int maxChangesReturned,SyncFolderItemsScope syncScope,string syncState) => NotServed<ChangeCollection<ItemChange>>("SyncFolderItems");
+        public ChangeCollection<ItemChange> SyncFolderItems(FolderId syncFolderId,PropertySet propertySet,IEnumerable<ItemId> ignoredItemIds,int maxChangesReturned,SyncFolderItemsScope syncScope,string syncState) => Store.StoreSync.SyncFolderItems(this, syncFolderId, propertySet, ignoredItemIds, maxChangesReturned, 0, syncState);
         public IAsyncResult BeginSyncFolderItems(AsyncCallback callback,object state,FolderId syncFolderId,PropertySet propertySet,IEnumerable<ItemId> ignoredItemIds,int maxChangesReturned,SyncFolderItemsScope syncScope,string syncState) => NotServed<IAsyncResult>("BeginSyncFolderItems");
         public ChangeCollection<ItemChange> EndSyncFolderItems(IAsyncResult asyncResult) => NotServed<ChangeCollection<ItemChange>>("EndSyncFolderItems");
         public Collection<DelegateUserResponse> UpdateDelegates(Mailbox mailbox, MeetingRequestsDeliveryScope? meetingRequestsDeliveryScope, IEnumerable<DelegateUser> delegateUsers) => NotServed<Collection<DelegateUserResponse>>("UpdateDelegates");
@@ -332,6 +332,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public void SetOMEConfiguration(string xml) => NotServed("SetOMEConfiguration");
         public void SetUnifiedGroupLastVisitedTime(string groupMailboxSmtpAddress, DateTime lastVisitedTimeUtc) => NotServed("SetUnifiedGroupLastVisitedTime");
         public PushSubscription SubscribeToGroupPushNotifications(string groupMailboxSmtp, Uri url, int frequency, string watermark, string callerData, params EventType[] eventTypes) => NotServed<PushSubscription>("SubscribeToGroupPushNotifications");
-        public ChangeCollection<ItemChange> SyncFolderItems(FolderId syncFolderId, PropertySet propertySet, IEnumerable<ItemId> ignoredItemIds, int maxChangesReturned, int numberOfDays, SyncFolderItemsScope syncScope, string syncState) => NotServed<ChangeCollection<ItemChange>>("SyncFolderItems");
+        public ChangeCollection<ItemChange> SyncFolderItems(FolderId syncFolderId, PropertySet propertySet, IEnumerable<ItemId> ignoredItemIds, int maxChangesReturned, int numberOfDays, SyncFolderItemsScope syncScope, string syncState) => Store.StoreSync.SyncFolderItems(this, syncFolderId, propertySet, ignoredItemIds, maxChangesReturned, numberOfDays, syncState);
     }
 }

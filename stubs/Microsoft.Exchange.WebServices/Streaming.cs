@@ -79,7 +79,7 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             ThrowIfDisposed();
             if (subscriptions.Count == 0) throw new ServiceLocalException("You must add at least one subscription to this connection before it can be opened.");
-            Service.NotServed("GetStreamingEvents");
+            Store.StoreStreaming.Open(this);
         }
 
         public void Close()

@@ -54,6 +54,10 @@ namespace Microsoft.Exchange.WebServices.Store
             throw NotFound(id.UniqueId);
         }
 
+        public static Appointment BindAppointment(ExchangeService service, ItemId id, PropertySet propertySet)
+            => Bind(service, id, propertySet) as Appointment
+                ?? throw new ServiceLocalException("The item type returned by the service (EmailMessage) isn't compatible with the requested item type (Appointment).");
+
         public static Appointment BindToRecurringMaster(ExchangeService service, ItemId occurrenceId, PropertySet propertySet)
         {
             var item = Bind(service, occurrenceId, new PropertySet(BasePropertySet.IdOnly, AppointmentSchema.AppointmentType)) as Appointment;

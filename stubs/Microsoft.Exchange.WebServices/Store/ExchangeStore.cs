@@ -17,6 +17,7 @@ namespace Microsoft.Exchange.WebServices.Store
     {
         internal const string MailboxSettingsFileName = "Mailbox.json";
         internal const string ServerVersion = "15.1.2176.9";
+        internal const string SmtpRoutingType = "SMTP";
 
         static readonly JsonSerializerSettings jsonSettings = new JsonSerializerSettings
         {

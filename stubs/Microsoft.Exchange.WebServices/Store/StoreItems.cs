@@ -185,7 +185,7 @@ namespace Microsoft.Exchange.WebServices.Store
                 [AppointmentSchema.IsRecurring] = type == AppointmentType.Occurrence || type == AppointmentType.Exception,
                 [AppointmentSchema.IsCancelled] = item.IsCancelled,
                 [AppointmentSchema.MyResponseType] = myResponse,
-                [AppointmentSchema.Organizer] = new EmailAddress(organizer.Name, organizer.Address, organizer.RoutingType ?? EmailAddress.SmtpRoutingType) { MailboxType = MailboxType.Mailbox },
+                [AppointmentSchema.Organizer] = new EmailAddress(organizer.Name, organizer.Address, organizer.RoutingType ?? ExchangeStore.SmtpRoutingType) { MailboxType = MailboxType.Mailbox },
                 [AppointmentSchema.RequiredAttendees] = Attendees(item.RequiredAttendees),
                 [AppointmentSchema.OptionalAttendees] = Attendees(item.OptionalAttendees),
                 [AppointmentSchema.Resources] = Attendees(item.Resources),
@@ -209,7 +209,7 @@ namespace Microsoft.Exchange.WebServices.Store
         }
 
         static AttendeeCollection Attendees(IEnumerable<StoredAttendee> attendees)
-            => new AttendeeCollection(attendees.Select(a => new Attendee(new EmailAddress(a.Name, a.Address, a.RoutingType ?? EmailAddress.SmtpRoutingType))
+            => new AttendeeCollection(attendees.Select(a => new Attendee(new EmailAddress(a.Name, a.Address, a.RoutingType ?? ExchangeStore.SmtpRoutingType))
             {
                 MailboxType = Data.MailboxType.Mailbox,
                 ResponseType = a.ResponseType ?? MeetingResponseType.Unknown

@@ -83,7 +83,7 @@ namespace Microsoft.Exchange.WebServices.Store
             if (name.StartsWith("smtp:", StringComparison.OrdinalIgnoreCase)) name = name.Substring(5);
             var mailboxes = ExchangeStore.Mailboxes().Where(m => m.IsOwner(name) || string.Equals(m.DisplayName, name, StringComparison.OrdinalIgnoreCase));
             return new NameResolutionCollection(mailboxes.Select(m => new NameResolution(
-                new EmailAddress(m.DisplayName, m.Address, EmailAddress.SmtpRoutingType) { MailboxType = MailboxType.Mailbox }, null)));
+                new EmailAddress(m.DisplayName, m.Address, ExchangeStore.SmtpRoutingType) { MailboxType = MailboxType.Mailbox }, null)));
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace Microsoft.Exchange.WebServices.Store
     {
         public string Name { get; set; }
         public string Address { get; set; }
-        public string RoutingType { get; set; } = EmailAddress.SmtpRoutingType;
+        public string RoutingType { get; set; } = ExchangeStore.SmtpRoutingType;
     }
 
     internal sealed class StoredAttendee : StoredAddress

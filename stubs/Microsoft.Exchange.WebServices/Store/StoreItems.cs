@@ -46,6 +46,7 @@ namespace Microsoft.Exchange.WebServices.Store
                     var master = mailbox.Find(masterId, WellKnownFolderName.Calendar, WellKnownFolderName.DeletedItems);
                     if (master == null) continue;
                     var occurrence = StoreRecurrence.Occurrences(RequireItem(master)).FirstOrDefault(o => o.OriginalStart == originalStart);
+                    if (occurrence == null) throw NotFound(id.UniqueId);
                     return ToOccurrence(service, occurrence, propertySet);
                 }
                 var entry = mailbox.Find(id.UniqueId, WellKnownFolderName.Calendar, WellKnownFolderName.DeletedItems, WellKnownFolderName.SentItems);
@@ -140,7 +141,6 @@ namespace Microsoft.Exchange.WebServices.Store
 
         public static Appointment ToOccurrence(ExchangeService service, StoreOccurrence occurrence, PropertySet propertySet)
         {
-            if (occurrence == null) throw NotFound("occurrence");
             if (occurrence.IsDeleted) throw ExchangeStore.Error(ServiceError.ErrorCalendarOccurrenceIsDeletedFromRecurrence, "Occurrence with this index was previously deleted from the recurrence.");
             var type = occurrence.Modification == null ? AppointmentType.Occurrence : AppointmentType.Exception;
             var values = AppointmentValues(occurrence.Master, type, occurrence.Id, occurrence.Start, occurrence.End,

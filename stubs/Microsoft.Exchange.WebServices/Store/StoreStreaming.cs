@@ -22,6 +22,8 @@ namespace Microsoft.Exchange.WebServices.Store
         static readonly ConcurrentDictionary<string, Dictionary<WellKnownFolderName, Dictionary<string, Tuple<string, string>>>> watermarks =
             new ConcurrentDictionary<string, Dictionary<WellKnownFolderName, Dictionary<string, Tuple<string, string>>>>();
 
+        static readonly ConcurrentDictionary<string, bool> unsubscribed = new ConcurrentDictionary<string, bool>();
+
         static readonly ConcurrentDictionary<StreamingSubscriptionConnection, Poller> pollers = new ConcurrentDictionary<StreamingSubscriptionConnection, Poller>();
 
         sealed class SubscriptionInfo
@@ -41,6 +43,14 @@ namespace Microsoft.Exchange.WebServices.Store
             var id = Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(info)));
             watermarks[id] = Snapshot(mailbox, info);
             return new StreamingSubscription(service, id);
+        }
+
+        public static void Unsubscribe(StreamingSubscription subscription)
+        {
+            ExchangeStore.Served(subscription.Service);
+            if (Decode(subscription.Id) == null || !unsubscribed.TryAdd(subscription.Id, true))
+                throw ExchangeStore.Error(ServiceError.ErrorSubscriptionNotFound, "The specified subscription was not found.");
+            watermarks.TryRemove(subscription.Id, out _);
         }
 
         public static void Open(StreamingSubscriptionConnection connection)
@@ -174,7 +184,7 @@ namespace Microsoft.Exchange.WebServices.Store
 
             void Poll(StreamingSubscription subscription)
             {
-                var info = Decode(subscription.Id);
+                var info = unsubscribed.ContainsKey(subscription.Id) ? null : Decode(subscription.Id);
                 var mailbox = info == null ? null : ExchangeStore.FindMailbox(info.Mailbox);
                 if (mailbox == null)
                 {

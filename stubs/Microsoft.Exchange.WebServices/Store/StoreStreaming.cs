@@ -166,15 +166,27 @@ namespace Microsoft.Exchange.WebServices.Store
                         Dispose();
                         return;
                     }
-                    foreach (var subscription in connection.CurrentSubscriptions) Poll(subscription);
+                    foreach (var subscription in connection.CurrentSubscriptions)
+                    {
+                        try
+                        {
+                            Poll(subscription);
+                        }
+                        catch (Exception e) when (!(e is ObjectDisposedException))
+                        {
+                            // A folder that vanished mid-poll or a failing event handler: the next poll goes on.
+                        }
+                    }
                     if (DateTime.UtcNow >= closesAt && connection.IsOpen)
                     {
                         Dispose();
                         connection.Close();
                     }
                 }
-                catch (ObjectDisposedException)
+                catch (Exception e) when (e is ObjectDisposedException || e is ServiceLocalException)
                 {
+                    // Disposed or closed by its owner meanwhile.
+                    Dispose();
                 }
                 finally
                 {

@@ -131,8 +131,11 @@ namespace Microsoft.Exchange.WebServices.Store
                 values[AppointmentSchema.Recurrence] = StoreRecurrence.ToRecurrence(item.Recurrence, TimeZoneInfo.ConvertTimeFromUtc(Utc(item.Start), timeZone));
                 values[AppointmentSchema.ModifiedOccurrences] = new OccurrenceInfoCollection(live.Where(o => o.Modification != null).Select(ToInfo));
                 values[AppointmentSchema.DeletedOccurrences] = new DeletedOccurrenceInfoCollection(occurrences.Where(o => o.IsDeleted).Select(o => new DeletedOccurrenceInfo(o.OriginalStart)));
-                if (live.Count > 0) values[AppointmentSchema.FirstOccurrence] = ToInfo(live.First());
-                if (live.Count > 0 && (item.Recurrence.EndDate.HasValue || item.Recurrence.NumberOfOccurrences.HasValue)) values[AppointmentSchema.LastOccurrence] = ToInfo(live.Last());
+                if (live.Count > 0)
+                {
+                    values[AppointmentSchema.FirstOccurrence] = ToInfo(live.First());
+                    values[AppointmentSchema.LastOccurrence] = ToInfo(live.Last());
+                }
             }
             var appointment = new Appointment(service);
             Load(appointment, propertySet, type == AppointmentType.Single, values);
@@ -193,17 +196,14 @@ namespace Microsoft.Exchange.WebServices.Store
                 [PidLidAppointmentStateFlags] = (isMeeting ? 1 : 0) | (isOrganizer ? 0 : 2) | (item.IsCancelled ? 4 : 0),
                 [PidTagCreationTime] = Utc(item.DateTimeCreated ?? entry.LastModifiedTime)
             };
-            if (location != null)
-            {
-                values[AppointmentSchema.Location] = location;
-                values[AppointmentSchema.EnhancedLocation] = new EnhancedLocation(location);
-            }
+            values[AppointmentSchema.Location] = location;
+            values[AppointmentSchema.EnhancedLocation] = location == null ? null : new EnhancedLocation(location);
+            values[AppointmentSchema.ICalUid] = item.CleanGlobalObjectId?.ToUpperInvariant();
             var cleanGlobalObjectId = CleanGlobalObjectId(item);
             if (cleanGlobalObjectId != null)
             {
                 values[PidLidCleanGlobalObjectId] = cleanGlobalObjectId;
                 values[PidLidGlobalObjectId] = cleanGlobalObjectId;
-                values[AppointmentSchema.ICalUid] = item.CleanGlobalObjectId.ToUpperInvariant();
             }
             return values;
         }

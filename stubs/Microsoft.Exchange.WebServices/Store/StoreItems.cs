@@ -69,8 +69,8 @@ namespace Microsoft.Exchange.WebServices.Store
 
         public static Appointment BindToOccurrence(ExchangeService service, ItemId masterId, int index, PropertySet propertySet)
         {
-            var master = Bind(service, masterId, PropertySet.IdOnly);
-            var entry = ExchangeStore.MailboxesFor(service).Select(m => m.Find(masterId.UniqueId, WellKnownFolderName.Calendar, WellKnownFolderName.DeletedItems)).First(e => e != null);
+            var entry = ExchangeStore.MailboxesFor(service).Select(m => m.Find(masterId.UniqueId, WellKnownFolderName.Calendar, WellKnownFolderName.DeletedItems)).FirstOrDefault(e => e != null)
+                ?? throw NotFound(masterId.UniqueId);
             if (RequireItem(entry).Item.Recurrence == null) throw ExchangeStore.Error(ServiceError.ErrorInvalidOperation, "The item is not a recurring master: " + masterId.UniqueId);
             var occurrence = index < 1 ? null : StoreRecurrence.Occurrences(entry).Skip(index - 1).FirstOrDefault();
             if (occurrence == null) throw ExchangeStore.Error(ServiceError.ErrorCalendarOccurrenceIndexIsOutOfRecurrenceRange, "Occurrence index is out of recurrence range.");

@@ -215,6 +215,11 @@ namespace CalteRo
 				Log.Info(UncategorizedLogEvents.Uncategorized_153, FormatLogMessage("Received notification. Requesting update."));
 				SyncCalendarChanges();
 			};
+			_calendarSynchronizationQueue.ProcessingFailed += (sender, args) =>
+			{
+				Log.Error(UncategorizedLogEvents.Uncategorized_539, FormatLogMessage("Synchronization of calendar changes failed."), args.Exception);
+				MoveToErrorQueue(args.Exception);
+			};
 		}
 
 		internal void StartMonitoring(CalendarMonitorInitializationQueue initializationQueue)
@@ -277,7 +282,17 @@ namespace CalteRo
 					return;
 				}
 
-				_calendarSynchronizationQueue.Enqueue(() => _synchronizer.SyncChanges());
+				_calendarSynchronizationQueue.Enqueue(() =>
+				{
+					_synchronizer.SyncChanges();
+					// A monitor whose initial sync has succeeded is ready.
+					if (_isInitializing)
+					{
+						_isInitializing = false;
+						_isReady = true;
+						State.ClearErrors();
+					}
+				});
 			}
 		}
 

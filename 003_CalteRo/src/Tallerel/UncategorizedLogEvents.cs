@@ -134,6 +134,7 @@ namespace Tallerel
         Uncategorized_495 = 495,
         Uncategorized_496 = 496,
         Uncategorized_538 = 538,
+        Uncategorized_539 = 539,
         Uncategorized_540 = 540,
         Uncategorized_541 = 541,
         Uncategorized_542 = 542,

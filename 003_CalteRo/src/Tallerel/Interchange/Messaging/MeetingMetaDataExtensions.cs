@@ -10,8 +10,9 @@ namespace Tallerel.Interchange.Messaging
     public static class MeetingMetaDataExtensions
     {
         /// <summary>
-        /// True only when deletion state, participants, times, subject and privacy all agree with
-        /// the server appointment.
+        /// True when both are deleted (a deleted appointment or occurrence keeps no participants to
+        /// compare); otherwise only when participants, times, subject and privacy all agree with the
+        /// server appointment.
         /// </summary>
         public static bool IsInSyncWith(this Tallerel.Interchange.Messaging.MeetingMetaData meeting, CalteRo.AppointmentInstance appointment)
         {
@@ -19,6 +20,8 @@ namespace Tallerel.Interchange.Messaging
             {
                 return false;
             }
+
+            if (meeting.IsDeleted) return true;
 
             // A meeting with no stored participants matches a server appointment whose only
             // participant is its organizer, compared by SMTP address, falling back to the Exchange

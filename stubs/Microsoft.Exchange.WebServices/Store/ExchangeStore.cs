@@ -89,8 +89,6 @@ namespace Microsoft.Exchange.WebServices.Store
 
         public static T Deserialize<T>(byte[] content) => JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(content), jsonSettings);
 
-        public static string Serialize(object value) => JsonConvert.SerializeObject(value, Formatting.Indented, jsonSettings);
-
         public static string VersionOf(byte[] content)
         {
             using (var md5 = MD5.Create()) return BitConverter.ToString(md5.ComputeHash(content), 0, 8).Replace("-", string.Empty);
@@ -159,7 +157,9 @@ namespace Microsoft.Exchange.WebServices.Store
     /// </summary>
     internal sealed class StoreEntry
     {
+        readonly byte[] content;
         StoredItem item;
+        bool isCorrupt;
 
         public StoreEntry(StoreMailbox mailbox, WellKnownFolderName folderName, string path)
         {
@@ -168,20 +168,19 @@ namespace Microsoft.Exchange.WebServices.Store
             Id = System.IO.Path.GetFileNameWithoutExtension(path);
             try
             {
-                Content = File.ReadAllBytes(path);
+                content = File.ReadAllBytes(path);
                 LastModifiedTime = File.GetLastWriteTimeUtc(path);
             }
             catch (IOException)
             {
-                Content = new byte[0];
+                content = new byte[0];
             }
-            Version = ExchangeStore.VersionOf(Content);
+            Version = ExchangeStore.VersionOf(content);
         }
 
         public StoreMailbox Mailbox { get; }
         public WellKnownFolderName FolderName { get; }
         public string Id { get; }
-        public byte[] Content { get; }
         public string Version { get; }
         public DateTime LastModifiedTime { get; }
 
@@ -192,20 +191,18 @@ namespace Microsoft.Exchange.WebServices.Store
         {
             get
             {
-                if (item != null || IsCorrupt) return item;
+                if (item != null || isCorrupt) return item;
                 try
                 {
-                    item = ExchangeStore.Deserialize<StoredItem>(Content);
+                    item = ExchangeStore.Deserialize<StoredItem>(content);
                 }
                 catch (JsonException)
                 {
                 }
-                IsCorrupt = item == null;
+                isCorrupt = item == null;
                 return item;
             }
         }
-
-        public bool IsCorrupt { get; private set; }
 
         public bool IsMessage => Item?.ItemClass != null && Item.ItemClass.StartsWith("IPM.Schedule.Meeting.", StringComparison.OrdinalIgnoreCase);
     }

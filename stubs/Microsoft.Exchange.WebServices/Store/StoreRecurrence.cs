@@ -13,18 +13,15 @@ namespace Microsoft.Exchange.WebServices.Store
     /// </summary>
     internal sealed class StoreOccurrence
     {
-        public StoreOccurrence(StoreEntry master, int index, DateTime originalStart, bool isDeleted, StoredOccurrence modification)
+        public StoreOccurrence(StoreEntry master, DateTime originalStart, bool isDeleted, StoredOccurrence modification)
         {
             Master = master;
-            Index = index;
             OriginalStart = originalStart;
             IsDeleted = isDeleted;
             Modification = modification;
         }
 
         public StoreEntry Master { get; }
-        /// <summary>1-based position in the series, deleted occurrences included.</summary>
-        public int Index { get; }
         public DateTime OriginalStart { get; }
         public bool IsDeleted { get; }
         public StoredOccurrence Modification { get; }
@@ -88,7 +85,7 @@ namespace Microsoft.Exchange.WebServices.Store
                 var originalStart = TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(date + localStart.TimeOfDay, DateTimeKind.Unspecified), timeZone);
                 var isDeleted = item.DeletedOccurrences.Any(d => d.ToUniversalTime() == originalStart);
                 var modification = item.ModifiedOccurrences.FirstOrDefault(m => m.OriginalStart.ToUniversalTime() == originalStart);
-                yield return new StoreOccurrence(master, index, originalStart, isDeleted, modification);
+                yield return new StoreOccurrence(master, originalStart, isDeleted, modification);
             }
         }
 

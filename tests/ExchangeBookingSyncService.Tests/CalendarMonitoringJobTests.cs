@@ -53,7 +53,7 @@ namespace ExchangeBookingSyncService.Tests
         {
             var start = DateTime.UtcNow.Date.AddDays(7).AddHours(9);
             _standIn.Execute($@"INSERT INTO [configuration] ([fieldname], [fieldvalue]) VALUES ('MessageQueuePrefix', '{_prefix}');
-INSERT INTO [EwsServiceAccount] ([Id], [Url], [Version], [UserName], [Password]) VALUES (1, 'https://exchange.example.com/EWS/Exchange.asmx', 'Exchange2013_SP1', 'svc@example.com', 'secret');
+INSERT INTO [EwsServiceAccount] ([Id], [Url], [Version], [UserName], [Password]) VALUES (1, 'https://exchange.example.com/EWS/Exchange.asmx', 'Exchange2016', 'svc@example.com', 'secret');
 INSERT INTO [reservation] ([reservation_id], [outlook_entry_id], [owner_user_id], [start_time], [end_time], [name], [ExchangeOrganizerSmtpAddress]) VALUES (1, '{GlobalId}', 7, '{start:yyyy-MM-dd HH:mm}', '{start.AddHours(1):yyyy-MM-dd HH:mm}', 'Planning', 'alice@example.com');
 INSERT INTO [participant] ([participant_id], [email], [is_outlook_participant]) VALUES (1, 'alice@example.com', 1), (2, 'bob@example.com', 1);
 INSERT INTO [reservationparticipant] ([reservation_id], [participant_id]) VALUES (1, 1), (1, 2);");

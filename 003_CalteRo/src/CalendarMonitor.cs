@@ -291,6 +291,7 @@ namespace CalteRo
 						_isInitializing = false;
 						_isReady = true;
 						State.ClearErrors();
+						PersistState();
 					}
 				});
 			}

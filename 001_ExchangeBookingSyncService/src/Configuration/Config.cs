@@ -101,7 +101,7 @@ namespace ExchangeBookingSyncService.Configuration
         {
             var configurations = _ewsConfiguration.Value;
 
-            if (configurations.Count == 0)
+            if (configurations == null || configurations.Count == 0)
             {
                 _ewsConfiguration.RefreshValue();
                 return null;

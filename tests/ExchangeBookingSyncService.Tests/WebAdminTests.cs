@@ -84,8 +84,10 @@ namespace ExchangeBookingSyncService.Tests
             }
             finally
             {
-                System.Messaging.MessageQueue.Delete($@".\private$\{prefix}.MeetingNotificationMessage");
-                System.Messaging.MessageQueue.Delete($@".\private$\{prefix}.SyncRequestMessage");
+                foreach (var queue in new[] { $@".\private$\{prefix}.MeetingNotificationMessage", $@".\private$\{prefix}.SyncRequestMessage" })
+                {
+                    if (System.Messaging.MessageQueue.Exists(queue)) System.Messaging.MessageQueue.Delete(queue);
+                }
             }
         }
 

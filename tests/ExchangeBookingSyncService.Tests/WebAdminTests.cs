@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
@@ -30,7 +31,7 @@ namespace ExchangeBookingSyncService.Tests
         public WebAdminTests(SqlServerStandIn standIn)
         {
             _standIn = standIn;
-            DropBookingDatabase();
+            _standIn.DropBookingDatabase();
             var log = new LoggingConfiguration();
             var file = new FileTarget("log") { FileName = Path.Combine(_logFolder, "service.log"), ArchiveFileName = Path.Combine(_logFolder, "archive", "service.{#}.log"), ArchiveNumbering = ArchiveNumberingMode.Rolling };
             log.AddRuleForAllLevels(_memory);
@@ -49,7 +50,12 @@ namespace ExchangeBookingSyncService.Tests
         {
             // A fresh Config (own AppDomain) that never loaded its accounts: the account wait gets null, not an exception.
             var fresh = AppDomain.CreateDomain("Config never loaded", null, AppDomain.CurrentDomain.SetupInformation);
-            fresh.DoCallBack(() => AppDomain.CurrentDomain.SetData("account", Config.GetEwsConfiguration() == null));
+            fresh.SetData("db", Config.DbConnectionString);
+            fresh.DoCallBack(() =>
+            {
+                ConfigurationManager.ConnectionStrings["dbConnectionString"].ConnectionString = (string)AppDomain.CurrentDomain.GetData("db");
+                AppDomain.CurrentDomain.SetData("account", Config.GetEwsConfiguration() == null);
+            });
             Assert.True((bool)fresh.GetData("account"));
             AppDomain.Unload(fresh);
 
@@ -112,7 +118,7 @@ namespace ExchangeBookingSyncService.Tests
 
             Assert.Equal("OK", (string)JObject.Parse(Get(api, "diag/", "application/json").Body)["DbStatus"]);
             Assert.Contains("<td>OK</td>", Get(api, "diag/").Body);
-            DropBookingDatabase();
+            _standIn.DropBookingDatabase();
             Assert.StartsWith("ERROR: ", (string)JObject.Parse(Get(api, "diag/", "application/json").Body)["DbStatus"]);
             Assert.Contains("CALENDAR MONITORS", Get(api, "diag/monitorsummary").Body);
 
@@ -139,13 +145,6 @@ namespace ExchangeBookingSyncService.Tests
             Assert.Equal("https://a.example.com/EWS/Exchange.asmx", Factory.CreateExchangeService().Url.AbsoluteUri);
             Assert.Equal(HttpStatusCode.OK, Get(api, "api/RefreshEwsConfiguration", method: "POST").Status);
             Assert.Equal("https://b.example.com/EWS/Exchange.asmx", Factory.CreateExchangeService().Url.AbsoluteUri);
-        }
-
-        /// <summary>SQL Server ends the sessions of a dropped database; the stand-in only deletes its file, so the pooled sessions go here.</summary>
-        private void DropBookingDatabase()
-        {
-            _standIn.DropBookingDatabase();
-            SqlConnection.ClearAllPools();
         }
 
         private string WaitForLog(string start)

@@ -31,7 +31,7 @@ namespace ExchangeBookingSyncService.Tests
             settings.ConnectionString = settings.ConnectionString.Replace("127.0.0.1,14339", "127.0.0.1," + Port);
         }
 
-        /// <summary>Creates the booking database from the schema that ships with the service (again, if it exists).</summary>
+        /// <summary>Creates the booking database from the schema that ships with the service (drop it first if it exists).</summary>
         public void CreateBookingDatabase()
         {
             Run("ExchangeBooking " + Quote(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "Schema.sql")));

@@ -67,7 +67,10 @@ INSERT INTO [reservationparticipant] ([reservation_id], [participant_id]) VALUES
             }));
             Write("Planning", null);
 
+            // App's manager is the process's own, and App's start-up test starts it as well: each start finds it not started.
             var manager = (CalendarMonitorManager)typeof(App).GetProperty("MonitorManager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var isMonitoring = typeof(CalendarMonitorManager).GetField("_isMonitoring", BindingFlags.NonPublic | BindingFlags.Instance);
+            isMonitoring.SetValue(manager, false);
             var received = new BlockingCollection<SyncRequestMessage>();
             using (var requests = SimpleMessageQueue.MessagesFor<SyncRequestMessage>(_prefix))
             {
@@ -107,6 +110,7 @@ INSERT INTO [reservationparticipant] ([reservation_id], [participant_id]) VALUES
                 finally
                 {
                     manager.RemoveMonitor(monitor.Account);
+                    isMonitoring.SetValue(manager, false);
                     Messaging.MessageQueue.Instance.Dispose();
                 }
             }

@@ -164,7 +164,7 @@ namespace CalteRo
             if (e.StatusCode == 429 || e.ErrorCode == "temporarily_unavailable")
             {
                 // Retry. 
-                RetryConditionHeaderValue retryPolicy = null;
+                var retryPolicy = e.Headers?.RetryAfter;
                 // Uses the Retry-After delta when present. Otherwise it uses the offset of the
                 // Retry-After date, and otherwise 3 seconds.
                 return retryPolicy?.Delta ?? (retryPolicy?.Date?.Offset ?? TimeSpan.FromSeconds(3));

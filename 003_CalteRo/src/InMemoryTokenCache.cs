@@ -22,7 +22,7 @@ namespace CalteRo
             {
                 //only interested my V3 cache.
                 byte[] cacheData = ReadFromDictionaryIfExists(ClientId + "-V3");
-                Deserialize(cacheData);
+                DeserializeAdalV3(cacheData);
             }
         }
 
@@ -47,7 +47,7 @@ namespace CalteRo
             {
                 //only interested my V3 cache.
                 byte[] cacheData = ReadFromDictionaryIfExists(ClientId + "-V3");
-                Deserialize(cacheData);
+                DeserializeAdalV3(cacheData);
             }
         }
 
@@ -61,7 +61,7 @@ namespace CalteRo
             {
                 lock (FileLock)
                 {
-                    byte[] cacheData = Serialize();
+                    byte[] cacheData = SerializeAdalV3();
                     WriteToDictionaryIfNotNull(ClientId + "-V3", cacheData);
                     WriteToDictionaryIfNotNull(ClientId, cacheData);
                     HasStateChanged = false;

@@ -97,6 +97,11 @@ namespace Microsoft.Exchange.WebServices.Store
             => info.Folders.Concat(new[] { WellKnownFolderName.DeletedItems }).Distinct().ToDictionary(f => f,
                 f => mailbox.Entries(f).ToDictionary(e => e.Id, e => Tuple.Create(e.Version, e.Item?.CleanGlobalObjectId?.ToUpperInvariant())));
 
+        /// <summary>
+        /// Created, Modified and Deleted events of the subscribed folders; an item that left one
+        /// moved (Moved, with its old id) where a new file has its name, content or clean global
+        /// object id.
+        /// </summary>
         static IEnumerable<ItemEvent> Diff(StoreMailbox mailbox, SubscriptionInfo info,
             Dictionary<WellKnownFolderName, Dictionary<string, Tuple<string, string>>> before,
             Dictionary<WellKnownFolderName, Dictionary<string, Tuple<string, string>>> after)
@@ -110,7 +115,7 @@ namespace Microsoft.Exchange.WebServices.Store
                 foreach (var removed in old.Where(p => !after[folder].ContainsKey(p.Key)))
                 {
                     var target = after.Where(f => f.Key != folder).SelectMany(f => f.Value.Where(p => !(before.TryGetValue(f.Key, out var b) && b.ContainsKey(p.Key)))
-                            .Where(p => p.Key == removed.Key || (removed.Value.Item2 != null && p.Value.Item2 == removed.Value.Item2)).Select(p => Tuple.Create(f.Key, p.Key)))
+                            .Where(p => p.Key == removed.Key || p.Value.Item1 == removed.Value.Item1 || (removed.Value.Item2 != null && p.Value.Item2 == removed.Value.Item2)).Select(p => Tuple.Create(f.Key, p.Key)))
                         .FirstOrDefault();
                     if (target == null)
                     {

@@ -1,0 +1,140 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CalteRo;
+using ExchangeWebServicesAbstractions;
+using Microsoft.Exchange.WebServices.Autodiscover;
+using Microsoft.Exchange.WebServices.Data;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace ExchangeBookingSyncService.Tests
+{
+    /// <summary>
+    /// 003's callers against the stand-in Exchange store, which reads EWS_STANDIN_STORE on every call.
+    /// </summary>
+    [Collection("Process-wide state")]
+    public class ExchangeStoreTests : IDisposable
+    {
+        static readonly DateTime start = new DateTime(2030, 1, 7, 9, 0, 0, DateTimeKind.Utc);
+
+        readonly string root = Path.Combine(Path.GetTempPath(), "ews-store-" + Guid.NewGuid().ToString("N"));
+        readonly string previousRoot = Environment.GetEnvironmentVariable("EWS_STANDIN_STORE");
+
+        public ExchangeStoreTests()
+        {
+            Environment.SetEnvironmentVariable("EWS_STANDIN_STORE", root);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("EWS_STANDIN_STORE", previousRoot);
+            if (Directory.Exists(root)) Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void ResolverDescribesAMeetingAndASeriesWithItsMovedAndDeletedOccurrences()
+        {
+            Write("resolve@example.com", "single", Meeting("Review", start));
+            Write("resolve@example.com", "series", new
+            {
+                Subject = "Stand-up", Start = start, End = start.AddMinutes(30),
+                RequiredAttendees = new[] { new { Address = "anna@example.com" } },
+                Recurrence = new { Pattern = "Daily", StartDate = start.Date, NumberOfOccurrences = 5 },
+                ModifiedOccurrences = new[] { new { OriginalStart = start.AddDays(1), Start = start.AddDays(1).AddHours(2), End = start.AddDays(1).AddHours(2.5) } },
+                DeletedOccurrences = new[] { start.AddDays(2) }
+            });
+            var service = Service("resolve@example.com");
+
+            var single = new AppointmentResolver().Resolve(ExchangeAppointmentId.CreateFromItemId(new ItemId("single")), service).Result;
+            Assert.Equal("Review", single.Definition.Subject);
+            Assert.Equal(new[] { start, start.AddHours(1) }, new[] { single.Definition.Period.StartUtc, single.Definition.Period.EndUtc });
+            Assert.Contains(single.Definition.Participants, p => p.SmtpAddress == "anna@example.com");
+
+            var series = new AppointmentResolver().Resolve(ExchangeAppointmentId.CreateFromItemId(new ItemId("series")), service).Result;
+            Assert.Equal(5, series.Recurrence.NumberOfOccurrences);
+            var exceptions = series.Recurrence.Exceptions.OrderBy(e => e.OriginalStartTime.UtcTime).ToList();
+            Assert.Equal(new[] { false, true }, exceptions.Select(e => e.IsDeleted));
+            Assert.Equal(start.AddDays(1).AddHours(2), exceptions[0].Period.StartUtc);
+            Assert.Equal(start.AddDays(2), exceptions[1].OriginalStartTime.UtcTime);
+        }
+
+        [Fact]
+        public void ScannerSeesCreateUpdateAndDeleteAcrossTwoSyncs()
+        {
+            Write("sync@example.com", "a", Meeting("A", start));
+            Write("sync@example.com", "b", Meeting("B", start));
+            var scanner = new CalendarChangeScanner(Service("sync@example.com"), "sync@example.com", AppointmentProperties.ExtendedProperties, DateTime.MinValue);
+
+            var first = scanner.GetItemChanges(null);
+            Assert.Equal(new[] { "Create a", "Create b" }, first.Changes.Select(c => c.ChangeType + " " + c.ItemId.UniqueId).OrderBy(c => c));
+
+            Write("sync@example.com", "a", Meeting("A moved", start.AddDays(1)));
+            File.Delete(Path.Combine(root, "sync@example.com", "Calendar", "b.json"));
+            Write("sync@example.com", "c", Meeting("C", start));
+            var second = scanner.GetItemChanges(first.SyncState);
+            Assert.Equal(new[] { "Create c", "Delete b", "Update a" }, second.Changes.Select(c => c.ChangeType + " " + c.ItemId.UniqueId).OrderBy(c => c));
+        }
+
+        [Fact]
+        public void SettingsProviderResolvesAKnownAliasAndMarksAnUnknownAddressInvalid()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "owner@example.com"));
+            File.WriteAllText(Path.Combine(root, "owner@example.com", "Mailbox.json"), JsonConvert.SerializeObject(new { DisplayName = "Owner", Aliases = new[] { "alias@example.com" } }));
+            var provider = SettingsProvider();
+
+            var known = new ExchangeAccount("alias@example.com", provider);
+            Assert.True(provider.Resolve(known));
+            Assert.Equal("owner@example.com", known.PrimarySmtpAddress);
+
+            var unknown = new ExchangeAccount("nobody@example.com", provider);
+            Assert.False(provider.Resolve(unknown));
+            Assert.Equal(ExchangeAccountResolutionStatus.InvalidAccount, unknown.Status);
+        }
+
+        [Fact]
+        public void FileWrittenIntoASubscribedCalendarRaisesCalendarItemsChanged()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "stream@example.com", "Calendar"));
+            var account = ExchangeAccount.AssumeResolved("stream@example.com");
+            var changed = new ManualResetEventSlim();
+            using (var group = new StreamingSubscriptionGroup(() => Service(null), new StreamingSubscriptionInfoProvider(SettingsProvider(), a => null)))
+            {
+                group.CalendarItemsChanged += (s, e) => { if (e.Account == account) changed.Set(); };
+                group.AddUser(account);
+                group.Subscribe();
+                Write("stream@example.com", "new", Meeting("New", start));
+                Assert.True(changed.Wait(TimeSpan.FromSeconds(10)));
+            }
+        }
+
+        /// <summary>
+        /// Built as Factory builds its clients, without the configuration from the database.
+        /// </summary>
+        static EnhancedExchangeServiceWrapper Service(string mailbox)
+        {
+            var service = new EnhancedExchangeServiceWrapper(new ExchangeService(ExchangeVersion.Exchange2013_SP1, TimeZoneInfo.Utc))
+            {
+                DateTimePrecision = DateTimePrecision.Milliseconds,
+                Url = new Uri("https://mail.example.com/EWS/Exchange.asmx")
+            };
+            if (mailbox != null) service.Impersonate(mailbox);
+            return service;
+        }
+
+        static ExchangeUserSettingsProvider SettingsProvider()
+            => new ExchangeUserSettingsProvider(
+                () => new EnhancedAutodiscoverServiceWrapper(new AutodiscoverService(ExchangeVersion.Exchange2013_SP1) { Url = new Uri("https://mail.example.com/autodiscover/autodiscover.svc") }),
+                () => Service(null), () => null);
+
+        static object Meeting(string subject, DateTime at)
+            => new { Subject = subject, Start = at, End = at.AddHours(1), RequiredAttendees = new[] { new { Address = "anna@example.com", ResponseType = "Accept" } } };
+
+        void Write(string mailbox, string id, object item)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(root, mailbox, "Calendar")).FullName;
+            File.WriteAllText(Path.Combine(folder, id + ".json"), JsonConvert.SerializeObject(item));
+        }
+    }
+}

@@ -168,7 +168,13 @@ namespace Microsoft.Exchange.WebServices.Store
             Id = System.IO.Path.GetFileNameWithoutExtension(path);
             try
             {
-                content = File.ReadAllBytes(path);
+                // Read without blocking a writer: the poller must not make an edit of the file fail.
+                using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                using (var buffer = new MemoryStream())
+                {
+                    stream.CopyTo(buffer);
+                    content = buffer.ToArray();
+                }
                 LastModifiedTime = File.GetLastWriteTimeUtc(path);
             }
             catch (IOException)

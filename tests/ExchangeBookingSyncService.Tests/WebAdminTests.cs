@@ -71,7 +71,7 @@ namespace ExchangeBookingSyncService.Tests
             {
                 Assert.True(first.Wait(TimeSpan.FromSeconds(60)), "start-up did not run through");
                 Assert.Equal(firstEndpoint, StoredEndpoint());
-                Assert.Contains("Monitoring started...", _memory.Logs);
+                WaitForLog("Monitoring started...");
 
                 // The next start finds the stored port busy (the first API still listens), takes another and updates the row.
                 _standIn.Execute("DELETE FROM [configuration] WHERE [fieldname] = 'MessageQueuePrefix';");

@@ -200,7 +200,7 @@ namespace CalteRo
                 var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static;
                 var accessToken = (string)credentials.GetType().GetField("token", flags).GetValue(credentials);
 
-                oofUrlResponse.Headers.Add("Authentication", accessToken);
+                oofUrlResponse.Headers.Add("Authorization", accessToken);
             }
             else
             {

@@ -107,5 +107,20 @@ namespace ExchangeBookingSyncService.Tests
             Assert.Equal(new[] { "https://a/ews", "https://b/ews", "https://c/ews" }, urls.Take(3).OrderBy(u => u));
             Assert.Equal(urls[0], urls[3]);
         }
+
+        [Fact]
+        public void An_OAuth_account_without_a_certificate_is_refused_before_Azure_AD_is_asked()
+        {
+            using (var connection = new SqlConnection(Config.DbConnectionString))
+            {
+                connection.Execute("INSERT INTO [EwsServiceAccount] ([Id], [Url], [UseOAuth], [ClientId], [TenantId], [CertificatePassword]) VALUES (@Id, @Url, @UseOAuth, @ClientId, @TenantId, @CertificatePassword)",
+                    new { Id = 1, Url = "https://outlook.office365.com/EWS/Exchange.asmx", UseOAuth = true, ClientId = "client", TenantId = "tenant", CertificatePassword = "secret" });
+            }
+            typeof(Config).GetMethod("RefreshEwsConfiguration", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+
+            var e = Assert.Throws<Exception>(() => Factory.CreateExchangeService());
+
+            Assert.Equal("Please generate a certificate and upload it to Azure AD", e.Message);
+        }
     }
 }

@@ -35,7 +35,7 @@ namespace Tallerel
 
         /// <summary>
         /// All service accounts in the booking database's EwsServiceAccount table, in Id order. A
-        /// missing Version means the newest ExchangeVersion.
+        /// missing Version means the newest ExchangeVersion; a missing Certificate an empty one.
         /// </summary>
         public static IReadOnlyList<EwsConfiguration> LoadFromDatabase(IDbConnection connection)
         {
@@ -51,7 +51,7 @@ namespace Tallerel
                     Domain = row.Domain,
                     ClientId = row.ClientId,
                     TenantId = row.TenantId,
-                    Certificate = row.Certificate,
+                    Certificate = row.Certificate ?? new byte[0],
                     CertificatePassword = row.CertificatePassword
                 })
                 .ToList()

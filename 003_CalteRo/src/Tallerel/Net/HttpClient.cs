@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 
 namespace Tallerel.Net
@@ -8,7 +9,7 @@ namespace Tallerel.Net
     /// </summary>
     public class HttpClient
     {
-        /// <summary>Sent as "Authorization: Bearer ..." when set.</summary>
+        /// <summary>Sent as "Authorization: Bearer ..." when set; a token that already starts with "Bearer " is sent as it is.</summary>
         public string AccessToken { get; set; }
 
         public ICredentials Credentials { get; set; }
@@ -24,7 +25,7 @@ namespace Tallerel.Net
             request.ContentType = data.ContentType;
             if (!string.IsNullOrEmpty(AccessToken))
             {
-                request.Headers[HttpRequestHeader.Authorization] = "Bearer " + AccessToken;
+                request.Headers[HttpRequestHeader.Authorization] = AccessToken.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? AccessToken : "Bearer " + AccessToken;
             }
             else if (Credentials != null)
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Tallerel;
 
 namespace CalteRo
 {
@@ -20,7 +19,7 @@ namespace CalteRo
         bool RemoveExchangeAppointmentId(string ewsId);
         /// <summary>
         /// Several EWS ids can share one clean global object id, so this returns every matching
-        /// entry (a sequence).
+        /// entry.
         /// </summary>
         IEnumerable<ExchangeAppointmentIdMapEntry> GetExchangeAppointmentIdBy(string cleanGlobalObjectId);
     }

@@ -153,14 +153,6 @@ namespace Microsoft.Exchange.WebServices.Data
         internal void NotServed(string operation) => throw NotServedException(operation);
         internal T NotServed<T>(string operation) => throw NotServedException(operation);
 
-//CHECK AlternateIdBase ConvertId
-//SKIP-cast ICollection<Conversation> FindConversation ConversationIndexedItemView view, FolderId folderId
-//SKIP EmailMessageBase CreateEmailMessage 
-//SKIP AppointmentBase CreateAppointment 
-//SKIP FolderBase CreateFolder 
-//SKIP StreamingSubscriptionConnectionBase CreateStreamingSubscriptionConnection int lifetime
-//SKIP UserConfigurationBase CreateUserConfiguration 
-//SKIP string GetPrimarySmtpAddress string email
         public Collection<DelegateUserResponse> AddDelegates(Mailbox mailbox, MeetingRequestsDeliveryScope? meetingRequestsDeliveryScope, IEnumerable<DelegateUser> delegateUsers) => NotServed<Collection<DelegateUserResponse>>("AddDelegates");
         public Collection<DelegateUserResponse> AddDelegates(Mailbox mailbox, MeetingRequestsDeliveryScope? meetingRequestsDeliveryScope, params DelegateUser[] delegateUsers) => NotServed<Collection<DelegateUserResponse>>("AddDelegates");
         public void AutodiscoverUrl(string emailAddress) => NotServed("AutodiscoverUrl");

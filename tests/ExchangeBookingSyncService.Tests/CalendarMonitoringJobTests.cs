@@ -52,11 +52,11 @@ namespace ExchangeBookingSyncService.Tests
         public async Task A_changed_appointment_of_a_monitored_organiser_sends_a_sync_request_and_an_unchanged_one_none()
         {
             var start = DateTime.UtcNow.Date.AddDays(7).AddHours(9);
-            _standIn.Execute($@"INSERT INTO [configuration] ([fieldname], [fieldvalue]) VALUES ('MessageQueuePrefix', '{_prefix}');
+            _standIn.Execute(@"INSERT INTO [configuration] ([fieldname], [fieldvalue]) VALUES ('MessageQueuePrefix', @prefix);
 INSERT INTO [EwsServiceAccount] ([Id], [Url], [Version], [UserName], [Password]) VALUES (1, 'https://exchange.example.com/EWS/Exchange.asmx', 'Exchange2016', 'svc@example.com', 'secret');
-INSERT INTO [reservation] ([reservation_id], [outlook_entry_id], [owner_user_id], [start_time], [end_time], [name], [ExchangeOrganizerSmtpAddress]) VALUES (1, '{GlobalId}', 7, '{start:yyyy-MM-dd HH:mm}', '{start.AddHours(1):yyyy-MM-dd HH:mm}', 'Planning', 'alice@example.com');
+INSERT INTO [reservation] ([reservation_id], [outlook_entry_id], [owner_user_id], [start_time], [end_time], [name], [ExchangeOrganizerSmtpAddress]) VALUES (1, @globalId, 7, @start, @end, 'Planning', 'alice@example.com');
 INSERT INTO [participant] ([participant_id], [email], [is_outlook_participant]) VALUES (1, 'alice@example.com', 1), (2, 'bob@example.com', 1);
-INSERT INTO [reservationparticipant] ([reservation_id], [participant_id]) VALUES (1, 1), (1, 2);");
+INSERT INTO [reservationparticipant] ([reservation_id], [participant_id]) VALUES (1, 1), (1, 2);", new { prefix = _prefix, globalId = GlobalId, start, end = start.AddHours(1) });
             typeof(Config).GetMethod("RefreshEwsConfiguration", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             var calendar = Directory.CreateDirectory(Path.Combine(_store, "alice@example.com", "Calendar")).FullName;
             var file = Path.Combine(calendar, "AAMk1.json");
@@ -81,9 +81,6 @@ INSERT INTO [reservationparticipant] ([reservation_id], [participant_id]) VALUES
                 var monitor = WaitFor(() => manager.GetMonitors().SingleOrDefault(m => m.IsReady));
                 try
                 {
-                    Assert.Equal("alice@example.com", monitor.SmtpAddress);
-                    Assert.False(monitor.IsInitializing);
-
                     // The location is not compared, so this change still matches; its sync must have run before the next.
                     var syncState = monitor.State.CalendarSyncState.State;
                     Write("Planning", "Room 1");

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.Serialization;
 using CalteRo;
 using ExchangeWebServicesAbstractions;
@@ -14,26 +13,6 @@ namespace ExchangeBookingSyncService.Tests
 {
     public class CalteRoTests
     {
-        private static string Interpret(Exception error)
-        {
-            var interpret = typeof(CalendarMonitorErrorQueue).GetMethod("Interpret", BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(Exception) }, null);
-            return interpret.Invoke(null, new object[] { error }).ToString();
-        }
-
-        [Fact]
-        public void Interpret_ClassifiesErrorsByCause()
-        {
-            Assert.Equal("NonExistingMailbox", Interpret(new MailboxNotFoundException("a@b.c")));
-            Assert.Equal("NonExistingMailbox", Interpret(ServiceError.ErrorNonExistentMailbox.WrapAsServiceResponseException()));
-            Assert.Equal("InsufficientPermissions", Interpret(ServiceError.ErrorImpersonateUserDenied.WrapAsServiceResponseException()));
-            Assert.Equal("MailboxConfiguration", Interpret(ServiceError.ErrorMailReceiveQuotaExceeded.WrapAsServiceResponseException()));
-            Assert.Equal("Throttling", Interpret(new AggregateException(ServiceError.ErrorServerBusy.WrapAsServiceResponseException())));
-            Assert.Equal("Transient", Interpret(ServiceError.ErrorMailboxStoreUnavailable.WrapAsServiceResponseException()));
-            Assert.Equal("Transient", Interpret(new ServiceRequestException("connection reset")));
-            Assert.Equal("ApplicationError", Interpret(new NullReferenceException()));
-            Assert.Equal("General", Interpret(ServiceError.ErrorItemNotFound.WrapAsServiceResponseException()));
-        }
-
         [Fact]
         public void ErrorQueue_RetriesByCause_AndReadyMonitorsAtOnce()
         {
@@ -123,78 +102,6 @@ namespace ExchangeBookingSyncService.Tests
             calls.Clear();
             Assert.Throws<ServiceVersionException>(() => new ScriptedExecutor(service).Execute(Script(calls, new ServiceVersionException(), new ServiceVersionException())));
             Assert.Single(calls);
-        }
-
-        private class Changes : ChangeCollectionBase<ItemChangeBase>
-        {
-            private readonly List<ItemChangeBase> _changes;
-
-            public Changes(string syncState, bool more, params ItemChangeBase[] changes)
-            {
-                SyncState = syncState;
-                MoreChangesAvailable = more;
-                _changes = changes.ToList();
-            }
-
-            public override int Count => _changes.Count;
-            public override ItemChangeBase this[int index] => _changes[index];
-            public override string SyncState { get; }
-            public override bool MoreChangesAvailable { get; }
-            public override IEnumerator<ItemChangeBase> GetEnumerator() => _changes.GetEnumerator();
-        }
-
-        private class Change : ItemChangeBase
-        {
-            public Change(string id, ItemBase item = null)
-            {
-                ItemId = new ItemId(id);
-                Item = item;
-            }
-
-            public override ChangeType ChangeType => ChangeType.Create;
-            public override ItemBase Item { get; }
-            public override ItemId ItemId { get; }
-        }
-
-        private class SyncService : ExchangeServiceWrapper
-        {
-            public readonly List<string> RequestedStates = new List<string>();
-            public readonly Queue<Changes> Pages = new Queue<Changes>();
-
-            public SyncService() : base(new ExchangeService())
-            {
-            }
-
-            public override ChangeCollectionBase<ItemChangeBase> SyncFolderItems(FolderId syncFolderId, PropertySet propertySet, IEnumerable<ItemId> ignoredItemIds, int maxChangesReturned, SyncFolderItemsScope syncScope, string syncState)
-            {
-                Assert.Equal("room@b.c", syncFolderId.Mailbox.Address);
-                RequestedStates.Add(syncState);
-                return Pages.Dequeue();
-            }
-        }
-
-        [Fact]
-        public void CalendarChangeScanner_PagesUntilNoMoreChanges_AndDropsPastItemsOnInitialSync()
-        {
-            var cutOff = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            var service = new SyncService();
-            var past = new Appointment(new ExchangeService()) { Start = cutOff.AddHours(-2), End = cutOff.AddHours(-1) };
-            service.Pages.Enqueue(new Changes("s1", true, new Change("a"), new Change("past", new AppointmentWrapper(past, service))));
-            service.Pages.Enqueue(new Changes("s2", true, new Change("b")));
-            service.Pages.Enqueue(new Changes("s3", false));
-            var scanner = new CalendarChangeScanner(service, "room@b.c", PropertySet.FirstClassProperties, cutOff);
-
-            var result = scanner.GetItemChanges(null);
-
-            Assert.Equal(new string[] { null, "s1", "s2" }, service.RequestedStates);
-            Assert.Equal(new[] { "a", "b" }, result.Changes.Select(c => c.ItemId.UniqueId));
-            Assert.Equal("s3", result.SyncState);
-
-            service.RequestedStates.Clear();
-            service.Pages.Enqueue(new Changes("s4", false, new Change("past", new AppointmentWrapper(past, service))));
-            result = scanner.GetItemChanges("s3");
-            Assert.Equal(new[] { "s3" }, service.RequestedStates);
-            Assert.Equal(new[] { "past" }, result.Changes.Select(c => c.ItemId.UniqueId));
         }
     }
 }

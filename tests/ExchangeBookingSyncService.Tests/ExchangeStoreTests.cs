@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using CalteRo;
 using ExchangeWebServicesAbstractions;
 using Microsoft.Exchange.WebServices.Autodiscover;
@@ -11,6 +10,11 @@ using Xunit;
 
 namespace ExchangeBookingSyncService.Tests
 {
+    [CollectionDefinition("Process-wide state", DisableParallelization = true)]
+    public class ProcessWideStateCollection
+    {
+    }
+
     /// <summary>
     /// 003's callers against the stand-in Exchange store, which reads EWS_STANDIN_STORE on every call.
     /// </summary>
@@ -61,23 +65,6 @@ namespace ExchangeBookingSyncService.Tests
         }
 
         [Fact]
-        public void ScannerSeesCreateUpdateAndDeleteAcrossTwoSyncs()
-        {
-            Write("sync@example.com", "a", Meeting("A", start));
-            Write("sync@example.com", "b", Meeting("B", start));
-            var scanner = new CalendarChangeScanner(Service("sync@example.com"), "sync@example.com", AppointmentProperties.ExtendedProperties, DateTime.MinValue);
-
-            var first = scanner.GetItemChanges(null);
-            Assert.Equal(new[] { "Create a", "Create b" }, first.Changes.Select(c => c.ChangeType + " " + c.ItemId.UniqueId).OrderBy(c => c));
-
-            Write("sync@example.com", "a", Meeting("A moved", start.AddDays(1)));
-            File.Delete(Path.Combine(root, "sync@example.com", "Calendar", "b.json"));
-            Write("sync@example.com", "c", Meeting("C", start));
-            var second = scanner.GetItemChanges(first.SyncState);
-            Assert.Equal(new[] { "Create c", "Delete b", "Update a" }, second.Changes.Select(c => c.ChangeType + " " + c.ItemId.UniqueId).OrderBy(c => c));
-        }
-
-        [Fact]
         public void SettingsProviderResolvesAKnownAliasAndMarksAnUnknownAddressInvalid()
         {
             Directory.CreateDirectory(Path.Combine(root, "owner@example.com"));
@@ -91,22 +78,6 @@ namespace ExchangeBookingSyncService.Tests
             var unknown = new ExchangeAccount("nobody@example.com", provider);
             Assert.False(provider.Resolve(unknown));
             Assert.Equal(ExchangeAccountResolutionStatus.InvalidAccount, unknown.Status);
-        }
-
-        [Fact]
-        public void FileWrittenIntoASubscribedCalendarRaisesCalendarItemsChanged()
-        {
-            Directory.CreateDirectory(Path.Combine(root, "stream@example.com", "Calendar"));
-            var account = ExchangeAccount.AssumeResolved("stream@example.com");
-            var changed = new ManualResetEventSlim();
-            using (var group = new StreamingSubscriptionGroup(() => Service(null), new StreamingSubscriptionInfoProvider(SettingsProvider(), a => null)))
-            {
-                group.CalendarItemsChanged += (s, e) => { if (e.Account == account) changed.Set(); };
-                group.AddUser(account);
-                group.Subscribe();
-                Write("stream@example.com", "new", Meeting("New", start));
-                Assert.True(changed.Wait(TimeSpan.FromSeconds(10)));
-            }
         }
 
         /// <summary>

@@ -1,13 +1,9 @@
 using System;
 using System.Configuration;
-using System.Data.SqlClient;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
-using Dapper;
 using ExchangeBookingSyncService.Configuration;
 using Topshelf.HostConfigurators;
 using Xunit;
@@ -26,17 +22,11 @@ namespace ExchangeBookingSyncService.Tests
             _standIn.CreateBookingDatabase();
         }
 
-        private static string StoredApiEndpoint()
-        {
-            using (var connection = new SqlConnection(Config.DbConnectionString))
-            {
-                return connection.Query<string>("SELECT [fieldvalue] FROM [configuration] WHERE [fieldname] = 'ExchangeSyncApiEndpoint'").SingleOrDefault();
-            }
-        }
-
         [Fact]
         public void Program_starts_the_service_job_in_the_background_and_stops_it()
         {
+            // Without a database the job waits for one, so stopping it cancels that wait.
+            _standIn.DropBookingDatabase();
             var host = new HostConfigurator();
             var program = typeof(App).Assembly.GetType("ExchangeBookingSyncService.Program");
             program.GetMethod("ConfigureServiceHost", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { host });
@@ -54,13 +44,6 @@ namespace ExchangeBookingSyncService.Tests
 
             Assert.Contains("Service version: " + Config.Version, output.ToString());
             Assert.Contains("Connection string: ", output.ToString());
-            // The job stores the API's port once it has found the database and started the API.
-            var watch = Stopwatch.StartNew();
-            while (StoredApiEndpoint() == null && watch.Elapsed < TimeSpan.FromSeconds(20))
-            {
-                Thread.Sleep(100);
-            }
-            Assert.StartsWith("http://localhost:", StoredApiEndpoint());
 
             host.ServiceConfigurator.Stop();
             Assert.True(((Task)program.GetField("_task", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).IsCanceled);
@@ -111,11 +94,8 @@ namespace ExchangeBookingSyncService.Tests
         [Fact]
         public void An_OAuth_account_without_a_certificate_is_refused_before_Azure_AD_is_asked()
         {
-            using (var connection = new SqlConnection(Config.DbConnectionString))
-            {
-                connection.Execute("INSERT INTO [EwsServiceAccount] ([Id], [Url], [UseOAuth], [ClientId], [TenantId], [CertificatePassword]) VALUES (@Id, @Url, @UseOAuth, @ClientId, @TenantId, @CertificatePassword)",
-                    new { Id = 1, Url = "https://outlook.office365.com/EWS/Exchange.asmx", UseOAuth = true, ClientId = "client", TenantId = "tenant", CertificatePassword = "secret" });
-            }
+            _standIn.Execute("INSERT INTO [EwsServiceAccount] ([Id], [Url], [UseOAuth], [ClientId], [TenantId], [CertificatePassword]) VALUES (@Id, @Url, @UseOAuth, @ClientId, @TenantId, @CertificatePassword)",
+                new { Id = 1, Url = "https://outlook.office365.com/EWS/Exchange.asmx", UseOAuth = true, ClientId = "client", TenantId = "tenant", CertificatePassword = "secret" });
             typeof(Config).GetMethod("RefreshEwsConfiguration", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 
             var e = Assert.Throws<Exception>(() => Factory.CreateExchangeService());

@@ -6,6 +6,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Dapper;
 using Xunit;
 
 namespace ExchangeBookingSyncService.Tests
@@ -43,6 +44,15 @@ namespace ExchangeBookingSyncService.Tests
             var script = Path.Combine(_dataFolder, Guid.NewGuid().ToString("N") + ".sql");
             File.WriteAllText(script, sql);
             Run("ExchangeBooking " + Quote(script));
+        }
+
+        /// <summary>Runs one statement into the booking database with its values as parameters.</summary>
+        public void Execute(string sql, object parameters)
+        {
+            using (var connection = new SqlConnection(ConfigurationManager.ConnectionStrings["dbConnectionString"].ConnectionString))
+            {
+                connection.Execute(sql, parameters);
+            }
         }
 
         /// <summary>Deletes the booking database; pooled connections are dropped, as the stand-in keeps a session's database file open.</summary>

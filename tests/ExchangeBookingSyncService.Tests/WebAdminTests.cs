@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Dapper;
@@ -22,7 +23,6 @@ namespace ExchangeBookingSyncService.Tests
     [Collection("SQL Server stand-in")]
     public class WebAdminTests : IDisposable
     {
-        private const string Account = "INSERT INTO [EwsServiceAccount] ([Id], [Url], [Version], [UserName], [Password]) VALUES ({0}, '{1}', 'Exchange2013_SP1', 'svc', 'secret');";
         private readonly SqlServerStandIn _standIn;
         private readonly LoggingConfiguration _previousLog = LogManager.Configuration;
         private readonly MemoryTarget _memory = new MemoryTarget("memory") { Layout = "${message}" };
@@ -46,7 +46,7 @@ namespace ExchangeBookingSyncService.Tests
         }
 
         [Fact]
-        public void Start_up_waits_for_the_database_and_its_version_stores_the_api_endpoint_and_waits_for_the_queue_prefix()
+        public void Start_up_waits_for_the_database_and_its_version_stores_the_api_endpoint_and_waits_for_the_queue_prefix_and_an_ews_account()
         {
             // A fresh Config (own AppDomain) that never loaded its accounts: the account wait gets null, not an exception.
             var fresh = AppDomain.CreateDomain("Config never loaded", null, AppDomain.CurrentDomain.SetupInformation);
@@ -62,13 +62,16 @@ namespace ExchangeBookingSyncService.Tests
             var prefix = "webtests" + Guid.NewGuid().ToString("N");
             var first = Task.Run(() => new App().RunAsync(CancellationToken.None));
             WaitForLog("The database doesn't exist.");
-            _standIn.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "Schema.sql")).Replace("VALUES (134)", "VALUES (133)")
-                + $"INSERT INTO [configuration] ([fieldname], [fieldvalue]) VALUES ('MessageQueuePrefix', '{prefix}');" + string.Format(Account, 1, "https://a.example.com/EWS/Exchange.asmx"));
+            _standIn.Execute(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "Schema.sql")).Replace("VALUES (134)", "VALUES (133)"));
             WaitForLog("The database is incompatible");
+            _standIn.Execute("INSERT INTO [configuration] ([fieldname], [fieldvalue]) VALUES ('MessageQueuePrefix', @prefix)", new { prefix });
+            typeof(Config).GetMethod("RefreshEwsConfiguration", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             _standIn.Execute("UPDATE [SchemaInfo] SET [Version] = 134;");
             var firstEndpoint = WaitForLog("API is available at: ").Substring("API is available at: ".Length);
             try
             {
+                WaitForLog("An EWS service account hasn't been configured yet.");
+                AddAccount(1, "https://a.example.com/EWS/Exchange.asmx");
                 Assert.True(first.Wait(TimeSpan.FromSeconds(60)), "start-up did not run through");
                 Assert.Equal(firstEndpoint, StoredEndpoint());
                 WaitForLog("Monitoring started...");
@@ -136,12 +139,13 @@ namespace ExchangeBookingSyncService.Tests
         public void Refresh_loads_the_accounts_again_so_a_new_account_is_used_by_clients_created_afterwards()
         {
             _standIn.CreateBookingDatabase();
-            _standIn.Execute(string.Format(Account, 1, "https://a.example.com/EWS/Exchange.asmx"));
+            AddAccount(1, "https://a.example.com/EWS/Exchange.asmx");
             var api = StartApi();
             Assert.Equal(HttpStatusCode.OK, Get(api, "api/RefreshEwsConfiguration", method: "POST").Status);
             Assert.Equal("https://a.example.com/EWS/Exchange.asmx", Factory.CreateExchangeService().Url.AbsoluteUri);
 
-            _standIn.Execute("DELETE FROM [EwsServiceAccount];" + string.Format(Account, 2, "https://b.example.com/EWS/Exchange.asmx"));
+            _standIn.Execute("DELETE FROM [EwsServiceAccount];");
+            AddAccount(2, "https://b.example.com/EWS/Exchange.asmx");
             Assert.Equal("https://a.example.com/EWS/Exchange.asmx", Factory.CreateExchangeService().Url.AbsoluteUri);
             Assert.Equal(HttpStatusCode.OK, Get(api, "api/RefreshEwsConfiguration", method: "POST").Status);
             Assert.Equal("https://b.example.com/EWS/Exchange.asmx", Factory.CreateExchangeService().Url.AbsoluteUri);
@@ -158,6 +162,9 @@ namespace ExchangeBookingSyncService.Tests
 
             throw new TimeoutException("No log line starting with: " + start);
         }
+
+        private void AddAccount(int id, string url)
+            => _standIn.Execute("INSERT INTO [EwsServiceAccount] ([Id], [Url], [Version], [UserName], [Password]) VALUES (@id, @url, 'Exchange2013_SP1', 'svc', 'secret')", new { id, url });
 
         private static string StoredEndpoint()
         {

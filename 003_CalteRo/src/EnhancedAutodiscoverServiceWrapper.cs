@@ -24,6 +24,7 @@ namespace CalteRo
             // effect without re-registration.
             _traceListeners.AddTraceListener(new LoggingTraceListener(() => LoggingEnabled));
             _service.TraceListener = _traceListeners;
+            _service.TraceEnabled = true;
         }
 
         public void AddTraceListener(ITraceListener traceListener)

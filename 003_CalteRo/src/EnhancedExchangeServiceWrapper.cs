@@ -53,6 +53,7 @@ namespace CalteRo
             _traceListeners.AddTraceListener(new LoggingTraceListener(() => LoggingEnabled));
 
             service.TraceListener = _traceListeners;
+            service.TraceEnabled = true;
         }
 
         internal ExchangeService RealService => _realService;

@@ -23,10 +23,10 @@ namespace Microsoft.Exchange.WebServices.Autodiscover
         private T NotServed<T>(string operation) => throw NotServedException(operation);
 
         public GetUserSettingsResponse GetUserSettings(string userSmtpAddress, params UserSettingName[] userSettingNames)
-            => Store.StoreAutodiscover.GetUsersSettings(this, new[] { userSmtpAddress }, userSettingNames)[0];
+            => GetUsersSettings(new[] { userSmtpAddress }, userSettingNames)[0];
 
         public GetUserSettingsResponseCollection GetUsersSettings(IEnumerable<string> userSmtpAddresses, params UserSettingName[] userSettingNames)
-            => Store.StoreAutodiscover.GetUsersSettings(this, userSmtpAddresses, userSettingNames);
+            => Store.StoreTrace.Call(this, "GetUserSettings", new { Users = userSmtpAddresses, RequestedSettings = userSettingNames }, () => Store.StoreAutodiscover.GetUsersSettings(this, userSmtpAddresses, userSettingNames));
 
         public GetDomainSettingsResponse GetDomainSettings(string domain, ExchangeVersion? requestedVersion, params DomainSettingName[] domainSettingNames)
             => NotServed<GetDomainSettingsResponse>("GetDomainSettings");

@@ -56,8 +56,8 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public Item(ExchangeService service) : base(service) { }
 
-        public static Item Bind(ExchangeService service, ItemId id) => Store.StoreItems.Bind(service, id, PropertySet.FirstClassProperties);
-        public static Item Bind(ExchangeService service, ItemId id, PropertySet propertySet) => Store.StoreItems.Bind(service, id, propertySet);
+        public static Item Bind(ExchangeService service, ItemId id) => Bind(service, id, PropertySet.FirstClassProperties);
+        public static Item Bind(ExchangeService service, ItemId id, PropertySet propertySet) => Store.StoreTrace.Call(service, "GetItem", new { ItemId = id, PropertySet = propertySet }, () => Store.StoreItems.Bind(service, id, propertySet));
 
         public ItemId Id => GetValueOrDefault<ItemId>(ItemSchema.Id);
         public FolderId ParentFolderId => GetValue<FolderId>(ItemSchema.ParentFolderId);
@@ -90,12 +90,12 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public Appointment(ExchangeService service) : base(service) { }
 
-        public static new Appointment Bind(ExchangeService service, ItemId id) => Store.StoreItems.BindAppointment(service, id, PropertySet.FirstClassProperties);
-        public static new Appointment Bind(ExchangeService service, ItemId id, PropertySet propertySet) => Store.StoreItems.BindAppointment(service, id, propertySet);
-        public static Appointment BindToOccurrence(ExchangeService service, ItemId recurringMasterId, int occurenceIndex) => Store.StoreItems.BindToOccurrence(service, recurringMasterId, occurenceIndex, PropertySet.FirstClassProperties);
-        public static Appointment BindToOccurrence(ExchangeService service, ItemId recurringMasterId, int occurenceIndex, PropertySet propertySet) => Store.StoreItems.BindToOccurrence(service, recurringMasterId, occurenceIndex, propertySet);
-        public static Appointment BindToRecurringMaster(ExchangeService service, ItemId occurrenceId) => Store.StoreItems.BindToRecurringMaster(service, occurrenceId, PropertySet.FirstClassProperties);
-        public static Appointment BindToRecurringMaster(ExchangeService service, ItemId occurrenceId, PropertySet propertySet) => Store.StoreItems.BindToRecurringMaster(service, occurrenceId, propertySet);
+        public static new Appointment Bind(ExchangeService service, ItemId id) => Bind(service, id, PropertySet.FirstClassProperties);
+        public static new Appointment Bind(ExchangeService service, ItemId id, PropertySet propertySet) => Store.StoreTrace.Call(service, "GetItem", new { ItemId = id, PropertySet = propertySet }, () => Store.StoreItems.BindAppointment(service, id, propertySet));
+        public static Appointment BindToOccurrence(ExchangeService service, ItemId recurringMasterId, int occurenceIndex) => BindToOccurrence(service, recurringMasterId, occurenceIndex, PropertySet.FirstClassProperties);
+        public static Appointment BindToOccurrence(ExchangeService service, ItemId recurringMasterId, int occurenceIndex, PropertySet propertySet) => Store.StoreTrace.Call(service, "GetItem", new { RecurringMasterId = recurringMasterId, OccurrenceIndex = occurenceIndex, PropertySet = propertySet }, () => Store.StoreItems.BindToOccurrence(service, recurringMasterId, occurenceIndex, propertySet));
+        public static Appointment BindToRecurringMaster(ExchangeService service, ItemId occurrenceId) => BindToRecurringMaster(service, occurrenceId, PropertySet.FirstClassProperties);
+        public static Appointment BindToRecurringMaster(ExchangeService service, ItemId occurrenceId, PropertySet propertySet) => Store.StoreTrace.Call(service, "GetItem", new { OccurrenceId = occurrenceId, PropertySet = propertySet }, () => Store.StoreItems.BindToRecurringMaster(service, occurrenceId, propertySet));
 
         public AppointmentType AppointmentType => GetValue<AppointmentType>(AppointmentSchema.AppointmentType);
         public DateTime Start { get => GetValue<DateTime>(AppointmentSchema.Start); set => SetValue(AppointmentSchema.Start, value); }

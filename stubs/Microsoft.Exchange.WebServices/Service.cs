@@ -157,8 +157,8 @@ namespace Microsoft.Exchange.WebServices.Data
         public Collection<DelegateUserResponse> AddDelegates(Mailbox mailbox, MeetingRequestsDeliveryScope? meetingRequestsDeliveryScope, params DelegateUser[] delegateUsers) => NotServed<Collection<DelegateUserResponse>>("AddDelegates");
         public void AutodiscoverUrl(string emailAddress) => NotServed("AutodiscoverUrl");
         public void AutodiscoverUrl(string emailAddress, AutodiscoverRedirectionUrlValidationCallback validateRedirectionUrlCallback) => NotServed("AutodiscoverUrl");
-        public ServiceResponseCollection<GetItemResponse> BindToItems(IEnumerable<ItemId> itemIds, PropertySet propertySet) => Store.StoreItems.BindToItems(this, itemIds, propertySet);
-        public AlternateIdBase ConvertId(AlternateIdBase id, IdFormat destinationFormat) => Store.StoreSearch.ConvertId(this, id, destinationFormat);
+        public ServiceResponseCollection<GetItemResponse> BindToItems(IEnumerable<ItemId> itemIds, PropertySet propertySet) => Store.StoreTrace.Call(this, "GetItem", new { ItemIds = itemIds, PropertySet = propertySet }, () => Store.StoreItems.BindToItems(this, itemIds, propertySet));
+        public AlternateIdBase ConvertId(AlternateIdBase id, IdFormat destinationFormat) => Store.StoreTrace.Call(this, "ConvertId", new { SourceId = id, DestinationFormat = destinationFormat }, () => Store.StoreSearch.ConvertId(this, id, destinationFormat));
         public ServiceResponseCollection<ConvertIdResponse> ConvertIds(IEnumerable<AlternateIdBase> ids, IdFormat destinationFormat) => NotServed<ServiceResponseCollection<ConvertIdResponse>>("ConvertIds");
         public ServiceResponseCollection<MoveCopyItemResponse> CopyItems(IEnumerable<ItemId> itemIds, FolderId destinationFolderId) => NotServed<ServiceResponseCollection<MoveCopyItemResponse>>("CopyItems");
         public ServiceResponseCollection<MoveCopyItemResponse> CopyItems(IEnumerable<ItemId> itemIds, FolderId destinationFolderId, bool returnNewItemIds) => NotServed<ServiceResponseCollection<MoveCopyItemResponse>>("CopyItems");
@@ -178,8 +178,8 @@ namespace Microsoft.Exchange.WebServices.Data
         public ExpandGroupResults ExpandGroup(ItemId groupId) => NotServed<ExpandGroupResults>("ExpandGroup");
         public ExpandGroupResults ExpandGroup(string smtpAddress) => NotServed<ExpandGroupResults>("ExpandGroup");
         public ExpandGroupResults ExpandGroup(string address, string routingType) => NotServed<ExpandGroupResults>("ExpandGroup");
-        public FindItemsResults<Appointment> FindAppointments(FolderId parentFolderId, CalendarView calendarView) => Store.StoreSearch.FindAppointments(this, parentFolderId, calendarView);
-        public FindItemsResults<Appointment> FindAppointments(WellKnownFolderName parentFolderName, CalendarView calendarView) => Store.StoreSearch.FindAppointments(this, new FolderId(parentFolderName), calendarView);
+        public FindItemsResults<Appointment> FindAppointments(FolderId parentFolderId, CalendarView calendarView) => Store.StoreTrace.Call(this, "FindItem", new { ParentFolderId = parentFolderId, CalendarView = calendarView }, () => Store.StoreSearch.FindAppointments(this, parentFolderId, calendarView));
+        public FindItemsResults<Appointment> FindAppointments(WellKnownFolderName parentFolderName, CalendarView calendarView) => FindAppointments(new FolderId(parentFolderName), calendarView);
         public FindFoldersResults FindFolders(FolderId parentFolderId, FolderView view) => NotServed<FindFoldersResults>("FindFolders");
         public FindFoldersResults FindFolders(WellKnownFolderName parentFolderName, FolderView view) => NotServed<FindFoldersResults>("FindFolders");
         public FindFoldersResults FindFolders(FolderId parentFolderId, SearchFilter searchFilter, FolderView view) => NotServed<FindFoldersResults>("FindFolders");
@@ -190,9 +190,9 @@ namespace Microsoft.Exchange.WebServices.Data
         public FindItemsResults<Item> FindItems(FolderId parentFolderId, ViewBase view) => NotServed<FindItemsResults<Item>>("FindItems");
         public FindItemsResults<Item> FindItems(WellKnownFolderName parentFolderName, ViewBase view) => NotServed<FindItemsResults<Item>>("FindItems");
         public GroupedFindItemsResults<Item> FindItems(FolderId parentFolderId, ViewBase view, Grouping groupBy) => NotServed<GroupedFindItemsResults<Item>>("FindItems");
-        public FindItemsResults<Item> FindItems(FolderId parentFolderId, SearchFilter searchFilter, ViewBase view) => Store.StoreSearch.FindItems(this, parentFolderId, searchFilter, view);
+        public FindItemsResults<Item> FindItems(FolderId parentFolderId, SearchFilter searchFilter, ViewBase view) => Store.StoreTrace.Call(this, "FindItem", new { ParentFolderId = parentFolderId, SearchFilter = searchFilter, View = view }, () => Store.StoreSearch.FindItems(this, parentFolderId, searchFilter, view));
         public FindItemsResults<Item> FindItems(FolderId parentFolderId, string queryString, ViewBase view) => NotServed<FindItemsResults<Item>>("FindItems");
-        public FindItemsResults<Item> FindItems(WellKnownFolderName parentFolderName, SearchFilter searchFilter, ViewBase view) => Store.StoreSearch.FindItems(this, new FolderId(parentFolderName), searchFilter, view);
+        public FindItemsResults<Item> FindItems(WellKnownFolderName parentFolderName, SearchFilter searchFilter, ViewBase view) => FindItems(new FolderId(parentFolderName), searchFilter, view);
         public FindItemsResults<Item> FindItems(WellKnownFolderName parentFolderName, string queryString, ViewBase view) => NotServed<FindItemsResults<Item>>("FindItems");
         public GroupedFindItemsResults<Item> FindItems(FolderId parentFolderId, SearchFilter searchFilter, ViewBase view, Grouping groupBy) => NotServed<GroupedFindItemsResults<Item>>("FindItems");
         public GroupedFindItemsResults<Item> FindItems(FolderId parentFolderId, string queryString, ViewBase view, Grouping groupBy) => NotServed<GroupedFindItemsResults<Item>>("FindItems");
@@ -220,8 +220,8 @@ namespace Microsoft.Exchange.WebServices.Data
         public ServiceResponseCollection<ServiceResponse> MoveItemsInConversations(IEnumerable<KeyValuePair<ConversationId, DateTime?>> idLastSyncTimePairs, FolderId contextFolderId, FolderId destinationFolderId) => NotServed<ServiceResponseCollection<ServiceResponse>>("MoveItemsInConversations");
         public Collection<DelegateUserResponse> RemoveDelegates(Mailbox mailbox, IEnumerable<UserId> userIds) => NotServed<Collection<DelegateUserResponse>>("RemoveDelegates");
         public Collection<DelegateUserResponse> RemoveDelegates(Mailbox mailbox, params UserId[] userIds) => NotServed<Collection<DelegateUserResponse>>("RemoveDelegates");
-        public NameResolutionCollection ResolveName(string nameToResolve) => Store.StoreSearch.ResolveName(this, nameToResolve);
-        public NameResolutionCollection ResolveName(string nameToResolve, ResolveNameSearchLocation searchScope, bool returnContactDetails) => Store.StoreSearch.ResolveName(this, nameToResolve);
+        public NameResolutionCollection ResolveName(string nameToResolve) => Store.StoreTrace.Call(this, "ResolveNames", new { UnresolvedEntry = nameToResolve }, () => Store.StoreSearch.ResolveName(this, nameToResolve));
+        public NameResolutionCollection ResolveName(string nameToResolve, ResolveNameSearchLocation searchScope, bool returnContactDetails) => Store.StoreTrace.Call(this, "ResolveNames", new { UnresolvedEntry = nameToResolve, SearchScope = searchScope, ReturnFullContactData = returnContactDetails }, () => Store.StoreSearch.ResolveName(this, nameToResolve));
         public NameResolutionCollection ResolveName(string nameToResolve, IEnumerable<FolderId> parentFolderIds, ResolveNameSearchLocation searchScope, bool returnContactDetails) => NotServed<NameResolutionCollection>("ResolveName");
         public NameResolutionCollection ResolveName(string nameToResolve, IEnumerable<FolderId> parentFolderIds, ResolveNameSearchLocation searchScope, bool returnContactDetails, PropertySet contactDataPropertySet) => NotServed<NameResolutionCollection>("ResolveName");
         public NameResolutionCollection ResolveName(string nameToResolve, ResolveNameSearchLocation searchScope, bool returnContactDetails, PropertySet contactDataPropertySet) => NotServed<NameResolutionCollection>("ResolveName");
@@ -247,7 +247,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public PushSubscription EndSubscribeToPushNotifications(IAsyncResult asyncResult) => NotServed<PushSubscription>("EndSubscribeToPushNotifications");
         public void SetTeamMailbox(EmailAddress emailAddress, Uri sharePointSiteUrl, TeamMailboxLifecycleState state) => NotServed("SetTeamMailbox");
         public void UnpinTeamMailbox(EmailAddress emailAddress) => NotServed("UnpinTeamMailbox");
-        public StreamingSubscription SubscribeToStreamingNotifications(IEnumerable<FolderId> folderIds, params EventType[] eventTypes) => Store.StoreStreaming.Subscribe(this, folderIds, eventTypes);
+        public StreamingSubscription SubscribeToStreamingNotifications(IEnumerable<FolderId> folderIds, params EventType[] eventTypes) => Store.StoreTrace.Call(this, "Subscribe", new { FolderIds = folderIds, EventTypes = eventTypes }, () => Store.StoreStreaming.Subscribe(this, folderIds, eventTypes));
         public IAsyncResult BeginSubscribeToStreamingNotifications(AsyncCallback callback, object state, IEnumerable<FolderId> folderIds, params EventType[] eventTypes) => NotServed<IAsyncResult>("BeginSubscribeToStreamingNotifications");
         public StreamingSubscription SubscribeToStreamingNotificationsOnAllFolders(params EventType[] eventTypes) => NotServed<StreamingSubscription>("SubscribeToStreamingNotificationsOnAllFolders");
         public IAsyncResult BeginSubscribeToStreamingNotificationsOnAllFolders(AsyncCallback callback, object state, params EventType[] eventTypes) => NotServed<IAsyncResult>("BeginSubscribeToStreamingNotificationsOnAllFolders");
@@ -257,7 +257,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public ChangeCollection<FolderChange> SyncFolderHierarchy(FolderId syncFolderId, PropertySet propertySet, string syncState) => NotServed<ChangeCollection<FolderChange>>("SyncFolderHierarchy");
         public IAsyncResult BeginSyncFolderHierarchy(AsyncCallback callback, object state, FolderId syncFolderId, PropertySet propertySet, string syncState) => NotServed<IAsyncResult>("BeginSyncFolderHierarchy");
         public ChangeCollection<FolderChange> EndSyncFolderHierarchy(IAsyncResult asyncResult) => NotServed<ChangeCollection<FolderChange>>("EndSyncFolderHierarchy");
-        public ChangeCollection<ItemChange> SyncFolderItems(FolderId syncFolderId,PropertySet propertySet,IEnumerable<ItemId> ignoredItemIds,int maxChangesReturned,SyncFolderItemsScope syncScope,string syncState) => Store.StoreSync.SyncFolderItems(this, syncFolderId, propertySet, ignoredItemIds, maxChangesReturned, 0, syncState);
+        public ChangeCollection<ItemChange> SyncFolderItems(FolderId syncFolderId,PropertySet propertySet,IEnumerable<ItemId> ignoredItemIds,int maxChangesReturned,SyncFolderItemsScope syncScope,string syncState) => SyncFolderItems(syncFolderId, propertySet, ignoredItemIds, maxChangesReturned, 0, syncScope, syncState);
         public IAsyncResult BeginSyncFolderItems(AsyncCallback callback,object state,FolderId syncFolderId,PropertySet propertySet,IEnumerable<ItemId> ignoredItemIds,int maxChangesReturned,SyncFolderItemsScope syncScope,string syncState) => NotServed<IAsyncResult>("BeginSyncFolderItems");
         public ChangeCollection<ItemChange> EndSyncFolderItems(IAsyncResult asyncResult) => NotServed<ChangeCollection<ItemChange>>("EndSyncFolderItems");
         public Collection<DelegateUserResponse> UpdateDelegates(Mailbox mailbox, MeetingRequestsDeliveryScope? meetingRequestsDeliveryScope, IEnumerable<DelegateUser> delegateUsers) => NotServed<Collection<DelegateUserResponse>>("UpdateDelegates");
@@ -324,6 +324,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public void SetOMEConfiguration(string xml) => NotServed("SetOMEConfiguration");
         public void SetUnifiedGroupLastVisitedTime(string groupMailboxSmtpAddress, DateTime lastVisitedTimeUtc) => NotServed("SetUnifiedGroupLastVisitedTime");
         public PushSubscription SubscribeToGroupPushNotifications(string groupMailboxSmtp, Uri url, int frequency, string watermark, string callerData, params EventType[] eventTypes) => NotServed<PushSubscription>("SubscribeToGroupPushNotifications");
-        public ChangeCollection<ItemChange> SyncFolderItems(FolderId syncFolderId, PropertySet propertySet, IEnumerable<ItemId> ignoredItemIds, int maxChangesReturned, int numberOfDays, SyncFolderItemsScope syncScope, string syncState) => Store.StoreSync.SyncFolderItems(this, syncFolderId, propertySet, ignoredItemIds, maxChangesReturned, numberOfDays, syncState);
+        public ChangeCollection<ItemChange> SyncFolderItems(FolderId syncFolderId, PropertySet propertySet, IEnumerable<ItemId> ignoredItemIds, int maxChangesReturned, int numberOfDays, SyncFolderItemsScope syncScope, string syncState) => Store.StoreTrace.Call(this, "SyncFolderItems", new { SyncFolderId = syncFolderId, PropertySet = propertySet, IgnoredItemIds = ignoredItemIds, MaxChangesReturned = maxChangesReturned, NumberOfDays = numberOfDays, SyncScope = syncScope, SyncState = syncState }, () => Store.StoreSync.SyncFolderItems(this, syncFolderId, propertySet, ignoredItemIds, maxChangesReturned, numberOfDays, syncState));
     }
 }

@@ -24,7 +24,7 @@ namespace Microsoft.Exchange.WebServices.Data
         // Reattaches to a subscription whose id was kept from an earlier run.
         public StreamingSubscription(ExchangeService service, string id) : base(service, id, null) { }
 
-        public void Unsubscribe() => Store.StoreStreaming.Unsubscribe(this);
+        public void Unsubscribe() => Store.StoreTrace.Call(Service, "Unsubscribe", new { SubscriptionId = Id }, () => Store.StoreStreaming.Unsubscribe(this));
     }
 
     public sealed class PullSubscription : SubscriptionBase

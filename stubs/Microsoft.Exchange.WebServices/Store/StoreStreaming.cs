@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 using Microsoft.Exchange.WebServices.Data;
 using Newtonsoft.Json;
 
@@ -53,29 +54,20 @@ namespace Microsoft.Exchange.WebServices.Store
             watermarks.TryRemove(subscription.Id, out _);
         }
 
+        /// <summary>
+        /// GetStreamingEvents: its response (ConnectionStatus OK) is traced before the poller
+        /// raises any event, as the stream's first answer comes before its notifications.
+        /// </summary>
         public static void Open(StreamingSubscriptionConnection connection)
         {
-            if (pollers.TryRemove(connection, out var previous)) previous.Dispose();
-            connection.IsOpen = true;
-            ExchangeStore.Served(connection.Service);
-            var poller = new Poller(connection);
-            pollers[connection] = poller;
-            TraceOpened(connection.Service);
+            var poller = StoreTrace.Call(connection.Service, "GetStreamingEvents", new { SubscriptionIds = connection.CurrentSubscriptions, ConnectionTimeout = connection.Lifetime }, () =>
+            {
+                if (pollers.TryRemove(connection, out var previous)) previous.Dispose();
+                connection.IsOpen = true;
+                ExchangeStore.Served(connection.Service);
+                return pollers[connection] = new Poller(connection);
+            }, new XElement(StoreTrace.Messages + "ConnectionStatus", "OK"));
             poller.Start();
-        }
-
-        /// <summary>
-        /// The GetStreamingEvents success response, for the trace listener that watches for it.
-        /// </summary>
-        static void TraceOpened(ExchangeService service)
-        {
-            if (service.TraceListener == null || (service.TraceFlags & TraceFlags.EwsResponse) == 0) return;
-            service.TraceListener.Trace(TraceFlags.EwsResponse.ToString(),
-                "<Trace Tag=\"EwsResponse\" Tid=\"" + Thread.CurrentThread.ManagedThreadId + "\" Time=\"" + DateTime.UtcNow.ToString("u") + "\">\r\n"
-                + "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body>"
-                + "<m:GetStreamingEventsResponse xmlns:m=\"http://schemas.microsoft.com/exchange/services/2006/messages\"><m:ResponseMessages>"
-                + "<m:GetStreamingEventsResponseMessage ResponseClass=\"Success\"><m:ResponseCode>NoError</m:ResponseCode><m:ConnectionStatus>OK</m:ConnectionStatus>"
-                + "</m:GetStreamingEventsResponseMessage></m:ResponseMessages></m:GetStreamingEventsResponse></s:Body></s:Envelope>\r\n</Trace>");
         }
 
         static SubscriptionInfo Decode(string id)

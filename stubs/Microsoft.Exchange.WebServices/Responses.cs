@@ -53,6 +53,14 @@ namespace Microsoft.Exchange.WebServices.Data
         public Item Item { get; }
     }
 
+    // Reached by reflection: FindPeople's reader returns it, and callers read the non-public Results.
+    internal sealed class FindPeopleResponse : ServiceResponse
+    {
+        internal FindPeopleResponse(FindPeopleResults results) { Results = results; }
+
+        internal FindPeopleResults Results { get; }
+    }
+
     public sealed class GetFolderResponse : ServiceResponse { }
     public sealed class ConvertIdResponse : ServiceResponse { }
     public sealed class MoveCopyItemResponse : ServiceResponse { }

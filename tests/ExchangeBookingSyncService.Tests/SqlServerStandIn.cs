@@ -84,7 +84,7 @@ namespace ExchangeBookingSyncService.Tests
 
         private static string Quote(string value) => "\"" + value + "\"";
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

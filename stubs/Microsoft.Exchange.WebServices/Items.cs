@@ -14,6 +14,9 @@ namespace Microsoft.Exchange.WebServices.Data
         // store fills it when it answers a bind.
         internal readonly Dictionary<PropertyDefinitionBase, object> PropertyBag = new Dictionary<PropertyDefinitionBase, object>();
 
+        // The properties set or removed since the store loaded the object: what an update writes.
+        internal readonly HashSet<PropertyDefinitionBase> ChangedProperties = new HashSet<PropertyDefinitionBase>();
+
         internal ServiceObject(ExchangeService service)
         {
             Service = service ?? throw new ArgumentNullException(nameof(service));
@@ -33,7 +36,11 @@ namespace Microsoft.Exchange.WebServices.Data
         internal T GetValueOrDefault<T>(PropertyDefinitionBase propertyDefinition)
             => PropertyBag.TryGetValue(propertyDefinition, out var value) ? (T)value : default(T);
 
-        internal void SetValue(PropertyDefinitionBase propertyDefinition, object value) => PropertyBag[propertyDefinition] = value;
+        internal void SetValue(PropertyDefinitionBase propertyDefinition, object value)
+        {
+            PropertyBag[propertyDefinition] = value;
+            ChangedProperties.Add(propertyDefinition);
+        }
 
         public bool TryGetProperty<T>(PropertyDefinitionBase propertyDefinition, out T propertyValue)
         {
@@ -69,9 +76,13 @@ namespace Microsoft.Exchange.WebServices.Data
         public bool IsNew => Id == null;
 
         public void SetExtendedProperty(ExtendedPropertyDefinition extendedPropertyDefinition, object value) => SetValue(extendedPropertyDefinition, value);
-        public bool RemoveExtendedProperty(ExtendedPropertyDefinition extendedPropertyDefinition) => PropertyBag.Remove(extendedPropertyDefinition);
+        public bool RemoveExtendedProperty(ExtendedPropertyDefinition extendedPropertyDefinition)
+        {
+            ChangedProperties.Add(extendedPropertyDefinition);
+            return PropertyBag.Remove(extendedPropertyDefinition);
+        }
 
-        public void Update(ConflictResolutionMode conflictResolutionMode) => Service.NotServed("UpdateItem");
+        public void Update(ConflictResolutionMode conflictResolutionMode) => Store.StoreUpdates.UpdateItem(this);
         public void Update(ConflictResolutionMode conflictResolutionMode, bool suppressReadReceipts) => Service.NotServed("UpdateItem");
         public void Save() => Service.NotServed("CreateItem");
         public void Save(FolderId parentFolderId) => Service.NotServed("CreateItem");
@@ -126,7 +137,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public void Save(SendInvitationsMode sendInvitationsMode) => Service.NotServed("CreateItem");
         public void Save(FolderId destinationFolderId, SendInvitationsMode sendInvitationsMode) => Service.NotServed("CreateItem");
         public void Save(WellKnownFolderName destinationFolderName, SendInvitationsMode sendInvitationsMode) => Service.NotServed("CreateItem");
-        public void Update(ConflictResolutionMode conflictResolutionMode, SendInvitationsOrCancellationsMode sendInvitationsOrCancellationsMode) => Service.NotServed("UpdateItem");
+        public void Update(ConflictResolutionMode conflictResolutionMode, SendInvitationsOrCancellationsMode sendInvitationsOrCancellationsMode) => Store.StoreUpdates.UpdateItem(this);
         public void Delete(DeleteMode deleteMode, SendCancellationsMode sendCancellationsMode) => Service.NotServed("DeleteItem");
         public CalendarActionResults Accept(bool sendResponse) => Service.NotServed<CalendarActionResults>("Accept");
         public CalendarActionResults AcceptTentatively(bool sendResponse) => Service.NotServed<CalendarActionResults>("AcceptTentatively");
@@ -181,10 +192,10 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public Folder(ExchangeService service) : base(service) { }
 
-        public static Folder Bind(ExchangeService service, FolderId id) => service.NotServed<Folder>("Folder.Bind");
-        public static Folder Bind(ExchangeService service, WellKnownFolderName name) => service.NotServed<Folder>("Folder.Bind");
-        public static Folder Bind(ExchangeService service, FolderId id, PropertySet propertySet) => service.NotServed<Folder>("Folder.Bind");
-        public static Folder Bind(ExchangeService service, WellKnownFolderName name, PropertySet propertySet) => service.NotServed<Folder>("Folder.Bind");
+        public static Folder Bind(ExchangeService service, FolderId id) => Store.StoreFolders.Bind(service, id, PropertySet.FirstClassProperties);
+        public static Folder Bind(ExchangeService service, WellKnownFolderName name) => Store.StoreFolders.Bind(service, new FolderId(name), PropertySet.FirstClassProperties);
+        public static Folder Bind(ExchangeService service, FolderId id, PropertySet propertySet) => Store.StoreFolders.Bind(service, id, propertySet);
+        public static Folder Bind(ExchangeService service, WellKnownFolderName name, PropertySet propertySet) => Store.StoreFolders.Bind(service, new FolderId(name), propertySet);
 
         public FolderId Id => GetValueOrDefault<FolderId>(FolderSchema.Id);
         public string DisplayName { get => GetValue<string>(FolderSchema.DisplayName); set => SetValue(FolderSchema.DisplayName, value); }
@@ -222,17 +233,17 @@ namespace Microsoft.Exchange.WebServices.Data
 
         internal ExchangeService Service { get; }
 
-        public static UserConfiguration Bind(ExchangeService service, string name, FolderId parentFolderId, UserConfigurationProperties properties) => service.NotServed<UserConfiguration>("GetUserConfiguration");
-        public static UserConfiguration Bind(ExchangeService service, string name, WellKnownFolderName parentFolderName, UserConfigurationProperties properties) => service.NotServed<UserConfiguration>("GetUserConfiguration");
+        public static UserConfiguration Bind(ExchangeService service, string name, FolderId parentFolderId, UserConfigurationProperties properties) => Store.StoreFolders.BindUserConfiguration(service, name, parentFolderId, properties);
+        public static UserConfiguration Bind(ExchangeService service, string name, WellKnownFolderName parentFolderName, UserConfigurationProperties properties) => Store.StoreFolders.BindUserConfiguration(service, name, new FolderId(parentFolderName), properties);
 
         public string Name { get; internal set; }
         public FolderId ParentFolderId { get; internal set; }
         public ItemId ItemId { get; internal set; }
         public UserConfigurationDictionary Dictionary { get; } = new UserConfigurationDictionary();
 
-        public void Save(string name, FolderId parentFolderId) => Service.NotServed("CreateUserConfiguration");
-        public void Save(string name, WellKnownFolderName parentFolderName) => Service.NotServed("CreateUserConfiguration");
-        public void Update() => Service.NotServed("UpdateUserConfiguration");
+        public void Save(string name, FolderId parentFolderId) => Store.StoreFolders.SaveUserConfiguration(this, name, parentFolderId);
+        public void Save(string name, WellKnownFolderName parentFolderName) => Store.StoreFolders.SaveUserConfiguration(this, name, new FolderId(parentFolderName));
+        public void Update() => Store.StoreFolders.UpdateUserConfiguration(this);
         public void Delete() => Service.NotServed("DeleteUserConfiguration");
     }
 

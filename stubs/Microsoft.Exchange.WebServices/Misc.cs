@@ -1,11 +1,30 @@
-// Stand-in for the EWS Managed API: request parameters and results of operations the project
-// only forwards (availability, delegates, rules, conversations, eDiscovery, apps, unified groups).
+// Stand-in for the EWS Managed API: the availability request's attendee and time window, and request
+// parameters and results of operations the project only forwards (availability options, delegates,
+// rules, conversations, eDiscovery, apps, unified groups).
+using System;
 using System.Collections.Generic;
 
 namespace Microsoft.Exchange.WebServices.Data
 {
-    public sealed class AttendeeInfo { }
-    public sealed class TimeWindow { }
+    public sealed class AttendeeInfo
+    {
+        public AttendeeInfo(string smtpAddress) { SmtpAddress = smtpAddress; }
+
+        public string SmtpAddress { get; }
+    }
+
+    public sealed class TimeWindow
+    {
+        public TimeWindow(DateTime startTime, DateTime endTime)
+        {
+            StartTime = startTime;
+            EndTime = endTime;
+        }
+
+        public DateTime StartTime { get; }
+        public DateTime EndTime { get; }
+    }
+
     public sealed class AvailabilityOptions { }
     public sealed class ConversationRequest { }
     public sealed class ConversationResponse { }

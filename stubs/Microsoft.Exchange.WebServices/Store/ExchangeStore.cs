@@ -10,6 +10,7 @@ using System.Text;
 using Microsoft.Exchange.WebServices.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
 
 namespace Microsoft.Exchange.WebServices.Store
 {
@@ -89,6 +90,16 @@ namespace Microsoft.Exchange.WebServices.Store
 
         public static T Deserialize<T>(byte[] content) => JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(content), jsonSettings);
 
+        /// <summary>
+        /// A value in the store's JSON form (enums by name, nulls left out).
+        /// </summary>
+        public static JToken ToToken(object value) => JToken.FromObject(value, JsonSerializer.Create(jsonSettings));
+
+        /// <summary>
+        /// A copy through the store's JSON form, so that items answered from one file share no objects.
+        /// </summary>
+        public static T Copy<T>(T value) where T : class => value == null ? null : ToToken(value).ToObject<T>(JsonSerializer.Create(jsonSettings));
+
         public static string VersionOf(byte[] content)
         {
             using (var md5 = MD5.Create()) return BitConverter.ToString(md5.ComputeHash(content), 0, 8).Replace("-", string.Empty);
@@ -165,6 +176,7 @@ namespace Microsoft.Exchange.WebServices.Store
         {
             Mailbox = mailbox;
             FolderName = folderName;
+            Path = path;
             Id = System.IO.Path.GetFileNameWithoutExtension(path);
             try
             {
@@ -186,6 +198,7 @@ namespace Microsoft.Exchange.WebServices.Store
 
         public StoreMailbox Mailbox { get; }
         public WellKnownFolderName FolderName { get; }
+        public string Path { get; }
         public string Id { get; }
         public string Version { get; }
         public DateTime LastModifiedTime { get; }

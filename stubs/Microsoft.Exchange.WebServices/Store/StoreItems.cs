@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Microsoft.Exchange.WebServices.Data;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Microsoft.Exchange.WebServices.Store
 {
@@ -16,6 +18,7 @@ namespace Microsoft.Exchange.WebServices.Store
         internal static readonly ExtendedPropertyDefinition PidLidGlobalObjectId = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.Meeting, 0x3, MapiPropertyType.Binary);
         internal static readonly ExtendedPropertyDefinition PidLidAppointmentStateFlags = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.Appointment, 0x8217, MapiPropertyType.Integer);
         internal static readonly ExtendedPropertyDefinition PidTagCreationTime = new ExtendedPropertyDefinition(0x3007, MapiPropertyType.SystemTime);
+        internal static readonly ExtendedPropertyDefinition Locations = new ExtendedPropertyDefinition(new Guid("00020329-0000-0000-C000-000000000046"), "Locations", MapiPropertyType.String);
 
         /// <summary>
         /// Loaded only when asked for by name, as Exchange does.
@@ -23,7 +26,7 @@ namespace Microsoft.Exchange.WebServices.Store
         static readonly HashSet<PropertyDefinitionBase> notFirstClass = new HashSet<PropertyDefinitionBase>
         {
             AppointmentSchema.StartTimeZone, AppointmentSchema.EndTimeZone, AppointmentSchema.EnhancedLocation, AppointmentSchema.OriginalStart,
-            PidLidCleanGlobalObjectId, PidLidGlobalObjectId, PidLidAppointmentStateFlags, PidTagCreationTime
+            PidLidCleanGlobalObjectId, PidLidGlobalObjectId, PidLidAppointmentStateFlags, PidTagCreationTime, Locations
         };
 
         static readonly HashSet<PropertyDefinitionBase> recurrenceProperties = new HashSet<PropertyDefinitionBase>
@@ -197,7 +200,14 @@ namespace Microsoft.Exchange.WebServices.Store
                 [PidTagCreationTime] = Utc(item.DateTimeCreated ?? entry.LastModifiedTime)
             };
             values[AppointmentSchema.Location] = location;
-            values[AppointmentSchema.EnhancedLocation] = location == null ? null : new EnhancedLocation(location);
+            // The stored enhanced location goes with the stored location; a location text alone (or an
+            // occurrence's own) gives one whose address has no Uri.
+            var enhancedLocation = item.EnhancedLocation != null && location == item.Location ? ExchangeStore.Copy(item.EnhancedLocation)
+                : location == null ? null : new EnhancedLocation(location);
+            if (enhancedLocation != null && enhancedLocation.PersonaPostalAddress == null) enhancedLocation.PersonaPostalAddress = new PersonaPostalAddress();
+            values[AppointmentSchema.EnhancedLocation] = enhancedLocation;
+            if (item.Locations != null)
+                values[Locations] = item.Locations.Type == JTokenType.String ? (string)item.Locations : item.Locations.ToString(Formatting.None);
             values[AppointmentSchema.ICalUid] = item.CleanGlobalObjectId?.ToUpperInvariant();
             var cleanGlobalObjectId = CleanGlobalObjectId(item);
             if (cleanGlobalObjectId != null)
@@ -243,15 +253,16 @@ namespace Microsoft.Exchange.WebServices.Store
         /// Loads the values the property set names: the Id always, the first-class ones for a
         /// FirstClassProperties base (no recurrence fields for a single item), and each one listed.
         /// </summary>
-        static void Load(Item item, PropertySet propertySet, bool isSingle, Dictionary<PropertyDefinitionBase, object> values)
+        public static void Load(ServiceObject item, PropertySet propertySet, bool isSingle, Dictionary<PropertyDefinitionBase, object> values)
         {
             propertySet = propertySet ?? PropertySet.FirstClassProperties;
             foreach (var pair in values)
             {
                 var firstClass = propertySet.BasePropertySet == BasePropertySet.FirstClassProperties && !notFirstClass.Contains(pair.Key)
                     && !(isSingle && recurrenceProperties.Contains(pair.Key));
-                if (pair.Key == ItemSchema.Id || firstClass || propertySet.Contains(pair.Key)) item.SetValue(pair.Key, pair.Value);
+                if (pair.Key == ItemSchema.Id || pair.Key == FolderSchema.Id || firstClass || propertySet.Contains(pair.Key)) item.SetValue(pair.Key, pair.Value);
             }
+            item.ChangedProperties.Clear();
         }
     }
 }

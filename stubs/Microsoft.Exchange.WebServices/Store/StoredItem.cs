@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Exchange.WebServices.Data;
+using Newtonsoft.Json.Linq;
 
 namespace Microsoft.Exchange.WebServices.Store
 {
@@ -19,6 +20,11 @@ namespace Microsoft.Exchange.WebServices.Store
         public List<StoredAttendee> OptionalAttendees { get; set; } = new List<StoredAttendee>();
         public List<StoredAttendee> Resources { get; set; } = new List<StoredAttendee>();
         public string Location { get; set; }
+        public EnhancedLocation EnhancedLocation { get; set; }
+        /// <summary>
+        /// The Locations extended property: a JSON array (or a string holding one).
+        /// </summary>
+        public JToken Locations { get; set; }
         public string CleanGlobalObjectId { get; set; }
         public StoredRecurrence Recurrence { get; set; }
         public List<StoredOccurrence> ModifiedOccurrences { get; set; } = new List<StoredOccurrence>();
@@ -27,6 +33,7 @@ namespace Microsoft.Exchange.WebServices.Store
         public DateTime? DateTimeCreated { get; set; }
         public Sensitivity Sensitivity { get; set; }
         public bool IsCancelled { get; set; }
+        public LegacyFreeBusyStatus LegacyFreeBusyStatus { get; set; } = LegacyFreeBusyStatus.Busy;
     }
 
     internal class StoredAddress
@@ -39,6 +46,14 @@ namespace Microsoft.Exchange.WebServices.Store
     internal sealed class StoredAttendee : StoredAddress
     {
         public MeetingResponseType? ResponseType { get; set; }
+    }
+
+    /// <summary>
+    /// An entry of the calendar folder's permissions; without an address, the default entry.
+    /// </summary>
+    internal sealed class StoredPermission : StoredAddress
+    {
+        public FolderPermissionLevel PermissionLevel { get; set; }
     }
 
     internal sealed class StoredRecurrence
@@ -80,5 +95,6 @@ namespace Microsoft.Exchange.WebServices.Store
         public List<string> Aliases { get; set; } = new List<string>();
         public string GroupingInformation { get; set; }
         public string Version { get; set; }
+        public List<StoredPermission> CalendarPermissions { get; set; } = new List<StoredPermission>();
     }
 }

@@ -66,7 +66,7 @@ namespace Microsoft.Exchange.WebServices.Store
                 connection.IsOpen = true;
                 ExchangeStore.Served(connection.Service);
                 return pollers[connection] = new Poller(connection);
-            }, new XElement(StoreTrace.Messages + "ConnectionStatus", "OK"));
+            }, new XElement(SimpleServiceRequestBase.Messages + "ConnectionStatus", "OK"));
             poller.Start();
         }
 

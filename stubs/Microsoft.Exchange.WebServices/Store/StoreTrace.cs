@@ -12,19 +12,17 @@ using System.Xml;
 using System.Xml.Linq;
 using Microsoft.Exchange.WebServices.Autodiscover;
 using Microsoft.Exchange.WebServices.Data;
+using static Microsoft.Exchange.WebServices.Data.SimpleServiceRequestBase;
 
 namespace Microsoft.Exchange.WebServices.Store
 {
     internal static class StoreTrace
     {
-        static readonly XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
-        internal static readonly XNamespace Messages = "http://schemas.microsoft.com/exchange/services/2006/messages";
-        static readonly XNamespace types = "http://schemas.microsoft.com/exchange/services/2006/types";
         static readonly XNamespace errors = "http://schemas.microsoft.com/exchange/services/2006/errors";
 
         static readonly Dictionary<XNamespace, string> prefixes = new Dictionary<XNamespace, string>
         {
-            { soap, "s" }, { Messages, "m" }, { types, "t" }, { errors, "e" }
+            { Soap, "s" }, { Messages, "m" }, { Types, "t" }, { errors, "e" }
         };
 
         /// <summary>
@@ -62,7 +60,7 @@ namespace Microsoft.Exchange.WebServices.Store
 
         static XElement Envelope(XElement header, XElement body)
         {
-            var envelope = new XElement(soap + "Envelope", header, new XElement(soap + "Body", body));
+            var envelope = new XElement(Soap + "Envelope", header, new XElement(Soap + "Body", body));
             foreach (var ns in envelope.DescendantsAndSelf().Select(e => e.Name.Namespace).Where(prefixes.ContainsKey).Distinct().ToList())
                 envelope.Add(new XAttribute(XNamespace.Xmlns + prefixes[ns], ns));
             return envelope;
@@ -71,8 +69,8 @@ namespace Microsoft.Exchange.WebServices.Store
         static XElement Request(ExchangeServiceBase service, string operation, object arguments)
         {
             var impersonated = (service as ExchangeService)?.ImpersonatedUserId;
-            var header = new XElement(soap + "Header", new XElement(types + "RequestServerVersion", new XAttribute("Version", service.RequestedServerVersion)),
-                impersonated == null ? null : new XElement(types + "ExchangeImpersonation", new XElement(types + "ConnectingSID", new XElement(types + impersonated.IdType.ToString(), impersonated.Id))));
+            var header = new XElement(Soap + "Header", new XElement(Types + "RequestServerVersion", new XAttribute("Version", service.RequestedServerVersion)),
+                impersonated == null ? null : new XElement(Types + "ExchangeImpersonation", new XElement(Types + "ConnectingSID", new XElement(Types + impersonated.IdType.ToString(), impersonated.Id))));
             return Envelope(header, new XElement(Messages + operation,
                 arguments.GetType().GetProperties().Select(p => Element(Messages + p.Name, p.GetValue(arguments)))));
         }
@@ -85,7 +83,7 @@ namespace Microsoft.Exchange.WebServices.Store
         {
             if (value == null) return null;
             if (IsText(value)) return new XElement(name, Text(value));
-            if (value is IEnumerable values) return new XElement(name, values.Cast<object>().Where(v => v != null).Select(v => Element(types + XmlConvert.EncodeLocalName(v.GetType().Name), v)));
+            if (value is IEnumerable values) return new XElement(name, values.Cast<object>().Where(v => v != null).Select(v => Element(Types + XmlConvert.EncodeLocalName(v.GetType().Name), v)));
             return new XElement(name, value.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0)
                 .Select(p => new { p.Name, Value = p.GetValue(value) }).Where(p => p.Value != null && IsText(p.Value))
                 .Select(p => new XAttribute(p.Name, Text(p.Value))));
@@ -121,7 +119,7 @@ namespace Microsoft.Exchange.WebServices.Store
         static XElement Fault(Exception e)
         {
             var code = (e as ServiceResponseException)?.ErrorCode.ToString() ?? (e as AutodiscoverResponseException)?.ErrorCode.ToString();
-            return new XElement(soap + "Fault",
+            return new XElement(Soap + "Fault",
                 new XElement("faultcode", code == null ? "s:Server" : "e:" + code),
                 new XElement("faultstring", e.Message),
                 code == null ? null : new XElement("detail", new XElement(errors + "ResponseCode", code), new XElement(errors + "Message", e.Message)));

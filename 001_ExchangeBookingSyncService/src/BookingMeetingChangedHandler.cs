@@ -1,6 +1,7 @@
 using ExchangeBookingSyncService.Messaging;
 using Tallerel;
 using Tallerel.Composition;
+using Tallerel.Utils;
 using CalteRo;
 using System.Linq;
 
@@ -37,8 +38,9 @@ namespace ExchangeBookingSyncService
                 CachedMeetings.Update(meeting);
             }
 
-            // Meetings that have already ended update the cache but never cause monitoring.
-            if (meeting.EndUtc >= SystemTime.UtcNow())
+            // Meetings that have already ended, or whose organizer address is not a valid e-mail
+            // address, update the cache but never cause monitoring.
+            if (meeting.EndUtc >= SystemTime.UtcNow() && EmailValidator.Default.IsValidEmail(meeting.OrganizerSmtpAddress))
             {
                 var account = ExchangeAccount.AssumeResolved(meeting.OrganizerSmtpAddress);
                 // A meeting with any Exchange resource participant sets up no organiser monitor;

@@ -52,8 +52,9 @@ namespace ExchangeBookingSyncService.Tests
                 Notify(MessageChangeType.Updated, 2, "b@example.com", now.AddHours(2), true);
                 Notify(MessageChangeType.Created, 3, "c@example.com", now.AddHours(-1), null);
                 Notify(MessageChangeType.Deleted, 2, "b@example.com", now.AddHours(2), true);
+                Notify(MessageChangeType.Created, 4, "not an address", now.AddHours(2), false);
 
-                Assert.Equal(new[] { 1, 3 }, cache.GetAllMeetings().Select(m => m.Id).OrderBy(id => id));
+                Assert.Equal(new[] { 1, 3, 4 }, cache.GetAllMeetings().Select(m => m.Id).OrderBy(id => id));
                 Assert.Equal(new[] { "a@example.com" }, monitors.GetMonitors().Select(m => m.SmtpAddress));
             }
         }

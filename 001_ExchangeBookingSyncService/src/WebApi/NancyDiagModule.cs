@@ -97,7 +97,7 @@ namespace ExchangeBookingSyncService.WebApi
 				return HttpStatusCode.NoContent;
 			}
 
-			var file = new FileStream(filePath, FileMode.Open);
+			var file = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
 			var response = new StreamResponse(() => file, MimeTypes.GetMimeType(Path.GetFileName(filePath)));
 

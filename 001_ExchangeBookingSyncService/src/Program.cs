@@ -90,10 +90,13 @@ namespace ExchangeBookingSyncService
 			}
 			finally
 			{
-				// Both are static and disposed here, so the service cannot be started again in the
-				// same process.
-				_task.Dispose();
-				_cancellationTokenSource.Dispose();
+				// Both are static and disposed here once the job has ended, so the service cannot be
+				// started again in the same process; a job still running keeps its token source.
+				if (_task.IsCompleted)
+				{
+					_task.Dispose();
+					_cancellationTokenSource.Dispose();
+				}
 			}
 		}
 

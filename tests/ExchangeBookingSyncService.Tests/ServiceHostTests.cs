@@ -3,8 +3,13 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using ExchangeBookingSyncService.Configuration;
+using NLog;
+using NLog.Config;
+using NLog.Filters;
+using NLog.Targets;
 using Topshelf.HostConfigurators;
 using Xunit;
 
@@ -47,6 +52,31 @@ namespace ExchangeBookingSyncService.Tests
 
             host.ServiceConfigurator.Stop();
             Assert.True(((Task)program.GetField("_task", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).IsCanceled);
+
+            // Program's state is static, so a job still running after the 30 second wait is stopped in a fresh AppDomain.
+            var domain = AppDomain.CreateDomain("Job held up", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.DoCallBack(StopAJobHeldUpInItsFirstLogLine);
+            AppDomain.Unload(domain);
+        }
+
+        private static void StopAJobHeldUpInItsFirstLogLine()
+        {
+            var held = new ManualResetEventSlim();
+            var rule = new LoggingRule("*", LogLevel.Info, new MethodCallTarget("hold", (logEvent, parameters) => held.Wait()));
+            rule.Filters.Add(new WhenNotEqualFilter { Layout = "${message}", CompareTo = "Starting service...", Action = FilterResult.Ignore });
+            var log = new LoggingConfiguration();
+            log.LoggingRules.Add(rule);
+            LogManager.Configuration = log;
+            var host = new HostConfigurator();
+            var program = typeof(App).Assembly.GetType("ExchangeBookingSyncService.Program");
+            program.GetMethod("ConfigureServiceHost", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { host });
+            host.ServiceConfigurator.Start();
+
+            host.ServiceConfigurator.Stop();
+            var job = (Task)program.GetField("_task", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.False(job.IsCompleted);
+            held.Set();
+            Assert.True(SpinWait.SpinUntil(() => job.IsCanceled, TimeSpan.FromSeconds(30)));
         }
 
         [Fact]

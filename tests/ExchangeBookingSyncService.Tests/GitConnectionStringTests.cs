@@ -33,6 +33,22 @@ namespace ExchangeBookingSyncService.Tests
                     {
                         connection.Open();
                     }
+
+                    // Run from a folder whose path holds a space, it finds the repository all the same.
+                    var spaced = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + " with space");
+                    foreach (var file in Directory.GetFiles(exeFolder, "*", SearchOption.AllDirectories))
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(spaced + file.Substring(exeFolder.Length)));
+                        File.Copy(file, spaced + file.Substring(exeFolder.Length));
+                    }
+                    var setup = AppDomain.CurrentDomain.SetupInformation;
+                    setup.ApplicationBase = spaced;
+                    var domain = AppDomain.CreateDomain("Folder with a space", null, setup);
+                    domain.SetData("connectionString", connectionString);
+                    domain.DoCallBack(() => AppDomain.CurrentDomain.SetData("resolved", new ConnectionStringProvider((string)AppDomain.CurrentDomain.GetData("connectionString")).ConnectionString));
+                    Assert.Contains("Initial Catalog=feature-x;", (string)domain.GetData("resolved"));
+                    AppDomain.Unload(domain);
+                    Directory.Delete(spaced, true);
                 }
             }
             finally

@@ -20,7 +20,7 @@ namespace SyreTor.Data
                 return connectionString;
             }
 
-            string startingPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).AbsolutePath);
+            string startingPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
 
             bool done = false;
             var currentPath = startingPath;

@@ -175,6 +175,8 @@ INSERT INTO [reservationparticipant] ([reservation_id], [participant_id]) VALUES
             Assert.True(IsSyncRequired(ChangeType.Update, Appointment(recurrence), first, Meeting(Start.AddDays(7), Start.AddDays(7)), deleted));
             Assert.True(IsSyncRequired(ChangeType.Update, Appointment(recurrence), first, moved, Meeting(Start.AddDays(14), Start.AddDays(14))));
             Assert.True(IsSyncRequired(ChangeType.Update, Appointment(recurrence), first, moved, deleted, Meeting(Start.AddDays(21), Start.AddDays(21))));
+            // The deleted third occurrence has no meeting of its own; the booking's deleted one is elsewhere.
+            Assert.False(IsSyncRequired(ChangeType.Update, Appointment(recurrence), first, moved, Meeting(Start.AddDays(21), Start.AddDays(21), deleted: true)));
 
             recurrence.IsInfiniteRecurrence = true;
             Assert.True(IsSyncRequired(ChangeType.Update, Appointment(recurrence), first, moved, deleted));

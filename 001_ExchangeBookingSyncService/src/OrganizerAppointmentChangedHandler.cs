@@ -105,8 +105,8 @@ namespace ExchangeBookingSyncService
             try
             {
                 var resolver = new AppointmentResolver();
-                // Blocks on the asynchronous resolver; only InvalidOperationException is caught
-                // and turned into a null result.
+                // Reading Result rethrows the error of a failed resolution; only
+                // InvalidOperationException is caught and turned into a null result.
                 return resolver.Resolve(args.Appointment).Result;
             }
             catch (InvalidOperationException ex) { Log.Error(UncategorizedLogEvents.Uncategorized_496, account.FormatLogMessage("An error occurred while resolving Appointment: " + args.Appointment.ToSummary()), ex); return null; }

@@ -87,7 +87,7 @@ namespace ExchangeBookingSyncService
                 return new LogEventInfo(logEventInfo.Level, logEventInfo.LoggerName, logEventInfo.FormatProvider, "{0}", new object[] { logEventInfo.Message }, logEventInfo.Exception);
             }
 
-            return new LogEventInfo(logEventInfo.Level, logEventInfo.LoggerName, logEventInfo.FormatProvider, logEventInfo.Message, logEventInfo.Parameters, logEventInfo.Exception);
+            return new LogEventInfo(logEventInfo.Level, logEventInfo.LoggerName, logEventInfo.FormatProvider, logEventInfo.Message, logEventInfo.Parameters.ToArray(), logEventInfo.Exception);
         }
     }
 }

@@ -91,6 +91,7 @@ namespace ExchangeBookingSyncService.Messaging
 				if(Configuration.Config.ReadSynchronizationConfiguration().DryRun == false)
 				{
 					Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_757, "Creation of message queue for sending synchronization requests failed!! Error message: " + exception.Message);
+					((DisposableObject)receivingQueue)?.Dispose();
 
 					throw;
 				}

@@ -25,6 +25,7 @@ namespace ExchangeBookingSyncService
     {
         private static readonly CalendarMonitorStateRepository _calendarMonitorStateRepository;
         private static readonly AutodiscoverServiceUrlProvider _autodiscoverServiceUrlProvider;
+        private NancyHost _nancyHost;
 
         /// <summary>
         /// Runs once before first use of App, so the shared monitor manager and IoC exist before
@@ -117,7 +118,8 @@ namespace ExchangeBookingSyncService
             {
                 // The port is stored in the database only after the host has started, so a failed
                 // bind leaves the stored port unchanged.
-                new NancyHost(hostConfiguration, new Uri(apiUri)).Start();
+                _nancyHost = new NancyHost(hostConfiguration, new Uri(apiUri));
+                _nancyHost.Start();
                 await BroadcastApiPortAsync(apiPort, cancellationToken);
             }
             catch (HttpListenerException ex) when (ex.ErrorCode == 32)
@@ -308,6 +310,7 @@ namespace ExchangeBookingSyncService
         {
             MonitorManager.Dispose();
             MessageQueue.Instance?.Dispose();
+            _nancyHost?.Dispose();
         }
     }
 }

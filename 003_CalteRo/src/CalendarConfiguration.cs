@@ -172,7 +172,7 @@ namespace CalteRo
         private const int MaxNestingLevelOfDistributionlists = 100;
         private IEnumerable<EmailAddress> ResolveAddresses(ExchangeBaseService service)
         {
-            if (Value.Length == 0)
+            if (Value == null || Value.Length == 0)
                 yield break;
 
             foreach (var mailbox in Value)
@@ -203,7 +203,7 @@ namespace CalteRo
                 root = distributionList;
 
             // Guards against endless expansion from groups that contain each other; past 100
-            // nested groups this throws.
+            // levels of nested groups this throws.
             if (nestingLevel > MaxNestingLevelOfDistributionlists)
                 throw new IndexOutOfRangeException(string.Format("The distribution list '{0}' contained more than {1} nested distribution lists.", root.Address, MaxNestingLevelOfDistributionlists));
 
@@ -212,9 +212,7 @@ namespace CalteRo
             {
                 if (emailAddress.MailboxType == MailboxType.PublicGroup || emailAddress.MailboxType == MailboxType.GroupMailbox)
                 {
-                    // The counter is incremented for each nested group met in this list, not only
-                    // per depth, so many sibling groups also move it toward the limit.
-                    var members = ExpandDistributionList(service, emailAddress, ++nestingLevel, root);
+                    var members = ExpandDistributionList(service, emailAddress, nestingLevel + 1, root);
                     expandedAddresses.AddRange(members);
                     continue;
                 }

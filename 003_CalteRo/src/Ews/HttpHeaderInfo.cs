@@ -41,7 +41,7 @@ namespace CalteRo.Ews
                         }
 
                         var name = line.Substring(0, delimiter);
-                        var value = line.Substring(delimiter + 2);
+                        var value = line.Substring(delimiter + 1).TrimStart();
                         headers.Add(name, value);
                     }
                 }

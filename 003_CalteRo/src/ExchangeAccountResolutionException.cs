@@ -14,7 +14,7 @@ namespace CalteRo
             if (account == null) throw new ArgumentNullException("account");
 
             if (account.Status == ExchangeAccountResolutionStatus.Resolved)
-                throw new ArgumentOutOfRangeException("Only faulty accounts can be specified");
+                throw new ArgumentOutOfRangeException("account", "Only faulty accounts can be specified");
 
             Account = account;
         }

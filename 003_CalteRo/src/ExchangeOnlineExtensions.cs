@@ -165,9 +165,10 @@ namespace CalteRo
             {
                 // Retry. 
                 var retryPolicy = e.Headers?.RetryAfter;
-                // Uses the Retry-After delta when present. Otherwise it uses the offset of the
-                // Retry-After date, and otherwise 3 seconds.
-                return retryPolicy?.Delta ?? (retryPolicy?.Date?.Offset ?? TimeSpan.FromSeconds(3));
+                var now = DateTimeOffset.UtcNow;
+                // Uses the Retry-After delta when present. Otherwise it waits until the Retry-After
+                // date (not at all once it has passed), and otherwise 3 seconds.
+                return retryPolicy?.Delta ?? (retryPolicy?.Date == null ? TimeSpan.FromSeconds(3) : retryPolicy.Date.Value > now ? retryPolicy.Date.Value - now : TimeSpan.Zero);
             }
 
             // Both 401 and invalid_client are reported as a missing certificate.

@@ -289,8 +289,10 @@ namespace CalteRo {
                 // caller's results[address] lookup still finds a key.
                 if (results != null) {
                     var result = results[i];
+                    // A busy or failing server counts as a failed lookup, so it isn't cached and
+                    // the next call asks again.
                     map[userSmtpAddresses[i]] = new AutodiscoverUserSettings {
-                        AutodiscoverRequestSucceeded = true,
+                        AutodiscoverRequestSucceeded = result.ErrorCode != AutodiscoverErrorCode.ServerBusy && result.ErrorCode != AutodiscoverErrorCode.InternalServerError,
                         Error = result.ErrorCode,
                         Settings = result.Settings,
                         RetrievedAt = SystemTime.UtcNow()

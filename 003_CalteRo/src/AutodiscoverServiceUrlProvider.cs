@@ -25,14 +25,18 @@ namespace CalteRo
 
         public void SetAutodiscoverUri(Uri uri)
         {
-            _autodiscoverServiceUri = uri;
-            // A null URI also clears the timestamp, so the next lookup treats the cache as
-            // expired.
-            _cachedAt = uri != null ? SystemTime.UtcNow() : default(DateTime);
+            lock (_lock)
+            {
+                _autodiscoverServiceUri = uri;
+                // A null URI also clears the timestamp, so the next lookup treats the cache as
+                // expired.
+                _cachedAt = uri != null ? SystemTime.UtcNow() : default(DateTime);
+            }
         }
 
         public bool TryGetAutodiscoverUri(Uri ewsUri, out Uri autodiscoverServiceUri)
         {
+            Uri cachedUri;
             lock (_lock)
             {
                 if (_autodiscoverServiceUri == null || _cachedAt.Add(CacheDuration) < SystemTime.UtcNow())
@@ -52,11 +56,12 @@ namespace CalteRo
                         }
                     }
                 }
+                cachedUri = _autodiscoverServiceUri;
             }
 
             // With nothing cached, only Exchange Online EWS URLs fall back to an assumed URI;
             // other servers get null and false.
-            autodiscoverServiceUri = _autodiscoverServiceUri ?? (EwsUrlHelper.IsExchangeOnlineEwsUrl(ewsUri) ? AutodiscoverServiceLocator.GetAssumedAutodiscoverServiceUriFromEwsUri(ewsUri) : null);
+            autodiscoverServiceUri = cachedUri ?? (EwsUrlHelper.IsExchangeOnlineEwsUrl(ewsUri) ? AutodiscoverServiceLocator.GetAssumedAutodiscoverServiceUriFromEwsUri(ewsUri) : null);
             return autodiscoverServiceUri != null;
         }
 

@@ -620,6 +620,9 @@ namespace CalteRo
 				catch (Exception ex)
 				{
 					Log.Error(UncategorizedLogEvents.Uncategorized_538, _monitor.FormatLogMessage("Error occurred while publishing item changes."), ex);
+					// The sync fails and its state is not recorded, so the changes are read again
+					// when the monitor is retried from the error queue.
+					throw;
 				}
 
 				return result;

@@ -192,8 +192,10 @@ namespace CalteRo
 		{
 			if(account == null) throw new ArgumentNullException(nameof(account));
 
-			// An unknown account yields null here, so the Dispose call below would throw.
+			// An account that is not monitored has nothing to remove.
 			var monitor = GetMonitorFor(account);
+			if(monitor == null)
+				return;
 
 			lock(_subscriptionGroups)
 			{

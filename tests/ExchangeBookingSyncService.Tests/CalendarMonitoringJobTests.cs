@@ -103,6 +103,22 @@ INSERT INTO [reservationparticipant] ([reservation_id], [participant_id]) VALUES
                     WaitFor(() => manager.IsInErrorQueue(monitor) ? monitor : null);
                     Assert.False(monitor.IsReady);
                     Assert.Equal("ErrorInvalidSyncStateData", monitor.State.Error.Reason);
+
+                    // A change that can't be stored in the id map fails the sync, whose state is then not recorded.
+                    Directory.CreateDirectory(Path.Combine(_store, "bob@example.com", "Calendar"));
+                    var bobAccount = ExchangeAccount.AssumeResolved("bob@example.com");
+                    manager.AddMonitor(bobAccount, new CalendarMonitoringOptions());
+                    var bob = manager.GetMonitorFor(bobAccount);
+                    WaitFor(() => bob.IsReady ? bob : null);
+                    var bobSyncState = bob.State.CalendarSyncState.State;
+                    _standIn.Execute("DROP TABLE [ExchangeAppointmentId];");
+                    File.Copy(file, Path.Combine(_store, "bob@example.com", "Calendar", "AAMk2.json"));
+                    WaitFor(() => manager.IsInErrorQueue(bob) ? bob : null);
+                    Assert.Equal(bobSyncState, bob.State.CalendarSyncState.State);
+
+                    // Removing an account that is no longer monitored does nothing.
+                    manager.RemoveMonitor(bobAccount);
+                    manager.RemoveMonitor(bobAccount);
                 }
                 finally
                 {

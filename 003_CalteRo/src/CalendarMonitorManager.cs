@@ -304,12 +304,17 @@ namespace CalteRo
 					}
 
 					Log.Info(UncategorizedLogEvents.Uncategorized_180, "Started initialization process of CalendarMonitors...");
-					foreach(var calendarMonitor in GetMonitors())
+					// The flag is set under the same lock as the monitors are started, so a monitor
+					// added meanwhile is either started here or by AddMonitor.
+					lock(_calendarMonitors)
 					{
-						calendarMonitor.StartMonitoring(_monitorInitializationQueue);
-					}
+						foreach(var calendarMonitor in GetMonitors())
+						{
+							calendarMonitor.StartMonitoring(_monitorInitializationQueue);
+						}
 
-					_isMonitoring = true;
+						_isMonitoring = true;
+					}
 				},
 				excep => Log.Error(UncategorizedLogEvents.Uncategorized_546, "An unexpected exception occurred while starting calendar monitors: ", excep));
 		}
@@ -537,14 +542,15 @@ namespace CalteRo
 			lock(_subscriptionGroups)
 			{
 				created = false;
-				// A newly created group is not stored here; InitSubscriptionGroup adds it to the
-				// dictionary.
+				// A newly created group is stored at once, so a concurrent caller for the same id
+				// joins it; the creator still runs InitSubscriptionGroup on it.
 				if(!_subscriptionGroups.TryGetValue(groupingInformation, out var subscriptionGroup))
 				{
 					subscriptionGroup = new StreamingSubscriptionGroup(() => _serviceFactory(null), _subscriptionInfoProvider)
 					{
 						GroupId = groupingInformation
 					};
+					_subscriptionGroups[groupingInformation] = subscriptionGroup;
 
 
 					created = true;
@@ -656,8 +662,10 @@ namespace CalteRo
 
 		internal void Remove(CalendarMonitor calendarMonitor)
 		{
-			// Unlike the other accesses to this dictionary, this one takes no lock.
-			_calendarMonitors.Remove(calendarMonitor.Account);
+			lock(_calendarMonitors)
+			{
+				_calendarMonitors.Remove(calendarMonitor.Account);
+			}
 		}
 
 		internal AppointmentIdMap GetIdMap()

@@ -167,15 +167,14 @@ namespace CalteRo
                     throw new ArgumentOutOfRangeException(nameof(state), "Cannot delete CalendarMonitorState when SmtpAddress is null or empty.");
                 }
 
-                // Existence is checked through both addresses, but the DELETE matches only
-                // state.SmtpAddress. A row stored under the other address is therefore not
-                // removed.
+                // Existence is checked through both addresses, and the DELETE matches both, so a
+                // row stored under either one is removed.
                 if (FindMonitorStateByAccount(state.Account) != null)
                 {
                     // The table name is put into the SQL text and cannot be a parameter, so it
                     // must come from configuration and never from user input.
-                    var deleteSql = string.Format($@"DELETE FROM [{_calendarMonitorTableName}] WHERE [{_calendarMonitorTableName}].[PrimarySmtpAddress] = @Address;", _calendarMonitorTableName);
-                    Execute(deleteSql, new { Address = state.SmtpAddress });
+                    var deleteSql = string.Format($@"DELETE FROM [{_calendarMonitorTableName}] WHERE [{_calendarMonitorTableName}].[PrimarySmtpAddress] IN @Addresses;", _calendarMonitorTableName);
+                    Execute(deleteSql, new { Addresses = new[] { state.Account.PrimarySmtpAddress, state.Account.SmtpAddress } });
                 }
                 else
                 {

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using CalteRo;
 using Dapper;
+using Microsoft.Exchange.WebServices.Autodiscover;
 using ExchangeBookingSyncService.Configuration;
 using Xunit;
 
@@ -128,6 +129,19 @@ INSERT INTO [reservationparticipant] ([reservation_id], [participant_id]) VALUES
                 Assert.Empty(db.GetExchangeAppointmentIdBy("0400000082FFFF"));
                 Assert.Equal(new[] { ("ews-1", occurrence), ("ews-2", master) }, db.LoadAllExchangeAppointmentIds().Select(p => (p.Key, p.Value)).OrderBy(p => p.Key));
             }
+        }
+
+        [Fact]
+        public void A_monitor_state_stored_under_an_alias_is_deleted_once_the_alias_resolves_to_another_primary_address()
+        {
+            FreshBookingDatabase();
+            var repository = new DefaultCalendarMonitorStateRepository("UserCalendarMonitor", DatabaseContext.CreateOpenedDbConnection);
+            repository.Save(new CalendarMonitorState(ExchangeAccount.AssumeResolved("ann.alias@example.com")));
+
+            var resolved = ExchangeAccount.AssumeResolved("ann.alias@example.com");
+            resolved.Settings.Settings[UserSettingName.AutoDiscoverSMTPAddress] = "ann@example.com";
+            repository.Delete(new CalendarMonitorState(resolved));
+            Assert.Empty(repository.GetAll());
         }
     }
 }

@@ -156,6 +156,7 @@ namespace CalteRo
         {
             // Only pending entries are dropped; per-account statistics stay as they are.
             Clear();
+            _errorQueuetimer.Dispose();
         }
         
         void Clear()

@@ -172,7 +172,7 @@ namespace CalteRo
 
 					// Two account objects can resolve to the same mailbox address; only the first
 					// one is monitored.
-					if(GetMonitors().Any(x => x.SmtpAddress == monitor.SmtpAddress))
+					if(GetMonitors().Any(x => string.Equals(x.SmtpAddress, monitor.SmtpAddress, StringComparison.OrdinalIgnoreCase)))
 					{
 						Log.Info(UncategorizedLogEvents.Uncategorized_173, "Skipping monitor creation for an added user account, as the account is already monitored: " + monitor.SmtpAddress + " (" + account.SmtpAddress + ")");
 						return;
@@ -386,6 +386,8 @@ namespace CalteRo
 				// The failing account has already left its group, so the group may now be empty.
 				if(source.IsEmpty)
 				{
+					source.Dispose();
+
 					Log.Info(UncategorizedLogEvents.Uncategorized_183, $"Removing empty subscription group '{source.GroupId}'");
 
 					_subscriptionGroups.TryRemove(source.GroupId);

@@ -249,9 +249,8 @@ namespace CalteRo
                 // A missing row or an empty value means nothing is suspended.
                 if (row == null || string.IsNullOrEmpty(row.fieldvalue)) return false;
                 List<string> suspended = Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(row.fieldvalue);
-                // List.Contains compares ordinally and is case-sensitive, so the stored address
-                // must match the account's SMTP address exactly.
-                return suspended.Contains(smtpAddress);
+                // Addresses are compared without regard to case.
+                return suspended.Contains(smtpAddress, StringComparer.OrdinalIgnoreCase);
             }
 
             public void Dispose()

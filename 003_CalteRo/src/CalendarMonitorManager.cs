@@ -172,7 +172,7 @@ namespace CalteRo
 
 					// Two account objects can resolve to the same mailbox address; only the first
 					// one is monitored.
-					if(GetMonitors().Any(x => x.SmtpAddress == monitor.SmtpAddress))
+					if(GetMonitors().Any(x => string.Equals(x.SmtpAddress, monitor.SmtpAddress, StringComparison.OrdinalIgnoreCase)))
 					{
 						Log.Info(UncategorizedLogEvents.Uncategorized_173, "Skipping monitor creation for an added user account, as the account is already monitored: " + monitor.SmtpAddress + " (" + account.SmtpAddress + ")");
 						return;
@@ -192,8 +192,10 @@ namespace CalteRo
 		{
 			if(account == null) throw new ArgumentNullException(nameof(account));
 
-			// An unknown account yields null here, so the Dispose call below would throw.
+			// An account that is not monitored has nothing to remove.
 			var monitor = GetMonitorFor(account);
+			if(monitor == null)
+				return;
 
 			lock(_subscriptionGroups)
 			{
@@ -302,12 +304,17 @@ namespace CalteRo
 					}
 
 					Log.Info(UncategorizedLogEvents.Uncategorized_180, "Started initialization process of CalendarMonitors...");
-					foreach(var calendarMonitor in GetMonitors())
+					// The flag is set under the same lock as the monitors are started, so a monitor
+					// added meanwhile is either started here or by AddMonitor.
+					lock(_calendarMonitors)
 					{
-						calendarMonitor.StartMonitoring(_monitorInitializationQueue);
-					}
+						foreach(var calendarMonitor in GetMonitors())
+						{
+							calendarMonitor.StartMonitoring(_monitorInitializationQueue);
+						}
 
-					_isMonitoring = true;
+						_isMonitoring = true;
+					}
 				},
 				excep => Log.Error(UncategorizedLogEvents.Uncategorized_546, "An unexpected exception occurred while starting calendar monitors: ", excep));
 		}
@@ -379,6 +386,8 @@ namespace CalteRo
 				// The failing account has already left its group, so the group may now be empty.
 				if(source.IsEmpty)
 				{
+					source.Dispose();
+
 					Log.Info(UncategorizedLogEvents.Uncategorized_183, $"Removing empty subscription group '{source.GroupId}'");
 
 					_subscriptionGroups.TryRemove(source.GroupId);
@@ -535,14 +544,15 @@ namespace CalteRo
 			lock(_subscriptionGroups)
 			{
 				created = false;
-				// A newly created group is not stored here; InitSubscriptionGroup adds it to the
-				// dictionary.
+				// A newly created group is stored at once, so a concurrent caller for the same id
+				// joins it; the creator still runs InitSubscriptionGroup on it.
 				if(!_subscriptionGroups.TryGetValue(groupingInformation, out var subscriptionGroup))
 				{
 					subscriptionGroup = new StreamingSubscriptionGroup(() => _serviceFactory(null), _subscriptionInfoProvider)
 					{
 						GroupId = groupingInformation
 					};
+					_subscriptionGroups[groupingInformation] = subscriptionGroup;
 
 
 					created = true;
@@ -654,8 +664,10 @@ namespace CalteRo
 
 		internal void Remove(CalendarMonitor calendarMonitor)
 		{
-			// Unlike the other accesses to this dictionary, this one takes no lock.
-			_calendarMonitors.Remove(calendarMonitor.Account);
+			lock(_calendarMonitors)
+			{
+				_calendarMonitors.Remove(calendarMonitor.Account);
+			}
 		}
 
 		internal AppointmentIdMap GetIdMap()

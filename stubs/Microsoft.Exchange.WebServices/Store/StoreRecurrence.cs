@@ -176,8 +176,9 @@ namespace Microsoft.Exchange.WebServices.Store
                 case "YearlyRegeneration": result = new Recurrence.YearlyRegenerationPattern { Interval = interval }; break;
                 default: throw ExchangeStore.Error(ServiceError.ErrorItemCorrupt, "Unknown recurrence pattern: " + r.Pattern);
             }
-            result.StartDate = startDate;
-            result.EndDate = r.EndDate?.Date;
+            // Dates come without a kind, as EWS reads a recurrence's xs:date values.
+            result.StartDate = DateTime.SpecifyKind(startDate, DateTimeKind.Unspecified);
+            result.EndDate = r.EndDate.HasValue ? DateTime.SpecifyKind(r.EndDate.Value.Date, DateTimeKind.Unspecified) : (DateTime?)null;
             result.NumberOfOccurrences = r.NumberOfOccurrences;
             return result;
         }

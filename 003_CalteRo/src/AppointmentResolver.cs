@@ -545,8 +545,10 @@ namespace CalteRo
             // Without an end date PatternEndDate is left unset.
             if (r.EndDate != null)
             {
-                var patternEndDate = DateTimeWithZone.FromUtc(r.EndDate.Value, appointmentTimeZone).LocalTime
-                    .Date;
+                var patternEndDate = r.EndDate.Value.Kind == DateTimeKind.Utc
+                                         ? DateTimeWithZone.FromUtc(r.EndDate.Value, appointmentTimeZone).LocalTime
+                                             .Date
+                                         : new DateTimeWithZone(r.EndDate.Value, appointmentTimeZone).LocalTime.Date;
                 descriptor.PatternEndDate = patternEndDate.InTimeZone(appointmentTimeZone);
             }
 

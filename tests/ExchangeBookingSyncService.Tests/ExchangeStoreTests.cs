@@ -67,6 +67,20 @@ namespace ExchangeBookingSyncService.Tests
         }
 
         [Fact]
+        public void ResolverKeepsTheLastOccurrenceOfASeriesEndingOnADateWestOfUtc()
+        {
+            Write("resolve@example.com", "series", new
+            {
+                Subject = "Stand-up", Start = start.AddHours(6), End = start.AddHours(6.5), StartTimeZone = "America/New_York",
+                Recurrence = new { Pattern = "Weekly", StartDate = start.Date, EndDate = start.Date.AddDays(14) }
+            });
+
+            var series = new AppointmentResolver().Resolve(ExchangeAppointmentId.CreateFromItemId(new ItemId("series")), Service("resolve@example.com")).Result;
+            Assert.Equal(start.Date.AddDays(14), series.Recurrence.PatternEndDate.Value.LocalTime);
+            Assert.Equal(start.AddDays(14).AddHours(6), series.GetOccurrences().Last().Period.StartUtc);
+        }
+
+        [Fact]
         public void SettingsProviderResolvesAKnownAliasAndMarksAnUnknownAddressInvalid()
         {
             Directory.CreateDirectory(Path.Combine(root, "owner@example.com"));

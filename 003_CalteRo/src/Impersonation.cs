@@ -50,17 +50,10 @@ namespace CalteRo
 
         public void Dispose()
         {
-            // A null previous value is not written back, so after disposal the impersonated user
-            // and anchor header stay set when no earlier value existed.
-            if (_previousImpersonatedUser != null)
-            {
-                _service.ImpersonatedUserId = _previousImpersonatedUser;
-            }
-
-            if (_previousAnchorMailboxHeader != null)
-            {
-                _service.SetAnchorMailbox(_previousAnchorMailboxHeader);
-            }
+            // A null previous value is written back too, so a service that impersonated no one
+            // before, or sent no anchor header, does so again.
+            _service.ImpersonatedUserId = _previousImpersonatedUser;
+            _service.SetAnchorMailbox(_previousAnchorMailboxHeader);
         }
     }
 }

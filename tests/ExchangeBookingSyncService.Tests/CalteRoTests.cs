@@ -103,5 +103,18 @@ namespace ExchangeBookingSyncService.Tests
             Assert.Throws<ServiceVersionException>(() => new ScriptedExecutor(service).Execute(Script(calls, new ServiceVersionException(), new ServiceVersionException())));
             Assert.Single(calls);
         }
+
+        [Fact]
+        public void Impersonation_LeavesAServiceThatImpersonatedNoOneAsItWas()
+        {
+            var service = CreateService("impersonation.test");
+            using (service.Impersonate("anna@example.com"))
+            {
+                Assert.Equal("anna@example.com", service.GetAnchorMailbox());
+            }
+
+            Assert.Null(service.ImpersonatedUserId);
+            Assert.Null(service.GetAnchorMailbox());
+        }
     }
 }

@@ -80,7 +80,7 @@ namespace CalteRo
 
 			private static string GetDeclaringTypeName(MethodCallExpression node)
 			{
-				Type type = node.Object.Type;
+				Type type = node.Object?.Type ?? node.Method.DeclaringType;
 				if (type.DeclaringType != null)
 				{
 					type = type.DeclaringType;

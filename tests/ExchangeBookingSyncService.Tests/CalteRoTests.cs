@@ -104,6 +104,14 @@ namespace ExchangeBookingSyncService.Tests
             Assert.Single(calls);
         }
 
+        private static int StaticCall() => 7;
+
+        [Fact]
+        public void Execute_RunsAStaticMethodGroup()
+        {
+            Assert.Equal(7, new ScriptedExecutor(CreateService("static.test")).Execute(StaticCall));
+        }
+
         [Fact]
         public void Impersonation_LeavesAServiceThatImpersonatedNoOneAsItWas()
         {

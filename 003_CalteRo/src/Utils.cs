@@ -17,7 +17,7 @@ namespace CalteRo
 		internal static string GetCalledMethodName(Action action)
 		{
 			string methodName = GetMethodName(action.Method);
-			return action.Method.DeclaringType.Name + "." + methodName;
+			return (action.Method.DeclaringType.DeclaringType ?? action.Method.DeclaringType).Name + "." + methodName;
 		}
 
 		internal static string GetCalledMethodName<T>(Func<T> call)

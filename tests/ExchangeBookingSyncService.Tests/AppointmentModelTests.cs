@@ -59,5 +59,15 @@ namespace ExchangeBookingSyncService.Tests
                 Assert.False(outOfSync[i].IsInSyncWith(i == 0 ? organizerOnly : appointment), "case " + i);
             }
         }
+
+        [Fact]
+        public void AppointmentIdsWithoutAGlobalIdDifferByEntryId()
+        {
+            Func<string, string, ImmutableAppointmentId> id = (entryId, globalId) => (ImmutableAppointmentId)new AppointmentId { EntryId = entryId, GlobalAppointmentId = globalId };
+
+            Assert.Equal(id("AAMk1", null), id("AAMk1", null));
+            Assert.NotEqual(id("AAMk1", null), id("AAMk2", null));
+            Assert.NotEqual(id("AAMk1", null), id("AAMk1", "0400"));
+        }
     }
 }

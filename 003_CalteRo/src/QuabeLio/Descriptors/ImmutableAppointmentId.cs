@@ -102,12 +102,12 @@ namespace QuabeLio.Descriptors
                 return false;
             }
             
-            // The global id decides equality when present; otherwise the Guid does. A series and
-            // one of its occurrences are never equal, because exactly one of them has a start
-            // time.
-            var idsMatch = !string.IsNullOrEmpty(GlobalAppointmentId)
+            // The global id decides equality when either side has one; otherwise the entry id and
+            // the Guid do. A series and one of its occurrences are never equal, because exactly
+            // one of them has a start time.
+            var idsMatch = !string.IsNullOrEmpty(GlobalAppointmentId) || !string.IsNullOrEmpty(other.GlobalAppointmentId)
                 ? GlobalAppointmentId == other.GlobalAppointmentId
-                : ApplicationGuid == other.ApplicationGuid;
+                : EntryId == other.EntryId && ApplicationGuid == other.ApplicationGuid;
 
             if (idsMatch)
             {

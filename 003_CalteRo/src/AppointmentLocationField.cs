@@ -41,7 +41,7 @@ namespace CalteRo
 
             // An enhanced location without a postal address URI is skipped, so a display name
             // alone falls through to the plain location text.
-            if (appointment.TryGetProperty(AppointmentSchema.EnhancedLocation, out EnhancedLocation enhancedLocation) && enhancedLocation?.PersonaPostalAddress.Uri != null)
+            if (appointment.TryGetProperty(AppointmentSchema.EnhancedLocation, out EnhancedLocation enhancedLocation) && enhancedLocation?.PersonaPostalAddress?.Uri != null)
             {
                 result.Locations.Add(new AppointmentLocationDetails
                 {

@@ -129,6 +129,9 @@ namespace ExchangeBookingSyncService.Tests
 
             var field = AppointmentLocationField.Get(appointment);
             Assert.Equal(new[] { "Room 1 " }, field.Locations.Select(l => l.DisplayName + " " + l.EmailAddress));
+            // An enhanced location with a name but no address falls through to the location text.
+            appointment.EnhancedLocation = new EnhancedLocation("Room 1");
+            Assert.Equal(new[] { "Room 1 " }, AppointmentLocationField.Get(appointment).Locations.Select(l => l.DisplayName + " " + l.EmailAddress));
             field.Locations[0] = new AppointmentLocationDetails { DisplayName = "Room 2", EmailAddress = "room2@example.com" };
             field.Update(appointment);
             appointment.Update(ConflictResolutionMode.AlwaysOverwrite, SendInvitationsOrCancellationsMode.SendToNone);

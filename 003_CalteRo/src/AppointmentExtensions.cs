@@ -70,9 +70,9 @@ namespace CalteRo
                 {
                     Tallerel.Log.Info(Tallerel.UncategorizedLogEvents.Uncategorized_863,"TimeZone '" + appointment.TimeZone + "' was not found");
                 }
-                // If the lookup returned null, StartTimeZone is set to null and End is computed
-                // with that null zone.
-                appointment.StartTimeZone = timeZone;
+                // If the lookup returned null, the appointment's zone as GetTimeZoneSafely finds it
+                // (UTC at the last) is used instead.
+                appointment.StartTimeZone = timeZone ?? appointment.GetTimeZoneSafely();
                 appointment.End = DateTimeWithZone.FromUtc(endTimeUtc, appointment.StartTimeZone).LocalTime;
             }
             else

@@ -319,8 +319,8 @@ namespace CalteRo
                 return TimeZoneInfoHelper.FindAsSystemTimeZone(desiredTimeZone);
             }
 
-            // Callers pass this into ConvertTimeToUtc, which treats a null zone as an error.
-            return null;
+            // Without any known zone the start is taken as UTC, as GetTimeZoneSafely does.
+            return TimeZoneInfo.Utc;
         }
 
         private static TimeZoneInfo GetEndTimeZone(this AppointmentBase appointment)

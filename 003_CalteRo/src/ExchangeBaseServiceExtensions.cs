@@ -160,7 +160,7 @@ namespace CalteRo
 
             // Occurrences and exceptions share the master's cleaned global object id, which links
             // them across the window.
-            return service.FindAppointments(folderId, range)
+            return service.FindAppointments(folderId, range.StartDate, range.EndDate, range.PropertySet)
                           .Where(appt => appt.GetCleanGlobalObjectId() == appointment.GetCleanGlobalObjectId());
         }
 

@@ -34,7 +34,7 @@ namespace CalteRo
                 if (!IsOccurrenceException || IsDeleted) return false;
                 // An exception counts as differing when its participants do not match the
                 // master's.
-                return !(Participants ?? new ParticipantDescriptor[0]).AreSameParticipantsAs(_parent.Participants ?? new ParticipantDescriptor[1]);
+                return !(Participants ?? new ParticipantDescriptor[0]).AreSameParticipantsAs(_parent.Participants ?? new ParticipantDescriptor[0]);
             }
         }
 

@@ -92,7 +92,7 @@ namespace CalteRo
 
                 appointment.SetExtendedProperty(Helpers.ExtendedProperties.Locations, advancedLocations.ToJson());
             }
-            else if (Locations.Count == 1 && appointment.Service.RequestedServerVersion >= ExchangeVersion.Exchange2013)
+            else if (Locations.Count == 1 && Locations[0].EmailAddress != null && appointment.Service.RequestedServerVersion >= ExchangeVersion.Exchange2013)
             {
                 var location = Locations.Single();
                 appointment.EnhancedLocation = new EnhancedLocation(location.DisplayName, string.Empty,
@@ -101,8 +101,9 @@ namespace CalteRo
             }
             else
             {
-                // Email addresses are lost on this path, and reading back splits on ';' and trims,
-                // so a display name containing ';' comes back as several entries.
+                // Email addresses are lost on this path (a single location without one takes it
+                // too), and reading back splits on ';' and trims, so a display name containing ';'
+                // comes back as several entries.
                 appointment.Location = string.Join("; ", Locations.Select(x => x.DisplayName));
             }
         }

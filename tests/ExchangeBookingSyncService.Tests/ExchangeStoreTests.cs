@@ -143,6 +143,22 @@ namespace ExchangeBookingSyncService.Tests
         }
 
         [Fact]
+        public void LocationWithoutAnAddressIsWrittenBackAsText()
+        {
+            Write("anna@example.com", "meeting", new { Subject = "Review", Start = start, End = start.AddHours(1), Location = "Room 1" });
+            var service = Service("anna@example.com");
+            var appointment = AppointmentBase.Bind(service, new ItemId("meeting"), AppointmentProperties.ExtendedProperties);
+
+            var field = AppointmentLocationField.Get(appointment);
+            field.Locations[0].DisplayName = "Room 3";
+            field.Update(appointment);
+            appointment.Update(ConflictResolutionMode.AlwaysOverwrite, SendInvitationsOrCancellationsMode.SendToNone);
+
+            var readBack = AppointmentLocationField.Get(AppointmentBase.Bind(service, new ItemId("meeting"), AppointmentProperties.ExtendedProperties));
+            Assert.Equal(new[] { "Room 3 " }, readBack.Locations.Select(l => l.DisplayName + " " + l.EmailAddress));
+        }
+
+        [Fact]
         public void FreeBusyOverAWindowShowsABusyAndATentativeItem()
         {
             Write("room@example.com", "busy", new { Subject = "Busy", Start = start, End = start.AddHours(1) });

@@ -70,9 +70,9 @@ namespace CalteRo
                 {
                     Tallerel.Log.Info(Tallerel.UncategorizedLogEvents.Uncategorized_863,"TimeZone '" + appointment.TimeZone + "' was not found");
                 }
-                // If the lookup returned null, StartTimeZone is set to null and End is computed
-                // with that null zone.
-                appointment.StartTimeZone = timeZone;
+                // If the lookup returned null, the appointment's zone as GetTimeZoneSafely finds it
+                // (UTC at the last) is used instead.
+                appointment.StartTimeZone = timeZone ?? appointment.GetTimeZoneSafely();
                 appointment.End = DateTimeWithZone.FromUtc(endTimeUtc, appointment.StartTimeZone).LocalTime;
             }
             else
@@ -319,8 +319,8 @@ namespace CalteRo
                 return TimeZoneInfoHelper.FindAsSystemTimeZone(desiredTimeZone);
             }
 
-            // Callers pass this into ConvertTimeToUtc, which treats a null zone as an error.
-            return null;
+            // Without any known zone the start is taken as UTC, as GetTimeZoneSafely does.
+            return TimeZoneInfo.Utc;
         }
 
         private static TimeZoneInfo GetEndTimeZone(this AppointmentBase appointment)

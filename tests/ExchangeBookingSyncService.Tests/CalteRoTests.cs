@@ -103,5 +103,26 @@ namespace ExchangeBookingSyncService.Tests
             Assert.Throws<ServiceVersionException>(() => new ScriptedExecutor(service).Execute(Script(calls, new ServiceVersionException(), new ServiceVersionException())));
             Assert.Single(calls);
         }
+
+        private static int StaticCall() => 7;
+
+        [Fact]
+        public void Execute_RunsAStaticMethodGroup()
+        {
+            Assert.Equal(7, new ScriptedExecutor(CreateService("static.test")).Execute(StaticCall));
+        }
+
+        [Fact]
+        public void Impersonation_LeavesAServiceThatImpersonatedNoOneAsItWas()
+        {
+            var service = CreateService("impersonation.test");
+            using (service.Impersonate("anna@example.com"))
+            {
+                Assert.Equal("anna@example.com", service.GetAnchorMailbox());
+            }
+
+            Assert.Null(service.ImpersonatedUserId);
+            Assert.Null(service.GetAnchorMailbox());
+        }
     }
 }

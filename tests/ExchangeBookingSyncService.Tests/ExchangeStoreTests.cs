@@ -67,6 +67,20 @@ namespace ExchangeBookingSyncService.Tests
         }
 
         [Fact]
+        public void ResolverKeepsTheLastOccurrenceOfASeriesEndingOnADateWestOfUtc()
+        {
+            Write("resolve@example.com", "series", new
+            {
+                Subject = "Stand-up", Start = start.AddHours(6), End = start.AddHours(6.5), StartTimeZone = "America/New_York",
+                Recurrence = new { Pattern = "Weekly", StartDate = start.Date, EndDate = start.Date.AddDays(14) }
+            });
+
+            var series = new AppointmentResolver().Resolve(ExchangeAppointmentId.CreateFromItemId(new ItemId("series")), Service("resolve@example.com")).Result;
+            Assert.Equal(start.Date.AddDays(14), series.Recurrence.PatternEndDate.Value.LocalTime);
+            Assert.Equal(start.AddDays(14).AddHours(6), series.GetOccurrences().Last().Period.StartUtc);
+        }
+
+        [Fact]
         public void SettingsProviderResolvesAKnownAliasAndMarksAnUnknownAddressInvalid()
         {
             Directory.CreateDirectory(Path.Combine(root, "owner@example.com"));
@@ -115,6 +129,9 @@ namespace ExchangeBookingSyncService.Tests
 
             var field = AppointmentLocationField.Get(appointment);
             Assert.Equal(new[] { "Room 1 " }, field.Locations.Select(l => l.DisplayName + " " + l.EmailAddress));
+            // An enhanced location with a name but no address falls through to the location text.
+            appointment.EnhancedLocation = new EnhancedLocation("Room 1");
+            Assert.Equal(new[] { "Room 1 " }, AppointmentLocationField.Get(appointment).Locations.Select(l => l.DisplayName + " " + l.EmailAddress));
             field.Locations[0] = new AppointmentLocationDetails { DisplayName = "Room 2", EmailAddress = "room2@example.com" };
             field.Update(appointment);
             appointment.Update(ConflictResolutionMode.AlwaysOverwrite, SendInvitationsOrCancellationsMode.SendToNone);
@@ -123,6 +140,22 @@ namespace ExchangeBookingSyncService.Tests
             Assert.Equal("room2@example.com", (string)stored["EnhancedLocation"]["PersonaPostalAddress"]["Uri"]);
             var readBack = AppointmentLocationField.Get(AppointmentBase.Bind(service, new ItemId("meeting"), AppointmentProperties.ExtendedProperties));
             Assert.Equal(new[] { "Room 2 room2@example.com" }, readBack.Locations.Select(l => l.DisplayName + " " + l.EmailAddress));
+        }
+
+        [Fact]
+        public void LocationWithoutAnAddressIsWrittenBackAsText()
+        {
+            Write("anna@example.com", "meeting", new { Subject = "Review", Start = start, End = start.AddHours(1), Location = "Room 1" });
+            var service = Service("anna@example.com");
+            var appointment = AppointmentBase.Bind(service, new ItemId("meeting"), AppointmentProperties.ExtendedProperties);
+
+            var field = AppointmentLocationField.Get(appointment);
+            field.Locations[0].DisplayName = "Room 3";
+            field.Update(appointment);
+            appointment.Update(ConflictResolutionMode.AlwaysOverwrite, SendInvitationsOrCancellationsMode.SendToNone);
+
+            var readBack = AppointmentLocationField.Get(AppointmentBase.Bind(service, new ItemId("meeting"), AppointmentProperties.ExtendedProperties));
+            Assert.Equal(new[] { "Room 3 " }, readBack.Locations.Select(l => l.DisplayName + " " + l.EmailAddress));
         }
 
         [Fact]

@@ -74,6 +74,11 @@ namespace Nancy.Hosting.Self
 
         public void Dispose()
         {
+            // Mono's Close alone leaves IsListening set, which ends Listen's loop; Stop clears it.
+            if (_listener.IsListening)
+            {
+                _listener.Stop();
+            }
             _listener.Close();
         }
 

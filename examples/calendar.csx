@@ -12,7 +12,7 @@
 //   people <EWS url> <user address>                   find people (the offline address book's)
 //   federation <EWS url> <domain>                     the federated domains, or the Autodiscover error code
 //   parse <GetItem reply file>                        a GetItem SOAP reply parsed into an appointment
-var bin = "001_ExchangeBookingSyncService/bin/Debug/net48/";
+var bin = "ExchangeBookingSyncService/bin/Debug/net48/";
 LoadAssembly(System.IO.Path.GetFullPath(bin + "Microsoft.Exchange.WebServices.dll"));
 LoadAssembly(System.IO.Path.GetFullPath(bin + "ExchangeWebServicesAbstractions.dll"));
 LoadAssembly(System.IO.Path.GetFullPath(bin + "CalteRo.dll"));

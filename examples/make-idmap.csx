@@ -3,8 +3,8 @@
 // start, UTC>]"; with "string" the folder is the legacy store, whose values are the clean global object ids.
 // Otherwise the values are CalteRo's internal ExchangeBookingSyncService.CleanGlobalObjectId, reached by
 // reflection. Run from the repository root after a build:
-//   csharp -s examples/make-idmap.csx 001_ExchangeBookingSyncService/bin/Debug/net48/data/IdMap [string] < ids.txt
-var bin = "001_ExchangeBookingSyncService/bin/Debug/net48/";
+//   csharp -s examples/make-idmap.csx ExchangeBookingSyncService/bin/Debug/net48/data/IdMap [string] < ids.txt
+var bin = "ExchangeBookingSyncService/bin/Debug/net48/";
 LoadAssembly(System.IO.Path.GetFullPath(bin + "Esent.Collections.dll"));
 LoadAssembly(System.IO.Path.GetFullPath(bin + "CalteRo.dll"));
 using System.Globalization;

@@ -18,7 +18,7 @@ namespace ExchangeBookingSyncService.Tests
         public void Mailbox_line_goes_to_the_mailbox_file_without_the_address_and_a_line_without_mailbox_goes_to_no_user_file()
         {
             var baseFolder = AppDomain.CurrentDomain.BaseDirectory;
-            var appConfig = Path.Combine(baseFolder, "..", "..", "..", "..", "..", "001_ExchangeBookingSyncService", "App.config");
+            var appConfig = Path.Combine(baseFolder, "..", "..", "..", "..", "..", "ExchangeBookingSyncService", "App.config");
             var nlog = XDocument.Load(appConfig).Root.Elements().Single(e => e.Name.LocalName == "nlog");
             var logFolder = Path.Combine(baseFolder, "logs");
             var mailboxFile = Path.Combine(logFolder, "anna@example.com-log.txt");

@@ -56,7 +56,7 @@ namespace ExchangeBookingSyncService.Messaging
 		{
 			var stopwatch = Stopwatch.StartNew();
 
-			Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_816, string.Format("Initializing message queues (prefix='{0}')....", queuePrefix));
+			Log.Info(UncategorizedLogEvents.Uncategorized_816, string.Format("Initializing message queues (prefix='{0}')....", queuePrefix));
 
 			var synchronizationQueueSuccessfullyInitialized = true;
 			ReceivingMessageQueue<MeetingNotificationMessage> receivingQueue = null;
@@ -69,14 +69,14 @@ namespace ExchangeBookingSyncService.Messaging
 			{
 				if(Configuration.Config.ReadSynchronizationConfiguration().DryRun == false)
 				{
-					Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_756, "Creation of message queue for receiving updates from TALLEREL BOOKING failed!! Error message: " + exception.Message);
+					Log.Error(UncategorizedLogEvents.Uncategorized_756, "Creation of message queue for receiving updates from TALLEREL BOOKING failed!! Error message: " + exception.Message);
 
 					throw;
 				}
 
 				synchronizationQueueSuccessfullyInitialized = false;
 
-				Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_817, "Creation of message queue for receiving updates from TALLEREL BOOKING failed!! Ignoring since running in dry-mode. Error message: " +
+				Log.Info(UncategorizedLogEvents.Uncategorized_817, "Creation of message queue for receiving updates from TALLEREL BOOKING failed!! Ignoring since running in dry-mode. Error message: " +
 				         exception.Message);
 			}
 
@@ -90,7 +90,7 @@ namespace ExchangeBookingSyncService.Messaging
 			{
 				if(Configuration.Config.ReadSynchronizationConfiguration().DryRun == false)
 				{
-					Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_757, "Creation of message queue for sending synchronization requests failed!! Error message: " + exception.Message);
+					Log.Error(UncategorizedLogEvents.Uncategorized_757, "Creation of message queue for sending synchronization requests failed!! Error message: " + exception.Message);
 					((DisposableObject)receivingQueue)?.Dispose();
 
 					throw;
@@ -98,17 +98,17 @@ namespace ExchangeBookingSyncService.Messaging
 
 				synchronizationQueueSuccessfullyInitialized = false;
 
-				Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_818, "Creation of message queue for sending synchronization requests failed!! Ignoring since running in dry-mode. Error message: " +
+				Log.Info(UncategorizedLogEvents.Uncategorized_818, "Creation of message queue for sending synchronization requests failed!! Ignoring since running in dry-mode. Error message: " +
 				         exception.Message);
 			}
 
 			if(synchronizationQueueSuccessfullyInitialized)
 			{
-				Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_819, "Message queues were successfully initialized in " + stopwatch.ElapsedMilliseconds + " ms.");
+				Log.Info(UncategorizedLogEvents.Uncategorized_819, "Message queues were successfully initialized in " + stopwatch.ElapsedMilliseconds + " ms.");
 			}
 			else
 			{
-				Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_820, "Message queues were not properly initialized.");
+				Log.Info(UncategorizedLogEvents.Uncategorized_820, "Message queues were not properly initialized.");
 			}
 
 			var queues = new MessageQueue(sendingQueue, receivingQueue);
@@ -125,7 +125,7 @@ namespace ExchangeBookingSyncService.Messaging
 		{
 			if(Configuration.Config.ReadSynchronizationConfiguration().DryRun)
 			{
-				Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_821, account.FormatLogMessage("DryRun: Sync request skipped for: " + descriptor.ToString(TimeZoneInfo.Utc)));
+				Log.Info(UncategorizedLogEvents.Uncategorized_821, account.FormatLogMessage("DryRun: Sync request skipped for: " + descriptor.ToString(TimeZoneInfo.Utc)));
 
 				return;
 			}
@@ -138,13 +138,13 @@ namespace ExchangeBookingSyncService.Messaging
 
 			try
 			{
-				Log.Info((LogEventType)UncategorizedLogEvents.Uncategorized_822, account.FormatLogMessage(string.Format("Issuing {0} sync request for: {1}", message.Request.Action, descriptor.ToString(TimeZoneInfo.Utc))));
+				Log.Info(UncategorizedLogEvents.Uncategorized_822, account.FormatLogMessage(string.Format("Issuing {0} sync request for: {1}", message.Request.Action, descriptor.ToString(TimeZoneInfo.Utc))));
 
 				_sendingQueue.Send(message);
 			}
 			catch(Exception exception)
 			{
-				Log.Error((LogEventType)UncategorizedLogEvents.Uncategorized_758, account.FormatLogMessage("An exception occur while issuing sync request for " + descriptor.ToString(TimeZoneInfo.Utc)), exception);
+				Log.Error(UncategorizedLogEvents.Uncategorized_758, account.FormatLogMessage("An exception occur while issuing sync request for " + descriptor.ToString(TimeZoneInfo.Utc)), exception);
 			}
 		}
 

@@ -91,7 +91,7 @@ namespace ExchangeBookingSyncService.Messaging
 				if(Configuration.Config.ReadSynchronizationConfiguration().DryRun == false)
 				{
 					Log.Error(UncategorizedLogEvents.Uncategorized_757, "Creation of message queue for sending synchronization requests failed!! Error message: " + exception.Message);
-					((DisposableObject)receivingQueue)?.Dispose();
+					receivingQueue?.Dispose();
 
 					throw;
 				}
@@ -154,8 +154,8 @@ namespace ExchangeBookingSyncService.Messaging
 
 		public void Dispose()
 		{
-			((DisposableObject)_sendingQueue)?.Dispose();
-			((DisposableObject)_receivingQueue)?.Dispose();
+			_sendingQueue?.Dispose();
+			_receivingQueue?.Dispose();
 		}
 
 		#endregion

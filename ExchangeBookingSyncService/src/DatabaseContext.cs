@@ -276,7 +276,7 @@ namespace ExchangeBookingSyncService
             if (ewsId == null) throw new ArgumentNullException(nameof(ewsId));
             if (value == null) throw new ArgumentNullException(nameof(value));
 
-            var exists = ((IDbAppointmentIdMapping)this).TryGetExchangeAppointmentId(ewsId, out var oldValue);
+            var exists = TryGetExchangeAppointmentId(ewsId, out var oldValue);
             // When an equal entry is already stored, nothing is written. This relies on
             // ExchangeAppointmentIdMapEntry.Equals.
             if (exists && value.Equals(oldValue)) return;

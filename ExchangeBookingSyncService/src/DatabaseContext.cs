@@ -202,7 +202,7 @@ namespace ExchangeBookingSyncService
             var newEndpoint = current;
             if (string.IsNullOrEmpty(newEndpoint) || !Uri.TryCreate(newEndpoint, UriKind.Absolute, out var endpoint))
             {
-                newEndpoint = $"{"http"}://{"localhost"}:{port}/";
+                newEndpoint = $"http://localhost:{port}/";
             }
             else
             {

@@ -33,31 +33,31 @@ namespace ExchangeBookingSyncService
             {
                 var descriptor = Resolve(account, args);
 
-                var parser = new StringBuilder();
-                parser.AppendLine("PNB related Appointment was changed:");
+                var summary = new StringBuilder();
+                summary.AppendLine("PNB related Appointment was changed:");
 
                 if (descriptor == null)
                 {
-                    parser.AppendLine("But appointment resolution failed. Ignoring.");
-                    Log.Error(UncategorizedLogEvents.Uncategorized_495, parser.ToString());
+                    summary.AppendLine("But appointment resolution failed. Ignoring.");
+                    Log.Error(UncategorizedLogEvents.Uncategorized_495, summary.ToString());
                     return;
                 }
 
-                parser.AppendLine("----------------------------------");
-                parser.Append("Action:   ").Append(args.ChangeType).AppendLine();
+                summary.AppendLine("----------------------------------");
+                summary.Append("Action:   ").Append(args.ChangeType).AppendLine();
                 // A non-recurring appointment is logged as Single, whatever its occurrence flag.
-                parser.Append("Kind:     ").AppendLine(!descriptor.IsRecurring ? "Single" : (descriptor.IsOccurrence ? "Occurrence/Exception" : "RecurrenceMaster"));
-                parser.Append("Id:       ").AppendLine(args.Id.ToDebugString());
-                parser.Append("CleanGlobalObjectId: ").Append(args.CleanGlobalObjectId).AppendLine();
-                parser.AppendLine("Subject:  " + descriptor.Subject);
-                parser.Append("Start:    ").AppendLine(descriptor.Period.StartUtc.ToString("u"));
-                parser.Append("End:      ").AppendLine(descriptor.Period.EndUtc.ToString("u"));
+                summary.Append("Kind:     ").AppendLine(!descriptor.IsRecurring ? "Single" : (descriptor.IsOccurrence ? "Occurrence/Exception" : "RecurrenceMaster"));
+                summary.Append("Id:       ").AppendLine(args.Id.ToDebugString());
+                summary.Append("CleanGlobalObjectId: ").Append(args.CleanGlobalObjectId).AppendLine();
+                summary.AppendLine("Subject:  " + descriptor.Subject);
+                summary.Append("Start:    ").AppendLine(descriptor.Period.StartUtc.ToString("u"));
+                summary.Append("End:      ").AppendLine(descriptor.Period.EndUtc.ToString("u"));
                 // Attendees are not listed for deletes, because the descriptor then comes from the
                 // cache rather than the live appointment.
-                if (args.ChangeType != ChangeType.Delete) parser.Append("Attendees:").AppendLine(descriptor.Participants == null ? string.Empty : Environment.NewLine + "\t" + string.Join(Environment.NewLine + "\t", descriptor.Participants.Select(x => (x.SmtpAddress ?? x.ExchangeAddress ?? string.Empty) + " (Response type: " + x.ResponseType + ")")));
-                parser.AppendLine("----------------------------------");
+                if (args.ChangeType != ChangeType.Delete) summary.Append("Attendees:").AppendLine(descriptor.Participants == null ? string.Empty : Environment.NewLine + "\t" + string.Join(Environment.NewLine + "\t", descriptor.Participants.Select(x => (x.SmtpAddress ?? x.ExchangeAddress ?? string.Empty) + " (Response type: " + x.ResponseType + ")")));
+                summary.AppendLine("----------------------------------");
 
-                Log.Info(UncategorizedLogEvents.Uncategorized_22, account.FormatLogMessage(parser.ToString()));
+                Log.Info(UncategorizedLogEvents.Uncategorized_22, account.FormatLogMessage(summary.ToString()));
                 Log.Info(UncategorizedLogEvents.Uncategorized_23, account.FormatLogMessage("Determining if synchronization is required...."));
 
                 if (IsSyncRequired(account, args.ChangeType, AppointmentInstance.Create(descriptor), associatedMeetings))

@@ -11,13 +11,13 @@ namespace ExchangeBookingSyncService
 {
     public class MeetingCache
     {
-        public int Count => _exchangeRelatedMeetingIds.Count;
+        public int Count => _exchangeRelatedMeetings.Count;
         /// <summary>
         /// Supplies the full set of Exchange-related meetings on each (re)population; entries are
         /// keyed by meeting Id.
         /// </summary>
         private readonly Func<IEnumerable<MeetingMetaData>> _loader;
-        private readonly ConcurrentDictionary<int, MeetingMetaData> _exchangeRelatedMeetingIds;
+        private readonly ConcurrentDictionary<int, MeetingMetaData> _exchangeRelatedMeetings;
         private DateTime _lastPopulatedAt;
         /// <summary>
         /// Four hours after a population, the next cache access triggers a full reload.
@@ -27,7 +27,7 @@ namespace ExchangeBookingSyncService
         public MeetingCache(Func<IEnumerable<MeetingMetaData>> loader)
         {
             _loader = loader;
-            _exchangeRelatedMeetingIds = new ConcurrentDictionary<int, MeetingMetaData>();
+            _exchangeRelatedMeetings = new ConcurrentDictionary<int, MeetingMetaData>();
             // A failure here is not caught, because the catch only applies once a population has
             // been done, so construction fails if the first load throws.
             PopulateCache();
@@ -59,13 +59,13 @@ namespace ExchangeBookingSyncService
         public IEnumerable<MeetingMetaData> GetAllMeetings()
         {
             CheckForStaleness();
-            return _exchangeRelatedMeetingIds.Values.ToList();
+            return _exchangeRelatedMeetings.Values.ToList();
         }
 
         public IReadOnlyList<MeetingMetaData> GetTallerelRelatedMeetings(AppointmentChangedEventArgs args)
         {
             CheckForStaleness();
-            return _exchangeRelatedMeetingIds.Values
+            return _exchangeRelatedMeetings.Values
                 .Where(x => x.ICalUid == args.CleanGlobalObjectId.Id || (x.ICalUid == null && x.EwsId != null && x.EwsId == args.Id.UniqueId))
                 .OrderBy(x => x.OriginalOccurenceStartUtc)
                 .ToList();
@@ -120,13 +120,13 @@ namespace ExchangeBookingSyncService
         public void Remove(MeetingMetaData meeting)
         {
             CheckForStaleness();
-            _exchangeRelatedMeetingIds.TryRemove(meeting.Id);
+            _exchangeRelatedMeetings.TryRemove(meeting.Id);
         }
 
         public void Update(MeetingMetaData meeting)
         {
             CheckForStaleness();
-            _exchangeRelatedMeetingIds[meeting.Id] = meeting;
+            _exchangeRelatedMeetings[meeting.Id] = meeting;
         }
 
         private void CheckForStaleness()
@@ -134,7 +134,7 @@ namespace ExchangeBookingSyncService
             if (_lastPopulatedAt.Add(Staleness) < SystemTime.UtcNow())
             {
                 // Locks on the dictionary so concurrent callers trigger only one reload.
-                lock (_exchangeRelatedMeetingIds)
+                lock (_exchangeRelatedMeetings)
                 {
                     // check again now that we are in the lock since the cache may have refreshed in the meantime
                     if (_lastPopulatedAt.Add(Staleness) < SystemTime.UtcNow())

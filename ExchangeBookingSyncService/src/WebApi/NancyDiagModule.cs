@@ -99,9 +99,7 @@ namespace ExchangeBookingSyncService.WebApi
 
 			var file = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
-			var response = new StreamResponse(() => file, MimeTypes.GetMimeType(Path.GetFileName(filePath)));
-
-			return response;
+			return new StreamResponse(() => file, MimeTypes.GetMimeType(Path.GetFileName(filePath)));
 		}
 
 		private string GetDbStatus()
@@ -121,9 +119,7 @@ namespace ExchangeBookingSyncService.WebApi
 		private static string GetFilePath(FileTarget fileTarget)
 		{
 			var logEventInfo = new LogEventInfo { TimeStamp = DateTime.UtcNow };
-			var path = fileTarget.FileName.Render(logEventInfo);
-
-			return path;
+			return fileTarget.FileName.Render(logEventInfo);
 		}
 
 		private static FileTarget GetLogFileTarget(string logName)
@@ -153,9 +149,7 @@ namespace ExchangeBookingSyncService.WebApi
 			}
 
 			var logEventInfo = new LogEventInfo { TimeStamp = DateTime.UtcNow };
-			var archiveFilePath = fileTarget.ArchiveFileName.Render(logEventInfo).Replace("{#}", "0");
-
-			return archiveFilePath;
+			return fileTarget.ArchiveFileName.Render(logEventInfo).Replace("{#}", "0");
 		}
 
 		#endregion

@@ -27,8 +27,7 @@ namespace ExchangeBookingSyncService
 			};
 
 			// Topshelf's exit code becomes the process exit code.
-			int exitCode = (int)HostFactory.New(ConfigureServiceHost).Run();
-			Environment.ExitCode = exitCode;
+			Environment.ExitCode = (int)HostFactory.New(ConfigureServiceHost).Run();
 		}
 
 		static readonly System.Threading.CancellationTokenSource _cancellationTokenSource = new System.Threading.CancellationTokenSource();

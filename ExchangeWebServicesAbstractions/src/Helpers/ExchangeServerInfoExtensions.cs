@@ -81,7 +81,7 @@ namespace ExchangeWebServicesAbstractions.Helpers
                 string apiVersion = serverInfo.VersionString;
 
                 Log.Info(
-                    (LogEventType)EwsLogEvents.ExchangeServerVersionNotFound,
+                    EwsLogEvents.ExchangeServerVersionNotFound,
                     "ExchangeServerInfo.Trying to obtain API version from VersionString.",
                     new { ApiVersion = apiVersion }
                 );
@@ -94,7 +94,7 @@ namespace ExchangeWebServicesAbstractions.Helpers
                     version = ExchangeVersionHelper.Latest;
 
                     Log.Info(
-                       (LogEventType)EwsLogEvents.ExchangeServerVersionUnsupported,
+                       EwsLogEvents.ExchangeServerVersionUnsupported,
                        "Unsupported version string.",
                        new { Version = version }
                     );
@@ -108,7 +108,7 @@ namespace ExchangeWebServicesAbstractions.Helpers
                     serverInfo.MinorBuildNumber);
 
             Log.Info(
-                (LogEventType)EwsLogEvents.LoggingExchangeVersion,
+                EwsLogEvents.LoggingExchangeVersion,
                 "Logging Exchange server and API version.",
                 new { ServerVersion = building.ToString(), ApiVersion = version.ToString() }
             );

@@ -101,7 +101,7 @@ namespace ExchangeWebServicesAbstractions.Helpers
                 }
             }
 
-            Version building = new Version(
+            Version serverVersion = new Version(
                     serverInfo.MajorVersion,
                     serverInfo.MinorVersion,
                     serverInfo.MajorBuildNumber,
@@ -110,10 +110,10 @@ namespace ExchangeWebServicesAbstractions.Helpers
             Log.Info(
                 EwsLogEvents.LoggingExchangeVersion,
                 "Logging Exchange server and API version.",
-                new { ServerVersion = building.ToString(), ApiVersion = version.ToString() }
+                new { ServerVersion = serverVersion.ToString(), ApiVersion = version.ToString() }
             );
 
-            return new ExchangeServerVersion(building, version);
+            return new ExchangeServerVersion(serverVersion, version);
         }
     }
 }

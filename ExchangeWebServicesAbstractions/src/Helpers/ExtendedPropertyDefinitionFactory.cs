@@ -51,8 +51,7 @@ namespace ExchangeWebServicesAbstractions.Helpers
             if (propertyTag < 0 || propertyTag > ushort.MaxValue)
                 throw new ArgumentOutOfRangeException("tag", "Value must be between 0 and " + ushort.MaxValue + " (both exclusive).");
 
-            var definition = new ExtendedPropertyDefinition(propertyTag, propertyType);
-            return definition;
+            return new ExtendedPropertyDefinition(propertyTag, propertyType);
         }
 
         public static ExtendedPropertyDefinition FromTag(int tag)

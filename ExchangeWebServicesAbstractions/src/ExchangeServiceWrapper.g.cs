@@ -328,7 +328,7 @@ namespace ExchangeWebServicesAbstractions
 
         public override FindItemsResultsBase<AppointmentBase> FindAppointments(WellKnownFolderName parentFolderName, CalendarView calendarView) { return new FindItemsResultsWrapper<AppointmentBase,Appointment>(Execute(()=> _service.FindAppointments(parentFolderName, calendarView)),this); }
 
-        public override ICollection<Conversation> FindConversation(ConversationIndexedItemView view, FolderId folderId) { return Execute(()=> _service.FindConversation((ViewBase)view, folderId)); }
+        public override ICollection<Conversation> FindConversation(ConversationIndexedItemView view, FolderId folderId) { return Execute(()=> _service.FindConversation(view, folderId)); }
 
         public override FindFoldersResultsBase FindFolders(FolderId parentFolderId, FolderView view) { return new FindFoldersResultsWrapper(Execute(()=> _service.FindFolders(parentFolderId, view)),this); }
 

@@ -81,7 +81,7 @@ namespace ExchangeWebServicesAbstractions.Helpers
                 string apiVersion = serverInfo.VersionString;
 
                 Log.Info(
-                    (LogEventType)EwsLogEvents.ExchangeServerVersionNotFound,
+                    EwsLogEvents.ExchangeServerVersionNotFound,
                     "ExchangeServerInfo.Trying to obtain API version from VersionString.",
                     new { ApiVersion = apiVersion }
                 );
@@ -94,26 +94,26 @@ namespace ExchangeWebServicesAbstractions.Helpers
                     version = ExchangeVersionHelper.Latest;
 
                     Log.Info(
-                       (LogEventType)EwsLogEvents.ExchangeServerVersionUnsupported,
+                       EwsLogEvents.ExchangeServerVersionUnsupported,
                        "Unsupported version string.",
                        new { Version = version }
                     );
                 }
             }
 
-            Version building = new Version(
+            Version serverVersion = new Version(
                     serverInfo.MajorVersion,
                     serverInfo.MinorVersion,
                     serverInfo.MajorBuildNumber,
                     serverInfo.MinorBuildNumber);
 
             Log.Info(
-                (LogEventType)EwsLogEvents.LoggingExchangeVersion,
+                EwsLogEvents.LoggingExchangeVersion,
                 "Logging Exchange server and API version.",
-                new { ServerVersion = building.ToString(), ApiVersion = version.ToString() }
+                new { ServerVersion = serverVersion.ToString(), ApiVersion = version.ToString() }
             );
 
-            return new ExchangeServerVersion(building, version);
+            return new ExchangeServerVersion(serverVersion, version);
         }
     }
 }

@@ -27,8 +27,8 @@ namespace CalteRo
         {
             // OAuth app credentials must act on behalf of a mailbox, so the probe impersonates;
             // other credentials use a no-op scope.
-            var hasWebCredentials = service.Credentials is OAuthCredentials;
-            using (var scope = hasWebCredentials ? (IDisposable)service.Impersonate(UnimportantEmailAddress) : new Disposable(() => {}))
+            var hasOAuthCredentials = service.Credentials is OAuthCredentials;
+            using (var scope = hasOAuthCredentials ? (IDisposable)service.Impersonate(UnimportantEmailAddress) : new Disposable(() => {}))
             {
                 try
                 {
@@ -38,7 +38,7 @@ namespace CalteRo
                 {
                     // With OAuth, a denied impersonation still proves authentication and
                     // reachability, so it counts as success.
-                    if (ex.ErrorCode != ServiceError.ErrorImpersonateUserDenied || !hasWebCredentials)
+                    if (ex.ErrorCode != ServiceError.ErrorImpersonateUserDenied || !hasOAuthCredentials)
                     {
                         throw;
                     }

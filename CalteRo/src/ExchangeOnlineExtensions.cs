@@ -181,9 +181,9 @@ namespace CalteRo
 
             if (e.StatusCode == 400)
             {
-                const string s = "400: Not found. Invalid Client id or Directory id. Azure application was not found.";
-                Log.Error(EwsLogEvents.AzureApplicationNotFound, s, e);
-                throw new AdalServiceException(e.ErrorCode, s);
+                const string errorMsg = "400: Not found. Invalid Client id or Directory id. Azure application was not found.";
+                Log.Error(EwsLogEvents.AzureApplicationNotFound, errorMsg, e);
+                throw new AdalServiceException(e.ErrorCode, errorMsg);
             }
 
             Log.Error(EwsLogEvents.AzureAuthenticationFailed, "Error authenticating with Exchange online / Azure.", e);

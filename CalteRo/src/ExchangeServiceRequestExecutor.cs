@@ -133,9 +133,9 @@ namespace CalteRo {
         /// are separate throttles.
         /// </summary>
         private ExchangeServiceThrottler GetServiceThrottler() {
-            var s1 = _service.Url.AbsoluteUri;
-            var s2 = _service.GetServiceIdentifier() ?? string.Empty;
-            var key = (s1 + "|" + s2).ToLower();
+            var serviceUrl = _service.Url.AbsoluteUri;
+            var serviceIdentifier = _service.GetServiceIdentifier() ?? string.Empty;
+            var key = (serviceUrl + "|" + serviceIdentifier).ToLower();
 
             // Throttlers are shared across all executors, keyed by lowercased URL plus service
             // identifier, so every executor for one endpoint and identity shares one throttle and

@@ -28,11 +28,10 @@ namespace CalteRo
 
         public static CleanGlobalObjectId ToCleanGlobalObjectId(this ImmutableAppointmentId appointmentId)
         {
-            var ogost = appointmentId.OriginalOccurrenceStartTimeUtc;
             return new CleanGlobalObjectId
             {
                 Id = appointmentId.GlobalAppointmentId,
-                OriginalOccurrenceStartTime = ogost,
+                OriginalOccurrenceStartTime = appointmentId.OriginalOccurrenceStartTimeUtc,
             };
         }
 
@@ -66,13 +65,12 @@ namespace CalteRo
             // The sequence is lazy, and views are built anew on each enumeration.
             return ranges.Select(subPeriod =>
             {
-                var subView = new CalendarView(subPeriod.Start, subPeriod.End)
+                return new CalendarView(subPeriod.Start, subPeriod.End)
                 {
                     MaxItemsReturned = view.MaxItemsReturned,
                     PropertySet = view.PropertySet,
                     Traversal = view.Traversal
                 };
-                return subView;
             });
         }
 

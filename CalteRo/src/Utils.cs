@@ -31,9 +31,8 @@ namespace CalteRo
 			{
 				expression = Expression.Lambda<Func<T>>(Expression.Call(Expression.Constant(call.Target), call.Method), Array.Empty<ParameterExpression>());
 			}
-			Expression<Func<T>> node = expression;
 			MethodCallExpressionVisitor methodCallExpressionVisitor = new MethodCallExpressionVisitor();
-			methodCallExpressionVisitor.Visit(node);
+			methodCallExpressionVisitor.Visit(expression);
 			return methodCallExpressionVisitor.CalledMethodName;
 		}
 
@@ -41,9 +40,8 @@ namespace CalteRo
 		{
 			try
 			{
-				string text = method.Name.Substring(1);
-				text = text.Substring(0, text.IndexOf('>'));
-				return text;
+				string name = method.Name.Substring(1);
+				return name.Substring(0, name.IndexOf('>'));
 			}
 			catch
 			{
@@ -53,19 +51,19 @@ namespace CalteRo
 
 		private static string GetMethodOwner(MethodCallExpression node)
 		{
-			string text = node.Method.DeclaringType.Name;
-			if (text.StartsWith("<>"))
+			string ownerName = node.Method.DeclaringType.Name;
+			if (ownerName.StartsWith("<>"))
 			{
 				if (node.Object.Type.DeclaringType != null)
 				{
-					text = node.Object.Type.DeclaringType.Name;
+					ownerName = node.Object.Type.DeclaringType.Name;
 				}
 				else
 				{
-					text = node.Object.Type.Name;
+					ownerName = node.Object.Type.Name;
 				}
 			}
-			return text;
+			return ownerName;
 		}
 
 		private class MethodCallExpressionVisitor : ExpressionVisitor

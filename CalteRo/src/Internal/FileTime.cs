@@ -68,13 +68,13 @@ namespace CalteRo.Internal
         {
             byte[] values = BitConverter.GetBytes(Value.ToFileTimeUtc());
 
-            byte[] high = new byte[4];
             byte[] low = new byte[4];
+            byte[] high = new byte[4];
 
-            Array.Copy(values, high, 4);
-            Array.Copy(values, 4, low, 0, 4);
+            Array.Copy(values, low, 4);
+            Array.Copy(values, 4, high, 0, 4);
 
-            return high.ConvertBytesToHex() + low.ConvertBytesToHex();
+            return low.ConvertBytesToHex() + high.ConvertBytesToHex();
         }
     }
 }

@@ -69,25 +69,25 @@ namespace CalteRo
             }
         }
 
-        private byte[] ReadFromDictionaryIfExists(string path)
+        private byte[] ReadFromDictionaryIfExists(string key)
         {
-            if (string.IsNullOrEmpty(path) || !InMemoryTokenCacheStorage.ContainsKey(path))
+            if (string.IsNullOrEmpty(key) || !InMemoryTokenCacheStorage.ContainsKey(key))
             {
                 return null;
             }
 
-            return InMemoryTokenCacheStorage.GetValue(path);
+            return InMemoryTokenCacheStorage.GetValue(key);
         }
 
-        private static void WriteToDictionaryIfNotNull(string path, byte[] blob)
+        private static void WriteToDictionaryIfNotNull(string key, byte[] blob)
         {
             if (blob != null)
             {
-                InMemoryTokenCacheStorage.AddOrUpdate(path, blob);
+                InMemoryTokenCacheStorage.AddOrUpdate(key, blob);
             }
             else
             {
-                InMemoryTokenCacheStorage.TryRemove(path);
+                InMemoryTokenCacheStorage.TryRemove(key);
             }
         }
     }

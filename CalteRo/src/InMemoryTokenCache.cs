@@ -10,7 +10,7 @@ namespace CalteRo
         /// <summary>
         /// Static, so all instances share the lock around the shared storage.
         /// </summary>
-        private static readonly object FileLock = new object();
+        private static readonly object CacheLock = new object();
         public InMemoryTokenCache(string clientId)
         {
             AfterAccess = AfterAccessNotification;
@@ -18,7 +18,7 @@ namespace CalteRo
             BeforeAccess = BeforeAccessNotification;
             // Loads the cache so tokens cached by an earlier instance are available from the
             // start.
-            lock (FileLock)
+            lock (CacheLock)
             {
                 //only interested my V3 cache.
                 byte[] cacheData = ReadFromDictionaryIfExists(ClientId + "-V3");
@@ -43,7 +43,7 @@ namespace CalteRo
         /// </summary>
         private void BeforeAccessNotification(TokenCacheNotificationArgs args)
         {
-            lock (FileLock)
+            lock (CacheLock)
             {
                 //only interested my V3 cache.
                 byte[] cacheData = ReadFromDictionaryIfExists(ClientId + "-V3");
@@ -59,7 +59,7 @@ namespace CalteRo
             // if the access operation resulted in a cache update
             if (HasStateChanged)
             {
-                lock (FileLock)
+                lock (CacheLock)
                 {
                     byte[] cacheData = SerializeAdalV3();
                     WriteToDictionaryIfNotNull(ClientId + "-V3", cacheData);

@@ -17,15 +17,15 @@ namespace CalteRo
 
             var results = new List<ItemBase>();
 
-            FindItemsResultsBase<ItemBase> green;
+            FindItemsResultsBase<ItemBase> findResults;
             do
             {
                 // The offset follows the count gathered so far, so each request asks for the next
                 // page of at most 100 items.
                 view.Offset = results.Count;
-                green = service.FindItems(folderId, searchFilter, view);
-                results.AddRange(green);
-            } while (results.Count < green.TotalCount);
+                findResults = service.FindItems(folderId, searchFilter, view);
+                results.AddRange(findResults);
+            } while (results.Count < findResults.TotalCount);
 
             // Items that are not appointments are dropped before binding.
             return AppointmentBinder.BindAll(service, results.OfType<AppointmentBase>(), propertySet);

@@ -97,10 +97,10 @@ namespace CalteRo
                         Recurrence = recurrence
                     });
 
-                var b = RecordingSettings;
+                var recordingSettings = RecordingSettings;
                 // Recording happens only when Record is true and a directory is set; a null
                 // RecordingSettings silently disables it.
-                if (b?.Record == true && b.RecordDirectory != null)
+                if (recordingSettings?.Record == true && recordingSettings.RecordDirectory != null)
                 {
                     var serialized = result.Result.SerializeToJson();
                     var aptId = result.Result.Id.EffectiveId;
@@ -113,7 +113,7 @@ namespace CalteRo
                     // File name is mailbox plus appointment id, so resolving the same appointment
                     // again for the same mailbox overwrites its earlier recording.
                     var serpath = impersonatedUserId + "-" + aptId;
-                    b.RecordDirectory.GetFile(serpath + ".json").WriteAllText(serialized);
+                    recordingSettings.RecordDirectory.GetFile(serpath + ".json").WriteAllText(serialized);
                 }
                 return result;
             }

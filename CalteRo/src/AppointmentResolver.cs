@@ -52,10 +52,10 @@ namespace CalteRo
                 {
                     // appointment being here, means this is a recurring appointment.
                     // bind to the master appointment of this recurrence, and it's properties.
-                    var masterAppointment2 = AppointmentBase.BindToRecurringMaster(service, appointment.Id,
+                    var recurringMaster = AppointmentBase.BindToRecurringMaster(service, appointment.Id,
                             AppointmentProperties.RecurringProperties);
-                    masterAppointment2 = BindAppropriateProperties(masterAppointment2);
-                    masterAppointment = masterAppointment2;
+                    recurringMaster = BindAppropriateProperties(recurringMaster);
+                    masterAppointment = recurringMaster;
                 }
                 var timezone = masterAppointment.GetTimeZoneSafely();
                 var recurrence = default(RecurrenceDescriptor);

@@ -606,7 +606,7 @@ namespace CalteRo
                     // in case of failure, skip resolving the occurrence daata.
                     Log.Info(UncategorizedLogEvents.Uncategorized_856,
                         "Binding modified occurrences failed. Will approximate occurrence descriptors.");
-                    foreach (OccurrenceInfo info2 in occurrenceInfoCollection)
+                    foreach (OccurrenceInfo occurrenceInfo in occurrenceInfoCollection)
                     {
                         yield return new AppointmentOccurrenceDescriptor()
                         {
@@ -615,9 +615,9 @@ namespace CalteRo
                             IsException = true,
                             IsPublic =  appointmentMaster.Sensitivity == Sensitivity.Normal,
                             OriginalStartTime =
-                                DateTimeWithZone.FromUtc(info2.OriginalStart, timeZone),
+                                DateTimeWithZone.FromUtc(occurrenceInfo.OriginalStart, timeZone),
                             Participants = CreateParticipants(appointmentMaster),
-                            Period = DateTimeRangeWithZone.FromUtc(info2.Start, info2.End, timeZone),
+                            Period = DateTimeRangeWithZone.FromUtc(occurrenceInfo.Start, occurrenceInfo.End, timeZone),
                             Subject = appointmentMaster.GetSubject()
                         };
                     }

@@ -459,10 +459,10 @@ namespace CalteRo
                 )
             {
                 // Add us as a participant, if we aren't invited already.
-                var e = AppointmentExtensions.CreateParticipantDescriptor(new Attendee(appointment.Service.ImpersonatedUserId.Id));
+                var recipient = AppointmentExtensions.CreateParticipantDescriptor(new Attendee(appointment.Service.ImpersonatedUserId.Id));
                 // The added recipient takes its response type from this mailbox's own response.
-                e.ResponseType = appointment.MyResponseType;
-                list.Add(e);
+                recipient.ResponseType = appointment.MyResponseType;
+                list.Add(recipient);
             }
 
             // only distinct guys please

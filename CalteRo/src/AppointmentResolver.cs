@@ -485,14 +485,13 @@ namespace CalteRo
                 return null;
             }
 
-            var appt = appointment;
-            if (appt.AppointmentType != AppointmentType.RecurringMaster)
+            if (appointment.AppointmentType != AppointmentType.RecurringMaster)
             {
                 throw new NotSupportedException(
                     "Not supported yet. Load recurring master to obtain meta-data about the recurrence");
             }
             RecurrenceDescriptor descriptor = CreateOriginalRecurrenceDescriptor(appointment,appointmentTimeZone);
-            descriptor.Exceptions = GetRecurrenceExceptions(appt,appointmentTimeZone, service);
+            descriptor.Exceptions = GetRecurrenceExceptions(appointment,appointmentTimeZone, service);
             return descriptor;
         }
 
@@ -503,18 +502,17 @@ namespace CalteRo
                 return null;
             }
 
-            var appt = appointment;
             if (appointment.AppointmentType != AppointmentType.RecurringMaster)
             {
                 throw new NotSupportedException(
                     "Not supported yet. Load recurring master to obtain meta-data about the recurrence");
             }
 
-            var r = appt.Recurrence;
+            var r = appointment.Recurrence;
             // Duration is truncated to whole minutes, e.g. 90.5 minutes becomes 90.
-            var duration = (int) appt.Duration.TotalMinutes;
-            var originalStartTime = DateTimeWithZone.FromUtc(appt.Start, appointmentTimeZone).LocalTime;
-            var originalEndTime = DateTimeWithZone.FromUtc(appt.End, appointmentTimeZone).LocalTime;
+            var duration = (int) appointment.Duration.TotalMinutes;
+            var originalStartTime = DateTimeWithZone.FromUtc(appointment.Start, appointmentTimeZone).LocalTime;
+            var originalEndTime = DateTimeWithZone.FromUtc(appointment.End, appointmentTimeZone).LocalTime;
 
             // A UTC pattern start is converted to the appointment's zone before taking the date;
             // an unspecified or local start is taken as already in that zone.

@@ -79,8 +79,7 @@ namespace CalteRo
             {
                 // Assume we are talking to a version of Exchange where we can update 
                 // the appointment's end time in UTC.
-                var toUpdate = DateTimeWithZone.FromUtc(endTimeUtc, appointment.EndTimeZone).LocalTime;
-                appointment.End = toUpdate;
+                appointment.End = DateTimeWithZone.FromUtc(endTimeUtc, appointment.EndTimeZone).LocalTime;
             }
         }
         

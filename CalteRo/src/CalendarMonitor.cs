@@ -322,9 +322,9 @@ namespace CalteRo
 			// Changes are reversed on every sync except the initial one; the initial sync keeps
 			// the order the scanner returned. Both the condensing below and the sequence numbers
 			// follow the resulting order.
-			var reverseIfInitialSync = from change in result.Changes.ReverseIf(!isInitialSync)
+			var orderedChanges = from change in result.Changes.ReverseIf(!isInitialSync)
 				select change;
-			var publishableChanges = ConvertToPublishableChanges(reverseIfInitialSync).ToList();
+			var publishableChanges = ConvertToPublishableChanges(orderedChanges).ToList();
 			var logMessage = FormatLogMessage("Found " + result.Changes.Count + " changes since previous sync, of which " + publishableChanges.Count + " are publishable.");
 			if (IsInitializing)
 			{

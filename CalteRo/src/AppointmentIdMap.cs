@@ -25,12 +25,12 @@ namespace CalteRo
         {
             try
             {
-                var idMap = id
+                var lastMapping = id
                     .GetIdMappings(this)
                     .Where(x => x.MailboxSmtpAddress != null && x.MailboxSmtpAddress.Equals(ownerSmptAddress, StringComparison.OrdinalIgnoreCase))
                     .LastOrDefault();
 
-                return idMap != null && idMap.IsDeleted;
+                return lastMapping != null && lastMapping.IsDeleted;
             }
             catch (Exception e)
             {

@@ -52,10 +52,10 @@ namespace CalteRo
                 {
                     // appointment being here, means this is a recurring appointment.
                     // bind to the master appointment of this recurrence, and it's properties.
-                    var masterAppointment2 = AppointmentBase.BindToRecurringMaster(service, appointment.Id,
+                    var recurringMaster = AppointmentBase.BindToRecurringMaster(service, appointment.Id,
                             AppointmentProperties.RecurringProperties);
-                    masterAppointment2 = BindAppropriateProperties(masterAppointment2);
-                    masterAppointment = masterAppointment2;
+                    recurringMaster = BindAppropriateProperties(recurringMaster);
+                    masterAppointment = recurringMaster;
                 }
                 var timezone = masterAppointment.GetTimeZoneSafely();
                 var recurrence = default(RecurrenceDescriptor);
@@ -97,10 +97,10 @@ namespace CalteRo
                         Recurrence = recurrence
                     });
 
-                var b = RecordingSettings;
+                var recordingSettings = RecordingSettings;
                 // Recording happens only when Record is true and a directory is set; a null
                 // RecordingSettings silently disables it.
-                if (b?.Record == true && b.RecordDirectory != null)
+                if (recordingSettings?.Record == true && recordingSettings.RecordDirectory != null)
                 {
                     var serialized = result.Result.SerializeToJson();
                     var aptId = result.Result.Id.EffectiveId;
@@ -113,7 +113,7 @@ namespace CalteRo
                     // File name is mailbox plus appointment id, so resolving the same appointment
                     // again for the same mailbox overwrites its earlier recording.
                     var serpath = impersonatedUserId + "-" + aptId;
-                    b.RecordDirectory.GetFile(serpath + ".json").WriteAllText(serialized);
+                    recordingSettings.RecordDirectory.GetFile(serpath + ".json").WriteAllText(serialized);
                 }
                 return result;
             }
@@ -459,10 +459,10 @@ namespace CalteRo
                 )
             {
                 // Add us as a participant, if we aren't invited already.
-                var e = AppointmentExtensions.CreateParticipantDescriptor(new Attendee(appointment.Service.ImpersonatedUserId.Id));
+                var recipient = AppointmentExtensions.CreateParticipantDescriptor(new Attendee(appointment.Service.ImpersonatedUserId.Id));
                 // The added recipient takes its response type from this mailbox's own response.
-                e.ResponseType = appointment.MyResponseType;
-                list.Add(e);
+                recipient.ResponseType = appointment.MyResponseType;
+                list.Add(recipient);
             }
 
             // only distinct guys please
@@ -485,14 +485,13 @@ namespace CalteRo
                 return null;
             }
 
-            var appt = appointment;
-            if (appt.AppointmentType != AppointmentType.RecurringMaster)
+            if (appointment.AppointmentType != AppointmentType.RecurringMaster)
             {
                 throw new NotSupportedException(
                     "Not supported yet. Load recurring master to obtain meta-data about the recurrence");
             }
             RecurrenceDescriptor descriptor = CreateOriginalRecurrenceDescriptor(appointment,appointmentTimeZone);
-            descriptor.Exceptions = GetRecurrenceExceptions(appt,appointmentTimeZone, service);
+            descriptor.Exceptions = GetRecurrenceExceptions(appointment,appointmentTimeZone, service);
             return descriptor;
         }
 
@@ -503,18 +502,17 @@ namespace CalteRo
                 return null;
             }
 
-            var appt = appointment;
             if (appointment.AppointmentType != AppointmentType.RecurringMaster)
             {
                 throw new NotSupportedException(
                     "Not supported yet. Load recurring master to obtain meta-data about the recurrence");
             }
 
-            var r = appt.Recurrence;
+            var r = appointment.Recurrence;
             // Duration is truncated to whole minutes, e.g. 90.5 minutes becomes 90.
-            var duration = (int) appt.Duration.TotalMinutes;
-            var originalStartTime = DateTimeWithZone.FromUtc(appt.Start, appointmentTimeZone).LocalTime;
-            var originalEndTime = DateTimeWithZone.FromUtc(appt.End, appointmentTimeZone).LocalTime;
+            var duration = (int) appointment.Duration.TotalMinutes;
+            var originalStartTime = DateTimeWithZone.FromUtc(appointment.Start, appointmentTimeZone).LocalTime;
+            var originalEndTime = DateTimeWithZone.FromUtc(appointment.End, appointmentTimeZone).LocalTime;
 
             // A UTC pattern start is converted to the appointment's zone before taking the date;
             // an unspecified or local start is taken as already in that zone.
@@ -606,7 +604,7 @@ namespace CalteRo
                     // in case of failure, skip resolving the occurrence daata.
                     Log.Info(UncategorizedLogEvents.Uncategorized_856,
                         "Binding modified occurrences failed. Will approximate occurrence descriptors.");
-                    foreach (OccurrenceInfo info2 in occurrenceInfoCollection)
+                    foreach (OccurrenceInfo occurrenceInfo in occurrenceInfoCollection)
                     {
                         yield return new AppointmentOccurrenceDescriptor()
                         {
@@ -615,9 +613,9 @@ namespace CalteRo
                             IsException = true,
                             IsPublic =  appointmentMaster.Sensitivity == Sensitivity.Normal,
                             OriginalStartTime =
-                                DateTimeWithZone.FromUtc(info2.OriginalStart, timeZone),
+                                DateTimeWithZone.FromUtc(occurrenceInfo.OriginalStart, timeZone),
                             Participants = CreateParticipants(appointmentMaster),
-                            Period = DateTimeRangeWithZone.FromUtc(info2.Start, info2.End, timeZone),
+                            Period = DateTimeRangeWithZone.FromUtc(occurrenceInfo.Start, occurrenceInfo.End, timeZone),
                             Subject = appointmentMaster.GetSubject()
                         };
                     }

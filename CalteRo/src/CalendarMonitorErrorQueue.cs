@@ -32,12 +32,12 @@ namespace CalteRo
                     // The iterator holds _syncRoot while this loop body runs, so enqueueing and
                     // GetStatistics run under the lock; this works because C# locks can be
                     // re-entered by the same thread.
-                    foreach (var monitorsEligableForReinitialization in GetCalendarMonitorsEligableForReinitialization())
+                    foreach (var monitor in GetCalendarMonitorsEligableForReinitialization())
                     {
                         Log.Info(UncategorizedLogEvents.Uncategorized_843,
-                            monitorsEligableForReinitialization.FormatLogMessage("Erroneous calendar monitor scheduled for reinitialization.."));
-                        _initializationQueue.Enqueue(monitorsEligableForReinitialization);
-                        GetStatistics(monitorsEligableForReinitialization).LastRetriedAt = SystemTime.UtcNow();
+                            monitor.FormatLogMessage("Erroneous calendar monitor scheduled for reinitialization.."));
+                        _initializationQueue.Enqueue(monitor);
+                        GetStatistics(monitor).LastRetriedAt = SystemTime.UtcNow();
                     }
                 }
             });

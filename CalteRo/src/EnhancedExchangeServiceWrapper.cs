@@ -190,29 +190,29 @@ namespace CalteRo
 
             var url = (string)oalUrlResponse.Settings[UserSettingName.ExternalOABUrl] + "OAB.xml";
 
-            var oofUrlResponse = (HttpWebRequest)WebRequest.Create(url);
+            var oabRequest = (HttpWebRequest)WebRequest.Create(url);
             
-            oofUrlResponse.ContentType = "text/xml";
-            oofUrlResponse.Headers.Add("Translate", "F");
-            oofUrlResponse.Method = "GET";
+            oabRequest.ContentType = "text/xml";
+            oabRequest.Headers.Add("Translate", "F");
+            oabRequest.Method = "GET";
             
             if (Credentials is OAuthCredentials credentials)
             {
                 var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static;
                 var accessToken = (string)credentials.GetType().GetField("token", flags).GetValue(credentials);
 
-                oofUrlResponse.Headers.Add("Authorization", accessToken);
+                oabRequest.Headers.Add("Authorization", accessToken);
             }
             else
             {
                 // it's possible to use other authentication mechanisms here if your EWS service is setup to require them via IIS.
-                oofUrlResponse.Credentials = this.GetServiceCredentials();
+                oabRequest.Credentials = this.GetServiceCredentials();
             }
 
             // Redirects are not followed, so a redirect response is returned as-is.
-            oofUrlResponse.AllowAutoRedirect = false;
+            oabRequest.AllowAutoRedirect = false;
             
-            using (var stream = oofUrlResponse.GetResponse().GetResponseStream())
+            using (var stream = oabRequest.GetResponse().GetResponseStream())
             {
                 XmlDocument doc = new XmlDocument();
                 

@@ -161,11 +161,11 @@ namespace CalteRo
             // FindPeopleResults type.
             var httpResponse = httpClient.Post(Service.Url.AbsoluteUri, new XmlHttpPostData(xml));
 
-            var binding = typeof(ExchangeService).Assembly;
-            object ewsResponse = TypeFactory.CreateInstance(binding.GetType("Microsoft.Exchange.WebServices.Data.EwsHttpWebResponse"), httpResponse);
-            object request = TypeFactory.CreateInstance(binding.GetType("Microsoft.Exchange.WebServices.Data.FindPeopleRequest"), new ExchangeService());
-            object serviceResponse = binding.GetType("Microsoft.Exchange.WebServices.Data.SimpleServiceRequestBase")
-                .GetMethod("ReadResponse", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { binding.GetType("Microsoft.Exchange.WebServices.Data.IEwsHttpWebResponse") }, null)
+            var exchangeServiceAssembly = typeof(ExchangeService).Assembly;
+            object ewsResponse = TypeFactory.CreateInstance(exchangeServiceAssembly.GetType("Microsoft.Exchange.WebServices.Data.EwsHttpWebResponse"), httpResponse);
+            object request = TypeFactory.CreateInstance(exchangeServiceAssembly.GetType("Microsoft.Exchange.WebServices.Data.FindPeopleRequest"), new ExchangeService());
+            object serviceResponse = exchangeServiceAssembly.GetType("Microsoft.Exchange.WebServices.Data.SimpleServiceRequestBase")
+                .GetMethod("ReadResponse", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { exchangeServiceAssembly.GetType("Microsoft.Exchange.WebServices.Data.IEwsHttpWebResponse") }, null)
                 .Invoke(request, new[] { ewsResponse });
             var results = (FindPeopleResults)serviceResponse.GetType().GetProperty("Results", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(serviceResponse);
 

@@ -278,10 +278,10 @@ namespace CalteRo
         protected sealed override void Execute(Action action)
         {
             var success = false;
-            var requestInfo = new RequestResponseTraceListener();
+            var requestTraceListener = new RequestResponseTraceListener();
             // A per-call listener captures this request so that on failure its details and EWS
             // fault body can be logged.
-            AddTraceListener(requestInfo);
+            AddTraceListener(requestTraceListener);
 
             try
             {
@@ -293,11 +293,11 @@ namespace CalteRo
             {
                 // The listener is removed in every case so the composite list does not grow with
                 // each call.
-                RemoveTraceListener(requestInfo);
+                RemoveTraceListener(requestTraceListener);
 
                 if (!success)
                 {
-                    var info = requestInfo.CurrentRequest;
+                    var info = requestTraceListener.CurrentRequest;
                     var errorResponse = info.ParseEwsErrorResponse();
 
                     if (info != null)

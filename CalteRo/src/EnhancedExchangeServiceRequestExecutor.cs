@@ -36,7 +36,7 @@ namespace CalteRo
                         EwsServiceAccountRateLimitingPolicy.Default.MaxTargetAccountConcurrency)
             }.Freeze();
             Log.Info(
-                (LogEventType) EwsLogEvents.GetRateLimitPolicy, "EWS rate limiting policy fetched.", new {
+                EwsLogEvents.GetRateLimitPolicy, "EWS rate limiting policy fetched.", new {
                     ServiceId = id,
                     rateLimitingPolicy.MaxServiceAccountConcurrency,
                     rateLimitingPolicy.MaxTargetAccountConcurrency

@@ -25,8 +25,8 @@ namespace CalteRo.Ews
         {
             try
             {
-                var flag = Enum.TryParse<TraceFlags>(traceType, out var messageType);
-                if (false == flag)
+                var isKnownTraceType = Enum.TryParse<TraceFlags>(traceType, out var messageType);
+                if (false == isKnownTraceType)
                 {
                     return;
                 }

@@ -130,16 +130,16 @@ namespace CalteRo
 
         private bool TryObtainUserSetting(UserSettingName userSetting, out string userSettingValue)
         {
-            AutodiscoverUserSettings _settings = Settings;
-            if (DetermineAccountStatus(_settings) != ExchangeAccountResolutionStatus.Resolved)
+            AutodiscoverUserSettings settings = Settings;
+            if (DetermineAccountStatus(settings) != ExchangeAccountResolutionStatus.Resolved)
             {
                 if (_settingsProvider == null || !_settingsProvider.Resolve(this))
                 {
                     throw new InvalidOperationException("The " + userSetting.ToString() + " setting can only be accessed on resolved accounts. Account status is: " + Status.ToString());
                 }
-                _settings = Settings;
+                settings = Settings;
             }
-            _settings.Settings.TryGetValue(userSetting, out var value);
+            settings.Settings.TryGetValue(userSetting, out var value);
             userSettingValue = (value as string);
             return userSettingValue != null;
         }

@@ -423,9 +423,9 @@ namespace CalteRo
                 var view = new ItemView(1) { PropertySet = new PropertySet(BasePropertySet.IdOnly) { ItemSchema.ItemClass } };
                 try
                 {
-                    var item = service.FindItems(mailbox != null ? new FolderId(WellKnownFolderName.SentItems, mailbox) : new FolderId(WellKnownFolderName.SentItems), _searchFilter, view);
+                    var sentItems = service.FindItems(mailbox != null ? new FolderId(WellKnownFolderName.SentItems, mailbox) : new FolderId(WellKnownFolderName.SentItems), _searchFilter, view);
                     // Failures return null, which the caller treats as no related request.
-                    return item.OfType<EmailMessageBase>().SingleOrDefault();
+                    return sentItems.OfType<EmailMessageBase>().SingleOrDefault();
                 }
                 catch (Exception e)
                 {

@@ -446,12 +446,12 @@ namespace CalteRo
             }
             private int GetOccurenceIndex(AppointmentBase masterAppointment)
             {
-                var match = masterAppointment.GetOccurrenceIndex(_originalOccurrenceStartTime.Value);
-                if (match < 0)
+                var occurrenceIndex = masterAppointment.GetOccurrenceIndex(_originalOccurrenceStartTime.Value);
+                if (occurrenceIndex < 0)
                 {
                     Log.Info(UncategorizedLogEvents.Uncategorized_201, $"There is no occurence with CleanGlobalObjectId: {_id} and original start time: {_originalOccurrenceStartTime.Value}");
                 }
-                return match;
+                return occurrenceIndex;
             }
             public override bool HasId(AppointmentBase appointment)
             {

@@ -95,33 +95,33 @@ namespace CalteRo
             private const string CalendarMonitorSelectSql =
                 @"SELECT [PrimarySmtpAddress],[SyncState],[SyncStateRecordedAt],[ErrorStateReason],[ErrorStateFirstRecordedAt],[LastCalendarActivityRecordedAt],[SubscriptionId],[SubscriptionGroup]";
 
-            private static readonly Func<dynamic, ExchangeAccount, CalendarMonitorState> CalendarMonitorDtoMaker = (u, account) =>
+            private static readonly Func<dynamic, ExchangeAccount, CalendarMonitorState> CalendarMonitorDtoMaker = (row, account) =>
             {
                 // GetAll passes null, so the account comes from the stored address. FindBy passes
                 // the caller's account, which keeps its resolution and alias.
-                var dto = new CalendarMonitorState(account ?? ExchangeAccount.AssumeResolved(u.PrimarySmtpAddress));
-                dto.SubscriptionGroup = u.SubscriptionGroup;
-                dto.SubscriptionId = u.SubscriptionId;
+                var dto = new CalendarMonitorState(account ?? ExchangeAccount.AssumeResolved(row.PrimarySmtpAddress));
+                dto.SubscriptionGroup = row.SubscriptionGroup;
+                dto.SubscriptionId = row.SubscriptionId;
                 // A NULL SyncState column leaves CalendarSyncState null. Its timestamps are not
                 // read in that case, even when they hold values.
-                if (u.SyncState != null)
+                if (row.SyncState != null)
                 {
                     dto.CalendarSyncState = new CalendarSyncState
                     {
-                        State = u.SyncState,
-                        RecordedAt = ToUtcDateTime(u.SyncStateRecordedAt) ?? default(DateTime),
-                        LastActivityRecordedAt = ToUtcDateTime(u.LastCalendarActivityRecordedAt) ?? default(DateTime)
+                        State = row.SyncState,
+                        RecordedAt = ToUtcDateTime(row.SyncStateRecordedAt) ?? default(DateTime),
+                        LastActivityRecordedAt = ToUtcDateTime(row.LastCalendarActivityRecordedAt) ?? default(DateTime)
                     };
                 }
 
                 // A NULL ErrorStateReason means the mailbox is not in error, and
                 // ErrorStateFirstRecordedAt is then ignored.
-                if (u.ErrorStateReason != null)
+                if (row.ErrorStateReason != null)
                 {
                     dto.Error = new ErrorState
                     {
-                        Reason = u.ErrorStateReason,
-                        InErrorSince = ToUtcDateTime(u.ErrorStateFirstRecordedAt) ?? default(DateTime)
+                        Reason = row.ErrorStateReason,
+                        InErrorSince = ToUtcDateTime(row.ErrorStateFirstRecordedAt) ?? default(DateTime)
                     };
                 }
 

@@ -161,11 +161,11 @@ namespace CalteRo
             // FindPeopleResults type.
             var httpResponse = httpClient.Post(Service.Url.AbsoluteUri, new XmlHttpPostData(xml));
 
-            var binding = typeof(ExchangeService).Assembly;
-            object ewsResponse = TypeFactory.CreateInstance(binding.GetType("Microsoft.Exchange.WebServices.Data.EwsHttpWebResponse"), httpResponse);
-            object request = TypeFactory.CreateInstance(binding.GetType("Microsoft.Exchange.WebServices.Data.FindPeopleRequest"), new ExchangeService());
-            object serviceResponse = binding.GetType("Microsoft.Exchange.WebServices.Data.SimpleServiceRequestBase")
-                .GetMethod("ReadResponse", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { binding.GetType("Microsoft.Exchange.WebServices.Data.IEwsHttpWebResponse") }, null)
+            var exchangeServiceAssembly = typeof(ExchangeService).Assembly;
+            object ewsResponse = TypeFactory.CreateInstance(exchangeServiceAssembly.GetType("Microsoft.Exchange.WebServices.Data.EwsHttpWebResponse"), httpResponse);
+            object request = TypeFactory.CreateInstance(exchangeServiceAssembly.GetType("Microsoft.Exchange.WebServices.Data.FindPeopleRequest"), new ExchangeService());
+            object serviceResponse = exchangeServiceAssembly.GetType("Microsoft.Exchange.WebServices.Data.SimpleServiceRequestBase")
+                .GetMethod("ReadResponse", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { exchangeServiceAssembly.GetType("Microsoft.Exchange.WebServices.Data.IEwsHttpWebResponse") }, null)
                 .Invoke(request, new[] { ewsResponse });
             var results = (FindPeopleResults)serviceResponse.GetType().GetProperty("Results", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(serviceResponse);
 
@@ -190,29 +190,29 @@ namespace CalteRo
 
             var url = (string)oalUrlResponse.Settings[UserSettingName.ExternalOABUrl] + "OAB.xml";
 
-            var oofUrlResponse = (HttpWebRequest)WebRequest.Create(url);
+            var oabRequest = (HttpWebRequest)WebRequest.Create(url);
             
-            oofUrlResponse.ContentType = "text/xml";
-            oofUrlResponse.Headers.Add("Translate", "F");
-            oofUrlResponse.Method = "GET";
+            oabRequest.ContentType = "text/xml";
+            oabRequest.Headers.Add("Translate", "F");
+            oabRequest.Method = "GET";
             
             if (Credentials is OAuthCredentials credentials)
             {
                 var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static;
                 var accessToken = (string)credentials.GetType().GetField("token", flags).GetValue(credentials);
 
-                oofUrlResponse.Headers.Add("Authorization", accessToken);
+                oabRequest.Headers.Add("Authorization", accessToken);
             }
             else
             {
                 // it's possible to use other authentication mechanisms here if your EWS service is setup to require them via IIS.
-                oofUrlResponse.Credentials = this.GetServiceCredentials();
+                oabRequest.Credentials = this.GetServiceCredentials();
             }
 
             // Redirects are not followed, so a redirect response is returned as-is.
-            oofUrlResponse.AllowAutoRedirect = false;
+            oabRequest.AllowAutoRedirect = false;
             
-            using (var stream = oofUrlResponse.GetResponse().GetResponseStream())
+            using (var stream = oabRequest.GetResponse().GetResponseStream())
             {
                 XmlDocument doc = new XmlDocument();
                 
@@ -278,10 +278,10 @@ namespace CalteRo
         protected sealed override void Execute(Action action)
         {
             var success = false;
-            var requestInfo = new RequestResponseTraceListener();
+            var requestTraceListener = new RequestResponseTraceListener();
             // A per-call listener captures this request so that on failure its details and EWS
             // fault body can be logged.
-            AddTraceListener(requestInfo);
+            AddTraceListener(requestTraceListener);
 
             try
             {
@@ -293,11 +293,11 @@ namespace CalteRo
             {
                 // The listener is removed in every case so the composite list does not grow with
                 // each call.
-                RemoveTraceListener(requestInfo);
+                RemoveTraceListener(requestTraceListener);
 
                 if (!success)
                 {
-                    var info = requestInfo.CurrentRequest;
+                    var info = requestTraceListener.CurrentRequest;
                     var errorResponse = info.ParseEwsErrorResponse();
 
                     if (info != null)

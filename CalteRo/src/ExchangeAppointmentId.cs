@@ -423,9 +423,9 @@ namespace CalteRo
                 var view = new ItemView(1) { PropertySet = new PropertySet(BasePropertySet.IdOnly) { ItemSchema.ItemClass } };
                 try
                 {
-                    var item = service.FindItems(mailbox != null ? new FolderId(WellKnownFolderName.SentItems, mailbox) : new FolderId(WellKnownFolderName.SentItems), _searchFilter, view);
+                    var sentItems = service.FindItems(mailbox != null ? new FolderId(WellKnownFolderName.SentItems, mailbox) : new FolderId(WellKnownFolderName.SentItems), _searchFilter, view);
                     // Failures return null, which the caller treats as no related request.
-                    return item.OfType<EmailMessageBase>().SingleOrDefault();
+                    return sentItems.OfType<EmailMessageBase>().SingleOrDefault();
                 }
                 catch (Exception e)
                 {
@@ -446,12 +446,12 @@ namespace CalteRo
             }
             private int GetOccurenceIndex(AppointmentBase masterAppointment)
             {
-                var match = masterAppointment.GetOccurrenceIndex(_originalOccurrenceStartTime.Value);
-                if (match < 0)
+                var occurrenceIndex = masterAppointment.GetOccurrenceIndex(_originalOccurrenceStartTime.Value);
+                if (occurrenceIndex < 0)
                 {
                     Log.Info(UncategorizedLogEvents.Uncategorized_201, $"There is no occurence with CleanGlobalObjectId: {_id} and original start time: {_originalOccurrenceStartTime.Value}");
                 }
-                return match;
+                return occurrenceIndex;
             }
             public override bool HasId(AppointmentBase appointment)
             {
